@@ -1,0 +1,61 @@
+// Stand-in for Unity's PlayerPrefs: int/float/string values kept in one JSON file whose path is the
+// environment variable PLAYERPREFS_FILE (memory only when it is unset). Changes are written at the end
+// of each frame and on Save().
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> values;
+        static bool dirty;
+
+        static Dictionary<string, object> Values
+        {
+            get { if (values == null) Reload(); return values; }
+        }
+
+        static string FilePath => Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
+
+        /// <summary>Stand-in only: reads the file again (the player loop's Reset calls it).</summary>
+        public static void Reload()
+        {
+            values = new Dictionary<string, object>();
+            dirty = false;
+            var path = FilePath;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
+            foreach (var p in JObject.Parse(File.ReadAllText(path)).Properties())
+                values[p.Name] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value
+                    : p.Value.Type == JTokenType.Float ? (object)(float)p.Value : (string)p.Value;
+        }
+
+        internal static void Flush() { if (dirty) Save(); }
+
+        public static void Save()
+        {
+            dirty = false;
+            var path = FilePath;
+            if (string.IsNullOrEmpty(path)) return;
+            var dir = Path.GetDirectoryName(Path.GetFullPath(path));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(path, JsonConvert.SerializeObject(Values, Formatting.Indented));
+        }
+
+        static void Set(string key, object value) { Values[key] = value; dirty = true; }
+        static T Get<T>(string key, T defaultValue) => Values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
+
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static void SetString(string key, string value) => Set(key, value ?? "");
+        public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
+        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
+        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) { if (Values.Remove(key)) dirty = true; }
+        public static void DeleteAll() { Values.Clear(); dirty = true; }
+    }
+}
