@@ -1891,7 +1891,7 @@ public class GameController : MonoBehaviour {
         float progress = ((float)MCQ.QuestProgress / (float)MCQ.QuestAmount);
         Image bar = GameTools.GetComponentByName<Image>(quest, "ProgressBar");
         Text barText = GameTools.GetComponentByName<Text>(quest, "ProgressText");
-        StartCoroutine(QuestsManager.Instance.AnimateProgressBar(bar, barText, MCQ.QuestProgress, MCQ.QuestAmount, progress));
+        StartCoroutine(QuestsManager.Instance.AnimateProgressBar(bar, barText, MCQ.QuestProgress, MCQ.QuestAmount, progress, 1));
 
 
         // A completed quest is shown in its completed state first. After 2 s it is swapped for the
@@ -1971,7 +1971,7 @@ public class GameController : MonoBehaviour {
             Time.timeScale = originalTimeScale;
             Time.fixedDeltaTime = originalFixedTimeScale;
             GameTools.ResetGameTools();
-            UIManager.Instance.AsyncLoad(buttonName, sceneName, button);
+            UIManager.Instance.AsyncLoad(buttonName, sceneName, false, button);
         }
     }
 
@@ -1983,7 +1983,7 @@ public class GameController : MonoBehaviour {
             Time.timeScale = originalTimeScale;
             Time.fixedDeltaTime = originalFixedTimeScale;
             GameTools.ResetGameTools();
-            UIManager.Instance.AsyncLoad(button.name, "Quests", button);
+            UIManager.Instance.AsyncLoad(button.name, "Quests", false, button);
         }
     }
 

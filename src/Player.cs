@@ -215,7 +215,7 @@ public class Player : MonoBehaviour
 
         // Steers toward a point centred horizontally and 1.5 screen heights up, minus current
         // velocity, so the force works like a spring with damping toward that point.
-        Vector2 direction = (Vector2)(Camera.main.ScreenToWorldPoint(new Vector3(Screen.width/2, Screen.height * spawnHeight, 0f)) - rb2D.position) - rb2D.velocity;
+        Vector2 direction = ((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(Screen.width/2, Screen.height * spawnHeight, 0f)) - rb2D.position) - rb2D.velocity;
 
         direction *= speed;
 
@@ -772,7 +772,7 @@ public class Player : MonoBehaviour
         AudioManager.Instance.PlaySound("gameOver", 0);
         AudioManager.Instance.PlaySound("curseSplat", 0);
 
-        GameController.Instance.DisableShield();
+        GameController.Instance.DisableShield(false);
         GameController.Instance.MagnetActive = false;
         GameController.Instance.MagnetActiveTime = 0;
 
