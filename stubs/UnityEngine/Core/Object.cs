@@ -148,7 +148,7 @@ namespace UnityEngine
             foreach (var f in Fields(from.GetType()))
             {
                 if (f.IsDefined(typeof(NoCopyAttribute))) continue;
-                if (!all && (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))) continue;
+                if (!all && (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))) continue;
                 f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType, all));
             }
         }
