@@ -1273,7 +1273,6 @@ public class GameController : MonoBehaviour {
                 // back to back within the rotation.
                 StructuresAndObstaclesIndex =
                     GameTools.RandomIntExcept(0, StructuresAndObstaclesPattern.Count, StructuresAndObstaclesIndex);
-                string preGenStructureByName = StructuresAndObstaclesPattern[StructuresAndObstaclesIndex];
 
                 // Before the first wall the rolled Corrupt index is re-rolled.
                 // SpawnStructureByName also drops a Corrupt request while CurrentWallIndex is 0.
@@ -1283,6 +1282,7 @@ public class GameController : MonoBehaviour {
                         GameTools.RandomIntExcept(0, StructuresAndObstaclesPattern.Count,
                             StructuresAndObstaclesPattern.IndexOf("Corrupt"));
                 }
+                string preGenStructureByName = StructuresAndObstaclesPattern[StructuresAndObstaclesIndex];
 
                 // SpawnCorruptEvery
                 if (CurrentWallIndex >= 1 && SpawnsSinceCorrupt == 2) {
@@ -1779,15 +1779,15 @@ public class GameController : MonoBehaviour {
         });
         Button shopCoinsButton = GameTools.GetComponentByName<Button>(GameOverScreen, "ShopCoinsButton");
         UIManager.Instance.OnClick(shopCoinsButton, delegate {
-            GoToScene("ShopCoins", shopSkinsButton.name, shopSkinsButton);
+            GoToScene("ShopCoins", shopCoinsButton.name, shopCoinsButton);
         });
         Button shopChestsButton = GameTools.GetComponentByName<Button>(GameOverScreen, "ShopChestsButton");
         UIManager.Instance.OnClick(shopChestsButton, delegate {
-            GoToScene("ShopChests", shopSkinsButton.name, shopSkinsButton);
+            GoToScene("ShopChests", shopChestsButton.name, shopChestsButton);
         });
         Button shopItemsButton = GameTools.GetComponentByName<Button>(GameOverScreen, "ShopItemsButton");
         UIManager.Instance.OnClick(shopItemsButton, delegate {
-            GoToScene("ShopItems", shopSkinsButton.name, shopSkinsButton);
+            GoToScene("ShopItems", shopItemsButton.name, shopItemsButton);
         });
     }
 

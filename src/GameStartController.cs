@@ -56,7 +56,7 @@ public class GameStartController : MonoBehaviour
     {
         StartButton = GameTools.GetComponentByName<Button>(UI, "StartButton", true);
         // Clears this key so the free chest check can run again each time the home screen loads.
-        GameTools.RemoveFromDoOnce("free-chest-check");
+        GameTools.RemoveFromDoOnce("apply-free-chest");
 
         SoundOn = GameTools.GetComponentByName<Button>(UI, "Sound", true);
         Mute = GameTools.GetComponentByName<Button>(UI, "Mute", true);

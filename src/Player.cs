@@ -700,7 +700,7 @@ public class Player : MonoBehaviour
         {
             float moveTime = 0.2f;
 
-            Squish();
+            SquishRoutine = StartCoroutine(Squish());
             // Velocity is zeroed before the lerp so physics does not fight the position tween.
             GetComponent<Rigidbody2D>().velocity = new Vector2(0f, 0f);
             GameTools.LerpTransUsingTime(transform, transform.position, pos, moveTime);
@@ -724,7 +724,7 @@ public class Player : MonoBehaviour
         if (!GC.NonBoosterShieldActive) 
             if (!trap) GC.UseShield(0, false, false, true);
         playerAngle = angle;
-        UnSquish();
+        UnSquishRoutine = StartCoroutine(UnSquish());
         GetComponent<Rigidbody2D>().velocity = new Vector2(0f, 0f);
         GetComponent<Rigidbody2D>().angularVelocity = 0f;
         Boost(true, single, slow);

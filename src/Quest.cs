@@ -234,9 +234,7 @@ public class Quest
                 }
                 else
                 {
-                    // This checks the key QuestType but reads the value QuestType + "-last-run".
-                    // GetInt returns 0 when that key is absent.
-                    if (PlayerPrefs.HasKey(QuestType))
+                    if (PlayerPrefs.HasKey(QuestType + "-last-run"))
                     {
                         QuestProgress = PlayerPrefs.GetInt(QuestType + "-last-run");
                     }

@@ -110,10 +110,8 @@ public class QuestsManager : MonoBehaviour {
         inProgressQuests.Add(quest);
       }
     }
-    // In-progress quests are ordered by progress ratio, but QuestProgress / QuestAmount is
-    // computed before any float cast, so if both are int every unfinished quest below its target
-    // sorts as 0 and keeps its reversed list order.
-    inProgressQuests = inProgressQuests.OrderBy(quest => (quest.QuestProgress / quest.QuestAmount)).ToList();
+    // In-progress quests are ordered by progress ratio.
+    inProgressQuests = inProgressQuests.OrderBy(quest => ((float)quest.QuestProgress / quest.QuestAmount)).ToList();
     // Final order is claimed, then in-progress, then claimable. ListScrolling snaps to the last
     // page on entry, so claimable quests end up nearest the initial view.
     foreach (Quest c in claimedQuests) {
@@ -459,7 +457,7 @@ public class QuestsManager : MonoBehaviour {
     // The claim is saved locally and handed to the quest string and cloud sync before the reward
     // is granted, so the saved claim does not wait on the reward UI.
     PlayerPrefs.SetString(quest.Title + "-claimed", "true");
-    UserTools.BuildQuestsString(quest.Title);
+    UserTools.BuildQuestsString(quest.Title, false);
     UserTools.PreviouslySavedQuests(); // put quests in PreviouslySavedQuests
     UserTools.CloudQuests();
     claimPage.SetActive(false); // make sure state saves

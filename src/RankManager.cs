@@ -1244,10 +1244,9 @@ public class RankManager : MonoBehaviour
 
             GameTools.FadeIn(entryTemplate, 0.4f);
 
-            if (leaderboardName == WEEKLY_LEADERBOARD && orderPos > 0)
+            if (leaderboardName == WEEKLY_LEADERBOARD && orderPos > 0 && uname == UserTools.PlayerDataValue("_username") &&
+                "#" + ucode == UserTools.PlayerDataValue("_username-code"))
                 WeeklyLeaderboardPos = orderPos;
-            else
-                WeeklyLeaderboardPos = 9999;
 
             // Default sprite (no NFT)
             var dpRT = GameTools.GetComponentByName<RectTransform>(entryTemplate, "ProfileChumbi");
@@ -1848,7 +1847,7 @@ public class RankManager : MonoBehaviour
     {
         if (SceneManager.GetActiveScene().name != "Home" || SkinManager.Instance.GetCurrentSkinName() == "")
         {
-            if (UserTools.UserSignedIn && !GameTools.GetComponentByName<SpriteRenderer>(UIManager.Instance.UI, "ProfileChumbi"))
+            if (UserTools.UserSignedIn && GameTools.GetComponentByName<SpriteRenderer>(UIManager.Instance.UI, "ProfileChumbi"))
             GameTools.GetComponentByName<SpriteRenderer>(UIManager.Instance.UI, "ProfileChumbi").sprite = SkinManager.Instance.GetSkin(PlayerPrefs.GetString("starter")).GetComponentInChildren<SpriteRenderer>().sprite;
             return;
         }

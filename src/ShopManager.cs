@@ -1925,7 +1925,7 @@ public class ShopManager : MonoBehaviour
         SkinScroller._currentPage = SkinScroller.GetPageforPosition(new Vector3(content.offsetMin.x - chestItemWidth / 2f, content.offsetMin.y, 0f)) - spaceBeforeReward;
 
         GameObject currentPageSkin = SkinScroller.ChildObjects[SkinScroller.CurrentPage];
-        float stepMargin = 1 / SkinScroller.ChildObjects.Length;
+        float stepMargin = 1f / SkinScroller.ChildObjects.Length;
         if (SkinScroller._scroll_rect.horizontalNormalizedPosition > stepMargin * (SkinScroller.CurrentPage + 1))
         {
             if (currentPageSkin.GetComponent<_Data>().Qty == 0)

@@ -921,7 +921,7 @@ public static class UserTools {
               string codePart = displayName.Substring(hashIndex);
               string myName = PlayerDataValue("_username") ?? string.Empty;
               string myCode = PlayerDataValue("_username-code") ?? string.Empty;
-              if (namePart == myName && codePart == "#" + myCode) {
+              if (namePart == myName && codePart == myCode) {
                 int position = (entry != null ? entry.Position : 0) + 1;
                 int score = entry != null ? entry.StatValue : 0;
                 if (leaderboard != "Global Highscores" && result.NextReset.HasValue) {
