@@ -12,7 +12,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> All = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         bool active = true;
-        internal bool Kept;
+        internal bool Kept, IsPrefab;
         internal string sceneName;
 
         public string tag = "Untagged";
@@ -36,7 +36,13 @@ namespace UnityEngine
         }
 
         public bool activeSelf => active;
-        public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => active && !destroyed && !IsPrefab && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        /// <summary>Stand-in only: makes this object a prefab asset, as the host supplies Inspector prefabs: it stays
+        /// outside every scene (no messages, not found, not unloaded) and Instantiate gives live copies.</summary>
+        // Active along the chain of parents; a prefab asset counts as active here, as Unity's GetComponent… calls see it.
+        internal bool ActiveChain => active && !destroyed && (transform.parent == null || transform.parent.gameObject.ActiveChain);
+        public GameObject AsPrefab() { IsPrefab = true; PlayerLoop.RefreshActivation(this); return this; }
         public GameObject gameObject => this;
         public SceneManagement.Scene scene => new SceneManagement.Scene(transform.root.gameObject.Kept ? "DontDestroyOnLoad" : transform.root.gameObject.sceneName);
 
@@ -97,14 +103,14 @@ namespace UnityEngine
         {
             var list = new List<T>();
             for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
+                if (includeInactive || t.gameObject.ActiveChain) list.AddRange(t.gameObject.GetComponents<T>());
             return list.ToArray();
         }
 
         // This object and its descendants, depth first; inactive branches only when asked for.
         internal IEnumerable<GameObject> Walk(bool includeInactive)
         {
-            if (destroyed || (!includeInactive && !activeInHierarchy)) yield break;
+            if (destroyed || (!includeInactive && !ActiveChain)) yield break;
             yield return this;
             foreach (var child in transform.children.ToArray())
                 foreach (var g in child.gameObject.Walk(includeInactive)) yield return g;

@@ -71,7 +71,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>Loads a scene at once (the host's first scene); the game's own loads wait for the end of the frame.</summary>
         public static void Load(string name)
         {
-            foreach (var go in GameObject.All.Where(g => g.transform.parent == null && !g.Kept).ToArray()) Object.DestroyImmediate(go);
+            foreach (var go in GameObject.All.Where(g => g.transform.parent == null && !g.Kept && !g.IsPrefab).ToArray()) Object.DestroyImmediate(go);
             var kept = GameObject.All.Where(g => g.transform.root.gameObject.Kept).ToArray();
             ActiveSceneName = name;
             Time.LevelLoaded();
