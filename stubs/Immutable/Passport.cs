@@ -14,7 +14,7 @@ namespace Immutable.Passport
         bool loggedIn;
 
         static string UserId => Environment.GetEnvironmentVariable("PASSPORT_USER_ID") is string s && s != "" ? s : "passport-user-1";
-        static string Wallet => Environment.GetEnvironmentVariable("PASSPORT_WALLET") is string s && s != "" ? s : "0x5a1e000000000000000000000000000000c0ffee";
+        static string Wallet => Environment.GetEnvironmentVariable("PASSPORT_WALLET") is string s && s != "" ? s : "0x5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e";
 
         public static UniTask<Passport> Init(string clientId, string environment, string redirectUri = null, string logoutRedirectUri = null,
             int engineStartupTimeoutMs = 60000, object windowsWebBrowserClient = null)
