@@ -100,7 +100,7 @@ public class NFTGalleryManager
             // [image, shiny label, size, chest flag], as the LinkButton reads them.
             data.OtherData = new string[] {
                 metadata.image ?? "", Attribute(metadata, "Shiny"), Attribute(metadata, "Size"),
-                (Attribute(metadata, "Type").ToLower() == "chest").ToString().ToLower()
+                (Attribute(metadata, "Chest").ToLower() == "true").ToString().ToLower()
             };
 
             GameTools.GetComponentByName<RectTransform>(item, "Selected").gameObject.SetActive(false);
