@@ -19,7 +19,7 @@ public class LeaderboardScroller : MonoBehaviour
 
         // Row 1 is the top (normalized position 1) and the last row the bottom (0).
         int rows = scrollRect.content.childCount;
-        float target = rows <= 1 ? 1f : 1f - Mathf.Clamp01((row - 1) / (float)(rows - 1));
+        float target = rows <= 1 ? 1f : 1f - Mathf.Clamp((row - 1) / (float)(rows - 1), 0f, 1f);
 
         if (scrollRoutine != null) StopCoroutine(scrollRoutine);
         scrollRoutine = StartCoroutine(ScrollTo(scrollRect, target));
@@ -31,7 +31,7 @@ public class LeaderboardScroller : MonoBehaviour
         float t = 0f;
         while (t < 1f)
         {
-            t = scrollDuration > 0f ? Mathf.Min(1f, t + Time.deltaTime / scrollDuration) : 1f;
+            t = scrollDuration > 0f ? Mathf.Clamp(t + Time.deltaTime / scrollDuration, 0f, 1f) : 1f;
             scrollRect.verticalNormalizedPosition = Mathf.Lerp(start, target, GameTools.EaseInOutQuad(t));
             yield return null;
         }

@@ -27,6 +27,7 @@ namespace UnityEngine
             float d = Repeat(b - a, 360f);
             return a + (d > 180f ? d - 360f : d) * Clamp(t, 0f, 1f);
         }
+        public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
         public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
         static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
     }
