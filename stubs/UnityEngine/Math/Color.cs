@@ -14,6 +14,12 @@ namespace UnityEngine
         public static Color red => new Color(1f, 0f, 0f, 1f);
         public static Color green => new Color(0f, 1f, 0f, 1f);
 
+        public static Color Lerp(Color a, Color b, float t)
+        {
+            t = t < 0f ? 0f : t > 1f ? 1f : t;
+            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+        }
+
         public static Color HSVToRGB(float H, float S, float V)
         {
             if (S == 0f) return new Color(V, V, V);

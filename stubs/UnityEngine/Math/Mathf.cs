@@ -16,6 +16,8 @@ namespace UnityEngine
         public static float Pow(float f, float p) => M.Pow(f, p);
         public static float Floor(float f) => M.Floor(f);
         public static float Ceil(float f) => M.Ceiling(f);
+        public static float Sqrt(float f) => M.Sqrt(f);
+        public static float Min(float a, float b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;

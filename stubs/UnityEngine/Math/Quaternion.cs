@@ -32,6 +32,22 @@ namespace UnityEngine
         }
         static float Deg(double rad) { double d = rad * 180.0 / System.Math.PI; float f = (float)(d - 360 * System.Math.Floor(d / 360)); return f >= 360f ? 0f : f; }
 
+        // Unity: t is clamped to 0..1 and the shorter arc is taken.
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+        {
+            t = t < 0f ? 0f : t > 1f ? 1f : t;
+            double dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w, sign = dot < 0 ? -1 : 1, wa = 1 - t, wb = t * sign;
+            dot *= sign;
+            if (dot < 0.9995)
+            {
+                double theta = System.Math.Acos(dot), sin = System.Math.Sin(theta);
+                wa = System.Math.Sin((1 - t) * theta) / sin; wb = System.Math.Sin(t * theta) / sin * sign;
+            }
+            var q = new Quaternion((float)(wa * a.x + wb * b.x), (float)(wa * a.y + wb * b.y), (float)(wa * a.z + wb * b.z), (float)(wa * a.w + wb * b.w));
+            float n = (float)System.Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+        }
+
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
