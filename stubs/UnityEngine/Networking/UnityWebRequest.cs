@@ -62,8 +62,6 @@ namespace UnityEngine.Networking
             => Post(uri, Uri.EscapeDataString(postData ?? ""), "application/x-www-form-urlencoded");
         public static UnityWebRequest Post(string uri, string postData, string contentType)
             => new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType });
-        public static UnityWebRequest Post(string uri, WWWForm form)
-            => new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(form.data) { contentType = "application/x-www-form-urlencoded" });
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
         public string GetRequestHeader(string name) => headers.TryGetValue(name, out var v) ? v : null;
@@ -163,29 +161,11 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; protected set; }
         public string text => data == null ? "" : Encoding.UTF8.GetString(data);
-        internal virtual void Receive(byte[] bytes) => data = bytes;
+        internal void Receive(byte[] bytes) => data = bytes;
         public virtual void Dispose() { }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
-
-    public sealed class DownloadHandlerTexture : DownloadHandler
-    {
-        /// <summary>The texture read from the downloaded PNG/JPEG bytes; null when they are no such image.</summary>
-        public Texture2D texture { get; private set; }
-        internal override void Receive(byte[] bytes)
-        {
-            base.Receive(bytes);
-            var t = new Texture2D(2, 2);
-            texture = t.LoadImage(bytes) ? t : null;
-        }
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
-    }
-
-    public static class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable = false) => new UnityWebRequest(uri, "GET", new DownloadHandlerTexture(), null);
-    }
 
     public abstract class UploadHandler : IDisposable
     {
@@ -197,13 +177,5 @@ namespace UnityEngine.Networking
     public sealed class UploadHandlerRaw : UploadHandler
     {
         public UploadHandlerRaw(byte[] data) { this.data = data; }
-    }
-
-    public class WWWForm
-    {
-        readonly List<string> fields = new List<string>();
-        public void AddField(string fieldName, string value) => fields.Add(Uri.EscapeDataString(fieldName) + "=" + Uri.EscapeDataString(value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields));
     }
 }

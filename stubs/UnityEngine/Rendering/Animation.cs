@@ -35,7 +35,7 @@ namespace UnityEngine
     [System.Serializable]
     public class AnimationCurve
     {
-        Keyframe[] keyframes;
+        [SerializeField] Keyframe[] keyframes;
         public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
