@@ -74,15 +74,14 @@ namespace UnityEngine.UI.Extensions
             return Axis == 0 ? new Vector2(v, p.y) : new Vector2(p.x, v);
         }
 
-        // Finds the ScrollRect and its content and lays out the pages found there (once, whenever first needed).
+        // Finds the ScrollRect (added if missing, as the extension requires one) and its content (else the first child) and lays out the pages found there (once, whenever first needed).
         ScrollSnapBase Ready()
         {
             if (ready) return this;
             ready = true;
-            if (_scroll_rect == null) _scroll_rect = GetComponent<ScrollRect>();
-            content = _scroll_rect != null && _scroll_rect.content != null ? _scroll_rect.content
-                : transform.childCount > 0 ? transform.GetChild(0) as RectTransform : null;
-            if (content == null) throw new InvalidOperationException($"{name}: a scroll snap needs a ScrollRect with a content RectTransform");
+            if (_scroll_rect == null) _scroll_rect = GetComponent<ScrollRect>() ?? gameObject.AddComponent<ScrollRect>();
+            if (_scroll_rect.content == null && transform.childCount > 0) _scroll_rect.content = transform.GetChild(0) as RectTransform;
+            content = _scroll_rect.content ?? throw new InvalidOperationException($"{name}: a scroll snap needs a ScrollRect content");
             var panel = ((RectTransform)transform).sizeDelta;
             pageSize = Mathf.Max(1f, Axis == 0 ? panel.x : panel.y);
             startPosition = Axis == 0 ? content.anchoredPosition.x : content.anchoredPosition.y;

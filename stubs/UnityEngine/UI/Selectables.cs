@@ -8,6 +8,9 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
+        [SerializeField] Graphic m_TargetGraphic;
+        // Unity's editor sets the target graphic to the object's own Graphic when the control is added.
+        public Image image { get => (m_TargetGraphic != null ? m_TargetGraphic : GetComponent<Graphic>()) as Image; set => m_TargetGraphic = value; }
         public virtual void Select() { }
         internal bool CanPress => isActiveAndEnabled && interactable;
         internal override bool Handles(EventTriggerType type) => type == EventTriggerType.PointerDown || type == EventTriggerType.PointerUp;
