@@ -49,7 +49,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1920;
         public static float dpi { get; set; } = 420f;
         public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
     }
 
     public static class Debug
