@@ -45,6 +45,7 @@ namespace UnityEngine.UI
         [SerializeField] Sprite m_OverrideSprite;
         [SerializeField] float m_FillAmount = 1f;
         public Sprite sprite;
+        public bool preserveAspect;
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : sprite; set => m_OverrideSprite = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp(value, 0f, 1f); }
     }

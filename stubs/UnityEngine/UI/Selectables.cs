@@ -91,6 +91,23 @@ namespace UnityEngine.UI
                 content.localPosition = new Vector3(View.rect.x - content.rect.x - value * Mathf.Max(0f, size - view), p.y, p.z);
             }
         }
+        // The same for the content's bottom edge (0 = bottom, 1 = top).
+        public float verticalNormalizedPosition
+        {
+            get
+            {
+                if (content == null) return 0f;
+                float view = View.rect.height, size = content.rect.height, min = content.localPosition.y + content.rect.y;
+                return size <= view ? (View.rect.y > min ? 1f : 0f) : (View.rect.y - min) / (size - view);
+            }
+            set
+            {
+                if (content == null) return;
+                float view = View.rect.height, size = content.rect.height;
+                var p = content.localPosition;
+                content.localPosition = new Vector3(p.x, View.rect.y - content.rect.y - value * Mathf.Max(0f, size - view), p.z);
+            }
+        }
         RectTransform View => viewport != null ? viewport : (RectTransform)transform;
     }
 }
