@@ -40,6 +40,13 @@ namespace UnityEngine
         public static bool QuitRequested { get; private set; }
         public static void Quit() => QuitRequested = true;
 
+        internal static void ResetDevice()
+        {
+            platform = RuntimePlatform.Android; internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            absoluteURL = ""; OpenedURLs.Clear(); QuitRequested = false;
+            Screen.SetResolution(1080, 1920, true);
+        }
+
         internal static void Logged(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
     }
 
