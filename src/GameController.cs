@@ -606,8 +606,8 @@ public class GameController : MonoBehaviour {
             }
 
             coinText.text = UICoinsNumber.ToString("n0");
-            MagnetButton.gameObject.GetComponentInChildren<Text>().text = numMagnets.ToString();
-            ShieldButton.gameObject.GetComponentInChildren<Text>().text = numShields.ToString();
+            MagnetButton.gameObject.GetComponentInChildren<Text>(true).text = numMagnets.ToString();
+            ShieldButton.gameObject.GetComponentInChildren<Text>(true).text = numShields.ToString();
             MagnetButton.gameObject.SetActive(numMagnets > 0);
             ShieldButton.gameObject.SetActive(numShields > 0);
             // Item Button Positioning

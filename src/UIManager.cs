@@ -2357,7 +2357,7 @@ public class UIManager : MonoBehaviour
         {
             Button count = GameTools.GetComponentByName<Button>(HomeChestButton.gameObject, "ChestCount");
             count.gameObject.SetActive(!UserTools.HasValleyPass() && chestCount > 0);
-            count.GetComponentInChildren<Text>().text = chestCount.ToString("n0");
+            count.GetComponentInChildren<Text>(true).text = chestCount.ToString("n0");
         }
 
         if (OpenChestButton != null)
@@ -2416,7 +2416,7 @@ public class UIManager : MonoBehaviour
         var claimableCount = QuestsManager.Instance.NumberOfClaimableQuests();
         Button count = GameTools.GetComponentByName<Button>(UI, "QuestsCount");
         count.gameObject.SetActive(claimableCount > 0);
-        count.GetComponentInChildren<Text>().text = claimableCount.ToString("n0");
+        count.GetComponentInChildren<Text>(true).text = claimableCount.ToString("n0");
     }
 
     public void ShowPopup(GameObject popup, bool show=true, float fadeTime = 0.06f)
