@@ -100,6 +100,7 @@ namespace Example
                     "Tutorial/TutorialStep3/" + b.Item1 + "/SpeechBubble:Image")).ToArray(),
                 "GoldConfetti_V2:ParticleSystem,ParticleSystemRenderer -", "luckyStars:ParticleSystem,ParticleSystemRenderer -", "chmbParticles:ParticleSystem,ParticleSystemRenderer -"));
 
+            SlimeManager(Get(rig, "FuelTank")); // before the game's controllers: their Start uses its camera effect
             var game = Set(Root("GameController:GameController"), ":GameController", "Coin", Prefabs.Coin, "CHMB", Prefabs.CHMB, "MagnetPrefab", Prefabs.Magnet,
                 "ShieldPrefab", Prefabs.Shield, "SuperItemPrefab", Prefabs.SuperItem, "BoosterPrefab", Prefabs.Booster, "ItemEffects", Sprites(8),
                 "MagnetParticles", Prefabs.Particles("MagnetParticles"), "SuperItemParticles", Prefabs.Particles("SuperItemParticles"), "darkSquares", Prefabs.DarkSquares,
@@ -110,7 +111,6 @@ namespace Example
             Click(ui, game, "PlayAgain", "PlayAgainButton", "PayCoins", "ContinueForCoins");
             Set(Root("ScoreManager:ScoreManager"), ":ScoreManager", "UICanvas", ui, "ScoreEffects", Get(rig, "ScoreEffects"), "HighscoreBadge", Get(ui, "HighscoreBadge"),
                 "FunFont", new Font { name = "Fun" }, "SeriousFont", new Font { name = "Serious" });
-            SlimeManager(Get(rig, "FuelTank"));
         }
 
         static AnimationCurve Curve(params float[] tv) => new AnimationCurve(Enumerable.Range(0, tv.Length / 2).Select(i => new Keyframe(tv[2 * i], tv[2 * i + 1])).ToArray());
