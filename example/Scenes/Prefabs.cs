@@ -31,7 +31,7 @@ namespace Example
         static GameObject Trigger(GameObject p)
         {
             Set(p, ":Collider2D", "isTrigger", true);
-            Set(p, ":Rigidbody2D", "gravityScale", 0f);
+            if (p.GetComponent<Rigidbody2D>()) Set(p, ":Rigidbody2D", "gravityScale", 0f);
             var c = p.GetComponent<MonoBehaviour>();
             if (c is CoinController || c is CHMBController || c is ShieldController || c is SuperItemController) Fields(c, "Sparkles", Get(p, "Sparkles"));
             return p;

@@ -15,16 +15,17 @@ namespace Example
         public static void RegisterAll()
         {
             SceneManager.RegisterScene("Home", Home);
-            SceneManager.RegisterScene("Main", Main);
+            SceneManager.RegisterScene("Main", Run);
             foreach (var name in new[] { "Shop", "MySkins", "ShopCoins", "ShopChests", "ShopItems", "OpenChest", "Quests", "Leaderboard", "Profile" })
                 SceneManager.RegisterScene(name, () => Other(name));
         }
 
-        // The AudioManager's sounds: every name the code plays.
+        // The AudioManager's sounds: every name the code plays (jelly… and girlHi… are picked at random by the AudioManager).
         static readonly string[] soundNames = ("JumbiVoice angels angels2 angels3 boost bubbling cheering chestOpen1 chestTick chumbiVoice click coin corrupt curseSplat " +
             "cursedSplat doubleSlurp fail fillingUp fireworks1 forest gameFail gameOver grip heal magnet magnetActive miniChumbiVoice miniNorlerexVoice music-gameplay " +
             "music-menu norlerexVoice ouch pause quadSlurp rebound1 rebound2 rebound3 select selectItem shield shieldActive shinyOff shinyOn slomo slomoOut slopping " +
-            "slurp slurpSplat splat squish star1 star2 star3 stoneBreak stoneHit stoneMove superItem superItemActive swipe trippleSlurp wall wallReached warning wheel xp").Split(' ');
+            "slurp slurpSplat splat squish star1 star2 star3 stoneBreak stoneHit stoneMove superItem superItemActive swipe trippleSlurp wall wallReached warning wheel xp" +
+            " jelly1 jelly2 jelly3 girlHi1 girlHi2").Split(' ');
         static Sound[] Sounds => soundNames.Select(n => new Sound { name = n, clip = AudioClip.Create(n, 44100, 1, 44100, false),
             loop = n.StartsWith("music") || n.EndsWith("Active") || "forest slopping bubbling slomo stoneMove angels3 wheel".Split(' ').Contains(n) }).ToArray();
 
@@ -40,7 +41,7 @@ namespace Example
             return rig;
         }
 
-        static void SlimeManager(GameObject fuelTank = null) => Set(Root("SlimeManager:SlimeManager"), ":SlimeManager", "FuelTank", fuelTank,
+        static Component SlimeManager() => Set(Root("SlimeManager:SlimeManager"), ":SlimeManager",
             "SilverFuelTankSprite", Sprite("silver-tank"), "GoldFuelTankSprite", Sprite("gold-tank"), "SlimeBurstPrefab", Prefabs.Particles("SlimeBurst"),
             "SlimeBurstLargePrefab", Prefabs.Particles("SlimeBurstLarge"), "SlimeWallSparkles", Prefabs.Particles("SlimeWallSparkles"), "trailSlimePrefab", Prefabs.Slime("TrailSlime"),
             "fuelSlimePrefab", Prefabs.Slime("FuelSlime"), "corruptSlimePrefab", Prefabs.Slime("CorruptSlime"), "doubleCorruptSlimePrefab", Prefabs.DoubleCorruptSlime);
@@ -76,8 +77,12 @@ namespace Example
 
         // Main, the run: the camera rig (cameras, fuel tank, the game's canvas with its HUD, game over screen and tutorial), the
         // game's controllers and the pickups and obstacles they spawn.
-        static void Main()
+        static void Run()
         {
+            // Creation order is the order of Start: the slime manager's camera effect before the game controller, which makes
+            // the player before the camera rig follows it.
+            var slime = SlimeManager();
+            var game = Root("GameController:GameController");
             var rig = Cameras(Root("CameraContainer:CameraController,BoxCollider", MainCamera, SlimeCamera, "FuelTank:BoxCollider2D #FuelTank",
                 "FuelTank/FuelTankSprite:SpriteRenderer", "FuelTank/FuelTankSlime:SpriteRenderer #FuelTankSlime", "FuelTank/FuelTankWarning:SpriteRenderer #FuelTankWarning",
                 "FuelTank/FuelTankTexture:MeshRenderer #FuelTankTexture", "ScoreEffects/ScoreMultSparkles:ParticleSystem,ParticleSystemRenderer -"));
@@ -100,15 +105,15 @@ namespace Example
                     "Tutorial/TutorialStep3/" + b.Item1 + "/SpeechBubble:Image")).ToArray(),
                 "GoldConfetti_V2:ParticleSystem,ParticleSystemRenderer -", "luckyStars:ParticleSystem,ParticleSystemRenderer -", "chmbParticles:ParticleSystem,ParticleSystemRenderer -"));
 
-            SlimeManager(Get(rig, "FuelTank")); // before the game's controllers: their Start uses its camera effect
-            var game = Set(Root("GameController:GameController"), ":GameController", "Coin", Prefabs.Coin, "CHMB", Prefabs.CHMB, "MagnetPrefab", Prefabs.Magnet,
+            Fields(slime, "FuelTank", Get(rig, "FuelTank"));
+            Set(game, ":GameController", "Coin", Prefabs.Coin, "CHMB", Prefabs.CHMB, "MagnetPrefab", Prefabs.Magnet,
                 "ShieldPrefab", Prefabs.Shield, "SuperItemPrefab", Prefabs.SuperItem, "BoosterPrefab", Prefabs.Booster, "ItemEffects", Sprites(8),
                 "MagnetParticles", Prefabs.Particles("MagnetParticles"), "SuperItemParticles", Prefabs.Particles("SuperItemParticles"), "darkSquares", Prefabs.DarkSquares,
                 "DoubleSquares", Prefabs.DoubleSquares, "BoosterSections", Prefabs.BoosterSections, "ObstacleSections", Prefabs.ObstacleSections, "DarkGates", Prefabs.DarkGates,
                 "PlayerBounceCurve", Curve(0, 0, 0.4f, 1.15f, 0.7f, 0.95f, 1, 1), "PlayerSwellCurve", Curve(0, 0, 0.7f, 1.1f, 1, 1), "PlayerUnSwellCurve", Curve(0, 0, 1, 1),
                 "CameraContainer", rig, "GameOverScreen", Get(ui, "GameOverScreen"), "ContinuePopup", Get(ui, "ContinuePopup"), "GameUI", Get(ui, "GameUI"),
                 "MagnetButton", Get(ui, "MagnetButton"), "ShieldButton", Get(ui, "ShieldButton"));
-            Click(ui, game, "PlayAgain", "PlayAgainButton", "PayCoins", "ContinueForCoins");
+            Click(ui, game.GetComponent<GameController>(), "PlayAgain", "PlayAgainButton", "PayCoins", "ContinueForCoins");
             Set(Root("ScoreManager:ScoreManager"), ":ScoreManager", "UICanvas", ui, "ScoreEffects", Get(rig, "ScoreEffects"), "HighscoreBadge", Get(ui, "HighscoreBadge"),
                 "FunFont", new Font { name = "Fun" }, "SeriousFont", new Font { name = "Serious" });
         }
