@@ -40,6 +40,13 @@ namespace UnityEngine
         public static bool QuitRequested { get; private set; }
         public static void Quit() => QuitRequested = true;
 
+        internal static void ResetDevice()
+        {
+            platform = RuntimePlatform.Android; internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            absoluteURL = ""; OpenedURLs.Clear(); QuitRequested = false;
+            Screen.SetResolution(1080, 1920, true);
+        }
+
         internal static void Logged(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
     }
 
@@ -49,7 +56,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1920;
         public static float dpi { get; set; } = 420f;
         public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
     }
 
     public static class Debug

@@ -16,6 +16,8 @@ namespace UnityEngine
         public static float Pow(float f, float p) => M.Pow(f, p);
         public static float Floor(float f) => M.Floor(f);
         public static float Ceil(float f) => M.Ceiling(f);
+        public static float Sqrt(float f) => M.Sqrt(f);
+        public static float Min(float a, float b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
@@ -27,6 +29,7 @@ namespace UnityEngine
             float d = Repeat(b - a, 360f);
             return a + (d > 180f ? d - 360f : d) * Clamp(t, 0f, 1f);
         }
+        public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
         public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
         static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
     }
