@@ -131,11 +131,10 @@ namespace Example
             "XPNotificationPrefab", Prefab("XPNotification:Canvas", "Badge:Image,Button", "LevelText:Text", "XPGainedText:Text", "ProgressBar:Image", "ProgressText:Text"),
             "RankUpPopupPrefab", Popup("RankUpPopup", closable, "Badge:Image,Button", "Level:Text", "TierText:Text"),
             "Badges", Sprites(16),
-            "LeaderboardEntryPrefab", Prefab("LeaderboardEntry:RectTransform", "MainInner/CurrentUserHighlight:Image -", "MainInner/MiniBadgeCont:Image", "MainInner/LevelText:Text",
-                "MainInner/UsernameText:Text", "MainInner/UsernameCode:Text", "MainInner/PositionText:Text", "MainInner/NFTID:Text", "MainInner/CoinCountLeaderboard:Text", "MainInner/CHMBCountLeaderboard:Text",
-                "MainInner/CoinsLeaderboard", "MainInner/CHMBLeaderboard", "MainInner/NFTBorder -", "MainInner/Ticks:Image,Button", "MainInner/Ticks/GreenTick:Image -", "MainInner/Ticks/BlueTick:Image -",
-                "MainInner/Ticks/GoldTick:Image -", "MainInner/Ticks/RedTick:Image -", "MainInner/SkinDP:Image,Button", "MainInner/SkinDP/ProfileDisplayPic:Image,Button",
-                "MainInner/SkinDP/ProfileDisplayPic/ProfileChumbi:SpriteRenderer", "MainInner/SkinDP/ProfileDisplayPic/Crown:SpriteRenderer -", "ScoreCont/ScoreText:Text", "DotsCont -"),
+            "LeaderboardEntryPrefab", Prefab("LeaderboardEntry:RectTransform", S("MainInner/CurrentUserHighlight:Image -", "MainInner/MiniBadgeCont:Image", "MainInner/LevelText:Text",
+                "MainInner/UsernameText:Text", "MainInner/UsernameCode:Text", "MainInner/PositionText:Text", "MainInner/NFTID:Text", "MainInner/CoinsLeaderboard/CoinCountLeaderboard:Text",
+                "MainInner/CHMBLeaderboard/CHMBCountLeaderboard:Text", "MainInner/NFTBorder -", "MainInner/Ticks:Image,Button", Scenes.Ticks("MainInner/Ticks"),
+                "MainInner/UserIconCont/SkinDP:Image,Button", Scenes.ProfilePic("MainInner/UserIconCont/SkinDP/ProfileDisplayPic"), "ScoreCont/ScoreText:Text", "DotsCont -")),
             "ShinyAnimator", new RuntimeAnimatorController(),
         };
 

@@ -120,12 +120,28 @@ namespace Example
 
         static AnimationCurve Curve(params float[] tv) => new AnimationCurve(Enumerable.Range(0, tv.Length / 2).Select(i => new Keyframe(tv[2 * i], tv[2 * i + 1])).ToArray());
 
-        // The other scenes, for now: the canvas the kept managers look for, with the parent of the navigation bar.
+        // The other scenes, for now: the canvas the kept managers look for, with the parent of the navigation bar and what
+        // the kept managers read there (the quests scroller; the profile and the leaderboard, which RankManager builds).
         static void Other(string name)
         {
             var ui = Root(Canvas, "Inner");
             Cameras(Root("CamerasContainer", MainCamera));
-            if (name == "Quests") Build(ui, "Quests:VerticalScrollSnap", "Scrollbar:Scrollbar");
+            if (name == "Quests") Build(ui, "Quests:VerticalScrollSnap", "Quests/Content", "Scrollbar:Scrollbar");
+            if (name == "Profile") Build(ui, S("RanksCont/MainBadgeCont:Image", "RanksCont/MainBadgeCont/Text:Text", "RanksCont/MainBadgeCont/ProgressBar:Image",
+                "RanksCont/MainBadgeCont/ProgressText:Text", "RanksCont/MiniBadgeCont:Image", "RanksCont/MiniBadgeCont/Text:Text",
+                Enumerable.Range(1, 4).Select(i => "RanksCont/BadgesCont/Badge~" + i + ":Image").ToArray(), "EditUsernameCont", Buttons("EditUsernameCont/EditUsername",
+                "EditUsernameCont/Submit", "InputButton", "LeaderboardButton", "EditUsername_"), "EditUsernameCont/Loading -", "Username:Image,InputField", "Username/UsernameCode:Text",
+                ProfilePic("PicAndName/ProfileDisplayPic"), "Ticks:Image,Button", Ticks("Ticks"), "FriendshipCont -", "FriendshipCont/ProgressBar:Image",
+                "FriendshipCont/ProgressText:Text", "FriendshipCont/FriendshipLevelHeading:Text", "FriendshipProgressBar:Image", "NFTBorder -", "nftBG:Image", "nftImage:Image",
+                "BadWordsPopup:Canvas -", "BadWordsPopup/Heading:Text", "BadWordsPopup/Paragraph:Text", Buttons("BadWordsPopup/Button", "BadWordsPopup/CloseButton"), "BadWordsPopup/Overlay:Image,Button"));
+            if (name == "Leaderboard") Build(ui, S(Buttons("WeeklyButton", "MonthlyButton", "GlobalButton", "HomeButton"), "Scroll:ScrollRect,LeaderboardScroller",
+                "Scroll/LeaderboardContent:VerticalLayoutGroup", "LeaderboardLoading -", "TopLoading -", "ResetTimer:Text", "DaysValue:Text", "HoursValue:Text",
+                "MinutesValue:Text", "PlayersHeading:Text", "loadingBar:Image"));
         }
+
+        // A profile picture (RankManager.ProfilePic) and the ticks of the pass tiers.
+        public static string[] ProfilePic(string path) => S(path + ":Image,Button", path + "/ProfileChumbi:SpriteRenderer", path + "/Crown:SpriteRenderer -",
+            path + "/SkinImage:Image", path + "/DiceImage:Image -", Button(path + "/SkinImageButton"));
+        public static string[] Ticks(string path) => new[] { "GreenTick", "BlueTick", "GoldTick", "RedTick" }.Select(t => path + "/" + t + ":Image -").ToArray();
     }
 }
