@@ -1847,7 +1847,7 @@ public class RankManager : MonoBehaviour
     {
         if (SceneManager.GetActiveScene().name != "Home" || SkinManager.Instance.GetCurrentSkinName() == "")
         {
-            if (UserTools.UserSignedIn && GameTools.GetComponentByName<SpriteRenderer>(UIManager.Instance.UI, "ProfileChumbi"))
+            if (UserTools.UserSignedIn && PlayerPrefs.HasKey("starter") && GameTools.GetComponentByName<SpriteRenderer>(UIManager.Instance.UI, "ProfileChumbi"))
             GameTools.GetComponentByName<SpriteRenderer>(UIManager.Instance.UI, "ProfileChumbi").sprite = SkinManager.Instance.GetSkin(PlayerPrefs.GetString("starter")).GetComponentInChildren<SpriteRenderer>().sprite;
             return;
         }

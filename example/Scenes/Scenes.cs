@@ -97,7 +97,7 @@ namespace Example
                 "GameOverScreen -", new[] { "GameOverScore", "GameOverBestScore", "GameOverWall", "GameOverBestWall", "WallHeading", "GameOverStreak", "GameOverBestStreak", "StreakHeading",
                     "GameOverCoins", "GameOverBestCoins", "CoinsHeading", "GameOverAltitude", "CoinTotalCount" }.Select(t => "GameOverScreen/InnerContainer/" + t + ":Text").ToArray(),
                 Button("GameOverScreen/InnerContainer/CoinCountButton", "CoinCount:Text"), Button("GameOverScreen/InnerContainer/CHMBCountButton", "CHMBCount:Text"),
-                Button("GameOverScreen/InnerContainer/GalacticPassButton"), Button("GameOverScreen/InnerContainer/PlayAgain", "Loading:Image -"), "GameOverScreen/InnerContainer/Quests:Image",
+                Button("GameOverScreen/InnerContainer/GalacticPassButton"), Button("GameOverScreen/InnerContainer/PlayAgain", "Loading:Image -"), Button("GameOverScreen/InnerContainer/ContinueButton"), "GameOverScreen/InnerContainer/Quests:Image",
                 "GameOverScreen/InnerContainer/QuestsOfflineText:Text -", "GameOverScreen/InnerContainer/HighscoreBadge:Image -",
                 "ContinuePopup -", Button("ContinuePopup/PayCoins", "CoinIcon:Image", "CoinText:Text"), "ContinuePopup/TimerBar:Image",
                 "Tutorial/TutorialStep1 -", "Tutorial/TutorialStep1/TutHandCont:Image", "Tutorial/TutorialStep2 -", "Tutorial/TutorialStep3 -", Button("Tutorial/SkipTutorial"),
@@ -113,7 +113,7 @@ namespace Example
                 "PlayerBounceCurve", Curve(0, 0, 0.4f, 1.15f, 0.7f, 0.95f, 1, 1), "PlayerSwellCurve", Curve(0, 0, 0.7f, 1.1f, 1, 1), "PlayerUnSwellCurve", Curve(0, 0, 1, 1),
                 "CameraContainer", rig, "GameOverScreen", Get(ui, "GameOverScreen"), "ContinuePopup", Get(ui, "ContinuePopup"), "GameUI", Get(ui, "GameUI"),
                 "MagnetButton", Get(ui, "MagnetButton"), "ShieldButton", Get(ui, "ShieldButton"));
-            Click(ui, game.GetComponent<GameController>(), "PlayAgain", "PlayAgainButton", "PayCoins", "ContinueForCoins");
+            Click(ui, game.GetComponent<GameController>(), "PlayAgain", "PlayAgainButton", "PayCoins", "ContinueForCoins", "ContinueButton", "ShowContinuePopup");
             Set(Root("ScoreManager:ScoreManager"), ":ScoreManager", "UICanvas", ui, "ScoreEffects", Get(rig, "ScoreEffects"), "HighscoreBadge", Get(ui, "HighscoreBadge"),
                 "FunFont", new Font { name = "Fun" }, "SeriousFont", new Font { name = "Serious" });
         }
