@@ -74,8 +74,10 @@ public class RunTests : HostTest
     {
         SignInAsGuest();
         StartRun();
-        Fling(2);
-        Assert.True(GC.PlayerScript.Fuel < GC.PlayerScript.MaxFuel);
+        Hover();
+        float fuel = GC.PlayerScript.Fuel;
+        Run("drag 540 1200 540 700 0.2", "wait 0.1");
+        Assert.True(GC.PlayerScript.Fuel <= fuel - 10f);
         Hover();
         int score = SM.Score;
         SlimeManager.Instance.SpawnSlimeWall(At.y - 3f);
