@@ -246,12 +246,12 @@ public class RunTests : HostTest
         EndRun();
         Run("tap ContinueButton");
         Assert.True(GC.ContinuePopup.activeSelf);
-        int coins = UserTools.Coins, server = Me.Currency("SC");
+        int coins = UserTools.Coins;
         Run("tap PayCoins", "wait 0.5");
         Assert.False(GC.GameOver || GC.GameOverScreen.activeSelf);
         Assert.True(GC.ShieldActive);
-        Assert.Equal(coins + 1 - ShopTools.ContinueCost, UserTools.Coins);
-        Assert.Equal(server + 1 - ShopTools.ContinueCost, Me.Currency("SC"));
+        Assert.Equal(coins + GC.CoinsCollected - ShopTools.ContinueCost, UserTools.Coins);
+        Assert.Equal(UserTools.Coins, Me.Currency("SC"));
         GC.ShowContinuePopup();
         Assert.False(GC.ContinuePopup.activeSelf);
         NoErrors();
