@@ -347,7 +347,7 @@ public class SkinManager : MonoBehaviour
             GameTools.DoAfter(() => { AudioManager.Instance.FadeIn("wheel", 0.75f); }, 0.25f);
             GameTools.GetComponentByName<Text>(spinButton.gameObject, "Text").gameObject.SetActive(false);
             GameTools.GetComponentByName<RectTransform>(spinButton.gameObject, "Loading").gameObject.SetActive(true);
-            UserTools.ShinyChance(skinName);
+            UserTools.ShinyChance(skinName, true);
         });
         UIManager.Instance.OnClick(charmButton, () =>
         {

@@ -7,9 +7,10 @@ namespace Example
 {
     public static class Prefabs
     {
-        // Skins: the starters and the skins the code names.
+        // Skins: the starters, the skins the code names, some sold for coins and the chests' prize skins.
         static readonly (string id, string rarity)[] skins =
-            { ("raiden", "common"), ("atsu", "common"), ("nami", "common"), ("moku", "common"), ("cat", "rare"), ("slime", "rare"), ("pumpkin", "rare"), ("gold-shuttle", "golden") };
+            { ("raiden", "common"), ("atsu", "common"), ("nami", "common"), ("moku", "common"), ("anko", "common"), ("kaze", "rare"), ("denki-mi", "epic"),
+              ("unicorn", "legendary"), ("cat", "rare"), ("slime", "rare"), ("pumpkin", "rare"), ("gold-shuttle", "golden"), ("ghost", "chest-prize"), ("skull", "chest-prize") };
 
         public static GameObject[] Skins => skins.Select(s =>
         {
@@ -122,7 +123,7 @@ namespace Example
             "RateUsPopupPrefab", Popup("RateUsPopup", closable),
             "InstagramPopupPrefab", Popup("InstagramPopup", Girl("YesButton"), "Scene2/Loading:Image", "Scene2/CompletedTick:Image -"),
             "InvitePopupPrefab", Popup("InvitePopup", Girl("YesButton"), "Scene2/Loading:Image", "Scene2/CompletedTick:Image -"),
-            "SkinPagePrefab", Prefab("SkinPage:RectTransform", "SkinContainer", "ItemImage:Image"),
+            "SkinPagePrefab", Prefab("SkinPage:Image,Button,_Data", "SkinContainer", "ItemImage:Image"),
         };
 
         public static readonly string[] LoadingScreen = { "MainInner/TipText:Text", "MainInner/Dots:Text", "MainInner/Filler:Image", "MainInner/LoadingScreenChest", "Background/Inner:Image" };

@@ -9,7 +9,7 @@ using static Example.Kit;
 
 namespace Example
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>Registers every scene the game loads, Home (the boot scene) first.</summary>
         public static void RegisterAll()
@@ -18,6 +18,7 @@ namespace Example
             SceneManager.RegisterScene("Main", Run);
             foreach (var name in new[] { "Shop", "MySkins", "ShopCoins", "ShopChests", "ShopItems", "OpenChest", "Quests", "Leaderboard", "Profile" })
                 SceneManager.RegisterScene(name, () => Other(name));
+            RegisterShop();
         }
 
         // The AudioManager's sounds: every name the code plays (jelly… and girlHi… are picked at random by the AudioManager).

@@ -59,6 +59,9 @@ namespace UnityEngine.UI.Extensions
 
         public int GetPageforPosition(Vector3 pos) => (int)Math.Round((Ready().startPosition - (Axis == 0 ? pos.x : pos.y)) / pageSize);
 
+        // The extension takes its pages from the scene on Awake, so other scripts' Start finds ChildObjects filled.
+        void Awake() => Ready();
+
         void Update()
         {
             if (!lerp || Ready().content == null) return;
