@@ -622,7 +622,7 @@ public class ShopManager : MonoBehaviour
                     }
 
 
-                    SkinManager.Instance.ShinyPopup(false, Skin.ItemID, false);
+                    SkinManager.Instance.ShinyPopup(false, Skin.ItemID, false, false, true);
                 });
 
                 SparklyButton.gameObject.SetActive(false);
@@ -736,7 +736,7 @@ public class ShopManager : MonoBehaviour
 
         GameTools.DoAfter(() =>
         {
-            UserTools.ShinyChance(norlerexName);
+            UserTools.ShinyChance(norlerexName, false, true);
             UIManager.Instance.ShowPopup(GameTools.GetComponentByName<RectTransform>(MainUI, "ShinyPopup(Clone)", true).gameObject, false);
 
             if (SceneManager.GetActiveScene().name == "Shop" || SceneManager.GetActiveScene().name == "MySkins")

@@ -63,12 +63,14 @@ namespace Example
             Click(ui, Object.FindObjectOfType<ShopManager>(), "OwnedChests", "ChestSlimeBounce", "OneChest", "ChestSlimeBounce", "TenChests", "ChestSlimeBounce");
         }
 
-        // OpenChest: the strip of loot ShopManager fills and rolls, the prize's glow and heading, and its claim buttons.
+        // OpenChest: the strip of loot ShopManager fills and rolls, the prize's glow and heading, its claim buttons, and the hidden
+        // purchase buttons that ShopManager.UpdateFuelTankButtons (run on each inventory update) finds when a jelly tank passes.
         static void OpenChest()
         {
             var ui = ShopScene(S("TopButtons/RemoveAdsButton:Image,Button -", Button("CoinsCont/Coins/CoinCountButton", "CoinCount:Text"), Button("CoinsCont/CHMB/CHMBCountButton", "CHMBCount:Text")),
                 "Backgrounds:Image", "ChestGlow:Image", "ChestImage:Image", "RadialSunburst:Image -", "WhiteFadeOut:Image -", "RarityGlow:Light", "DoubleItContainer -",
-                Buttons("DoubleItContainer/ClaimButton2", "DoubleItContainer/DoubleItButton", "ClaimButton", "BackToChestsButton"), "ClaimButton -", "BackToChestsButton -");
+                Buttons("DoubleItContainer/ClaimButton2", "DoubleItContainer/DoubleItButton", "ClaimButton", "BackToChestsButton"), "ClaimButton -", "BackToChestsButton -",
+                purchase, "PurchaseButton -", "CHMBPurchaseButton:Image,Button -", Button("DisabledButton"), "DisabledButton -");
             Set(ui, "SkinScroller:RectTransform", "sizeDelta", new Vector2(720f, 720f));
         }
 
