@@ -20,7 +20,13 @@ namespace PlayFab.StandIn
                 starter = Get(me.Data, "starter"), stats = Get(me.Internal, "stats"),
                 completedQuests = Get(me.Internal, "completedQuests"), claimedQuests = Get(me.Internal, "claimedQuests")
             },
-            ["saveStarter"] = (me, p) => new { starter = me.Data["starter"] = Required(p, "starter") },
+            // the starter is the player's first skin: saved and owned (a skin is owned through the inventory)
+            ["saveStarter"] = (me, p) =>
+            {
+                string starter = me.Data["starter"] = Required(p, "starter");
+                if (me.ItemCount(starter) == 0) Grant(me, CatalogItem(starter), 1);
+                return new { starter };
+            },
             ["updateXPandLevel"] = (me, p) =>
             {
                 if (p["XP"] != null) me.Data["playerXP"] = Int(p, "XP").ToString(CultureInfo.InvariantCulture);
