@@ -9,7 +9,7 @@ using static Example.Kit;
 
 namespace Example
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>Registers every scene the game loads, Home (the boot scene) first.</summary>
         public static void RegisterAll()
@@ -18,6 +18,7 @@ namespace Example
             SceneManager.RegisterScene("Main", Run);
             foreach (var name in new[] { "Shop", "MySkins", "ShopCoins", "ShopChests", "ShopItems", "OpenChest", "Quests", "Leaderboard", "Profile" })
                 SceneManager.RegisterScene(name, () => Other(name));
+            RegisterMeta();
         }
 
         // The AudioManager's sounds: every name the code plays (jelly… and girlHi… are picked at random by the AudioManager).
@@ -58,6 +59,7 @@ namespace Example
                 Button("CoinsCont/Coins/CoinCountButton", "CoinCount:Text"), Button("CoinsCont/CHMB/CHMBCountButton", "CHMBCount:Text"),
                 "RankOuter/RankCont:Image,Button", "RankOuter/RankCont/HomeRankLevelText:Text", "RankOuter/MiniBadgeCont:Image", "RankOuter/LevelText:Text",
                 "RankOuter/ProfileDisplayPic:Image,Button", "RankOuter/ProfileDisplayPic/ProfileChumbi:SpriteRenderer", "RankOuter/ProfileDisplayPic/Crown:SpriteRenderer -",
+                "RankOuter/ProfileDisplayPic/ShinySparkles(Clone):ParticleSystem,ParticleSystemRenderer -", "RankOuter/PicAndName", "RankOuter/NFTBorder:Image -",
                 "ShopTutOverlay:Image -", "ShopTutHand:Image -", "QuestsTutOverlay:Image -", "QuestsTutHand:Image -", "GoldConfetti_V2:ParticleSystem,ParticleSystemRenderer -",
                 "luckyStars:ParticleSystem,ParticleSystemRenderer -", "chmbParticles:ParticleSystem,ParticleSystemRenderer -", "LoadingScreen:Canvas",
                 Prefabs.LoadingScreen.Select(s => "LoadingScreen/" + s).ToArray()));
@@ -120,23 +122,11 @@ namespace Example
 
         static AnimationCurve Curve(params float[] tv) => new AnimationCurve(Enumerable.Range(0, tv.Length / 2).Select(i => new Keyframe(tv[2 * i], tv[2 * i + 1])).ToArray());
 
-        // The other scenes, for now: the canvas the kept managers look for, with the parent of the navigation bar and what
-        // the kept managers read there (the quests scroller; the profile and the leaderboard, which RankManager builds).
+        // The other scenes, for now: the canvas the kept managers look for, with the parent of the navigation bar.
         static void Other(string name)
         {
             var ui = Root(Canvas, "Inner");
             Cameras(Root("CamerasContainer", MainCamera));
-            if (name == "Quests") Build(ui, "Quests:VerticalScrollSnap", "Quests/Content", "Scrollbar:Scrollbar");
-            if (name == "Profile") Build(ui, S("RanksCont/MainBadgeCont:Image", "RanksCont/MainBadgeCont/Text:Text", "RanksCont/MainBadgeCont/ProgressBar:Image",
-                "RanksCont/MainBadgeCont/ProgressText:Text", "RanksCont/MiniBadgeCont:Image", "RanksCont/MiniBadgeCont/Text:Text",
-                Enumerable.Range(1, 4).Select(i => "RanksCont/BadgesCont/Badge~" + i + ":Image").ToArray(), "EditUsernameCont", Buttons("EditUsernameCont/EditUsername",
-                "EditUsernameCont/Submit", "InputButton", "LeaderboardButton", "EditUsername_"), "EditUsernameCont/Loading -", "Username:Image,InputField", "Username/UsernameCode:Text",
-                ProfilePic("PicAndName/ProfileDisplayPic"), "Ticks:Image,Button", Ticks("Ticks"), "FriendshipCont -", "FriendshipCont/ProgressBar:Image",
-                "FriendshipCont/ProgressText:Text", "FriendshipCont/FriendshipLevelHeading:Text", "FriendshipProgressBar:Image", "NFTBorder -", "nftBG:Image", "nftImage:Image",
-                "BadWordsPopup:Canvas -", "BadWordsPopup/Heading:Text", "BadWordsPopup/Paragraph:Text", Buttons("BadWordsPopup/Button", "BadWordsPopup/CloseButton"), "BadWordsPopup/Overlay:Image,Button"));
-            if (name == "Leaderboard") Build(ui, S(Buttons("WeeklyButton", "MonthlyButton", "GlobalButton", "HomeButton"), "Scroll:ScrollRect,LeaderboardScroller",
-                "Scroll/LeaderboardContent:VerticalLayoutGroup", "LeaderboardLoading -", "TopLoading -", "ResetTimer:Text", "DaysValue:Text", "HoursValue:Text",
-                "MinutesValue:Text", "PlayersHeading:Text", "loadingBar:Image"));
         }
 
         // A profile picture (RankManager.ProfilePic) and the ticks of the pass tiers.
