@@ -722,7 +722,7 @@ public static class UserTools {
       if (PlayerPrefs.GetString("passport-logged-in") == "true" && !GameTools.IsNullOrDefault(PlayerDataValue("_username"))) {
         PlayerPrefs.SetString("username-login", PlayerDataValue("_username"));
         PlayerPrefs.SetString("default-name-popup-shown", "true");
-        if (UIManager.Instance.StarterPopup.gameObject.activeSelf) {
+        if (UIManager.Instance.StarterPopup.gameObject.activeSelf && !GameTools.IsNullOrDefault(PlayerDataValue("starter"))) {
           UIManager.Instance.SelectStarter(PlayerDataValue("starter"), "LoginButton");
         }
       }
