@@ -20,20 +20,16 @@ namespace Example
             SceneManager.RegisterScene("OpenChest", OpenChest);
         }
 
-        // The coin counters (CoinCount/CHMBCount, Coins/CHMB for the x2/x3 badges) and the top buttons UIManager wires in every scene.
-        static readonly string[] topBar = S(Buttons("TopButtons/SettingsButton", "TopButtons/GalacticPassButton", "TopButtons/RemoveAdsButton", "CoinsCont/BuyCHMBButton"),
-            Button("CoinsCont/Coins/CoinCountButton", "CoinCount:Text"), Button("CoinsCont/CHMB/CHMBCountButton", "CHMBCount:Text"));
-        static readonly string[] bursts = { "GoldConfetti_V2:ParticleSystem,ParticleSystemRenderer -", "luckyStars:ParticleSystem,ParticleSystemRenderer -", "chmbParticles:ParticleSystem,ParticleSystemRenderer -" };
         // The pages' scroll snap (ShopManager's SkinScroller; its pages are the children of Content).
         static readonly string[] scroller = { "SkinScroller:ScrollRect,HorizontalScrollSnap", "SkinScroller/Content" };
         static readonly string[] purchase = { "PurchaseButton:Image,Button", "PurchaseButton/Price:Text", "PurchaseButton/Icon:Image" };
 
-        // What every shop scene holds: the cameras, the slime manager, the canvas (with "Inner", the navigation bar's parent) and the ShopManager.
-        static GameObject ShopScene(string[] top, params object[] specs)
+        // What every shop scene holds: a meta screen's canvas, camera and top bar (MetaScenes.cs) with the page heading and the
+        // pages' scroller, the slime manager and the ShopManager.
+        static GameObject ShopScene(params object[] specs)
         {
-            Cameras(Root("CamerasContainer", MainCamera, SlimeCamera));
+            var ui = Meta("SkinHeading:Text", scroller, S(specs));
             SlimeManager();
-            var ui = Root(Canvas, S("Inner", top, bursts, "SkinHeading:Text", scroller, S(specs)));
             Set(Root("ShopManager:ShopManager"), ":ShopManager", "Loot", Loot, "RarityBadges", Sprites(5), "Sparkles", Prefabs.Particles("ShopSparkles"),
                 "Confetti", Enumerable.Range(0, 5).Select(i => Prefabs.Particles("ChestConfetti" + i)).ToArray(), "SpriteMaterial", new Material(Shader.Find("Sprites/Default")));
             return ui;
@@ -41,13 +37,13 @@ namespace Example
 
         // Shop and MySkins: the skin pages are added by ShopManager; the buy/equip button, the shiny buttons and, in the shop,
         // the buttons shown instead of a price for skins got otherwise.
-        static void SkinShop(bool shop) => ShopScene(topBar, "SkinDetails", purchase, "PurchaseButton/Tick:Image -", "PurchaseButton/Play:Text -", Buttons("SparklyButton", "NoSparklyButton"),
+        static void SkinShop(bool shop) => ShopScene("SkinDetails", purchase, "PurchaseButton/Tick:Image -", "PurchaseButton/Play:Text -", Buttons("SparklyButton", "NoSparklyButton"),
             shop ? S(Buttons("MySkinsButton", "FoundInChestsButton", "QuestSkinsButton", "GalacticPass", "InstagramButton", "InviteButton"), Button("VideoSkinButton", "Price:Text")) : new string[0]);
 
         // ShopCoins and ShopItems: one page per pack or item (its _Data ID), with what ShopManager shows for the page selected.
         static GameObject Pages(params (string name, string id)[] pages)
         {
-            var ui = ShopScene(topBar, purchase, Button("WatchAdButton"), "WatchAdButton -", "SkinSubHeading:Text", "QtyOwned:Text -", "CHMBQtyOwned:Text -", "RarityGlow:Light",
+            var ui = ShopScene(purchase, Button("WatchAdButton"), "WatchAdButton -", "SkinSubHeading:Text", "QtyOwned:Text -", "CHMBQtyOwned:Text -", "RarityGlow:Light",
                 "CHMBPurchaseButton:Image,Button -", "CHMBPurchaseButton/Price:Text", "CHMBPurchaseButton/Loading:Image -", Button("DisabledButton"), "DisabledButton -",
                 pages.SelectMany(p => new[] { "SkinScroller/Content/" + p.name + ":Image,Button,_Data", "SkinScroller/Content/" + p.name + "/ItemImage:Image" }).ToArray());
             foreach (var p in pages) Set(ui, p.name + ":_Data", "ID", p.id);
@@ -63,14 +59,15 @@ namespace Example
             Click(ui, Object.FindObjectOfType<ShopManager>(), "OwnedChests", "ChestSlimeBounce", "OneChest", "ChestSlimeBounce", "TenChests", "ChestSlimeBounce");
         }
 
-        // OpenChest: the strip of loot ShopManager fills and rolls, the prize's glow and heading, its claim buttons, and the hidden
-        // purchase buttons that ShopManager.UpdateFuelTankButtons (run on each inventory update) finds when a jelly tank passes.
+        // OpenChest: the strip of loot ShopManager fills and rolls, the prize's glow and heading, its claim buttons, the hidden
+        // purchase buttons that ShopManager.UpdateFuelTankButtons (run on each inventory update) finds when a jelly tank
+        // passes, and the coin counts (no top buttons: UIManager wires no settings here).
         static void OpenChest()
         {
-            var ui = ShopScene(S("TopButtons/RemoveAdsButton:Image,Button -", Button("CoinsCont/Coins/CoinCountButton", "CoinCount:Text"), Button("CoinsCont/CHMB/CHMBCountButton", "CHMBCount:Text")),
-                "Backgrounds:Image", "ChestGlow:Image", "ChestImage:Image", "RadialSunburst:Image -", "WhiteFadeOut:Image -", "RarityGlow:Light", "DoubleItContainer -",
+            var ui = ShopScene("Backgrounds:Image", "ChestGlow:Image", "ChestImage:Image", "RadialSunburst:Image -", "WhiteFadeOut:Image -", "RarityGlow:Light", "DoubleItContainer -",
                 Buttons("DoubleItContainer/ClaimButton2", "DoubleItContainer/DoubleItButton", "ClaimButton", "BackToChestsButton"), "ClaimButton -", "BackToChestsButton -",
                 purchase, "PurchaseButton -", "CHMBPurchaseButton:Image,Button -", Button("DisabledButton"), "DisabledButton -");
+            Get(ui, "TopButtons").SetActive(false);
             Set(ui, "SkinScroller:RectTransform", "sizeDelta", new Vector2(720f, 720f));
         }
 
