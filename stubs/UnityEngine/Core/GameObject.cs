@@ -97,7 +97,13 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public Component GetComponentInChildren(Type type, bool includeInactive = false) => Walk(includeInactive).SelectMany(g => g.components).FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => Walk(includeInactive).SelectMany(g => g.components).Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            var found = new List<T>();
+            foreach (var g in Walk(includeInactive))
+                foreach (var c in g.components) if (!c.destroyed && c is T t) found.Add(t);
+            return found.ToArray();
+        }
         public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
@@ -108,12 +114,17 @@ namespace UnityEngine
         }
 
         // This object and its descendants, depth first; inactive branches only when asked for.
-        internal IEnumerable<GameObject> Walk(bool includeInactive)
+        internal List<GameObject> Walk(bool includeInactive)
         {
-            if (destroyed || (!includeInactive && !ActiveChain)) yield break;
-            yield return this;
-            foreach (var child in transform.children.ToArray())
-                foreach (var g in child.gameObject.Walk(includeInactive)) yield return g;
+            var list = new List<GameObject>();
+            Collect(list, includeInactive);
+            return list;
+        }
+        void Collect(List<GameObject> list, bool includeInactive)
+        {
+            if (destroyed || (!includeInactive && !ActiveChain)) return;
+            list.Add(this);
+            foreach (var child in transform.children) child.gameObject.Collect(list, includeInactive);
         }
 
         public static GameObject Find(string name)

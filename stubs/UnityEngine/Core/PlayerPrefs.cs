@@ -1,6 +1,6 @@
 // Stand-in for Unity's PlayerPrefs: int/float/string values kept in one JSON file whose path is the
 // environment variable PLAYERPREFS_FILE (memory only when it is unset). Changes are written at the end
-// of each frame and on Save().
+// of a frame (at most once a second), on Save() and when the player loop is reset (as quitting saves them).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,33 +19,41 @@ namespace UnityEngine
             get { if (values == null) Reload(); return values; }
         }
 
-        static string FilePath => Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
+        internal static bool Loaded => values != null;
+        static string loadedPath;
 
         /// <summary>Stand-in only: reads the file again (the player loop's Reset calls it).</summary>
         public static void Reload()
         {
             values = new Dictionary<string, object>();
             dirty = false;
-            var path = FilePath;
+            var path = loadedPath = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
             foreach (var p in JObject.Parse(File.ReadAllText(path)).Properties())
                 values[p.Name] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value
                     : p.Value.Type == JTokenType.Float ? (object)(float)p.Value : (string)p.Value;
         }
 
-        internal static void Flush() { if (dirty) Save(); }
+        static readonly System.Diagnostics.Stopwatch sinceSave = System.Diagnostics.Stopwatch.StartNew();
+        // At the end of a frame: written at most once a second while values keep changing (Save writes at once).
+        internal static void Flush(bool now = false) { if (dirty && (now || sinceSave.ElapsedMilliseconds >= 1000)) Save(); }
 
         public static void Save()
         {
             dirty = false;
-            var path = FilePath;
+            sinceSave.Restart();
+            var path = loadedPath;
             if (string.IsNullOrEmpty(path)) return;
             var dir = Path.GetDirectoryName(Path.GetFullPath(path));
             Directory.CreateDirectory(dir);
             File.WriteAllText(path, JsonConvert.SerializeObject(Values, Formatting.Indented));
         }
 
-        static void Set(string key, object value) { Values[key] = value; dirty = true; }
+        static void Set(string key, object value)
+        {
+            if (Values.TryGetValue(key, out var old) && Equals(old, value)) return;
+            Values[key] = value; dirty = true;
+        }
         static T Get<T>(string key, T defaultValue) => Values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
 
         public static void SetInt(string key, int value) => Set(key, value);
