@@ -16,8 +16,6 @@ namespace Example
         {
             SceneManager.RegisterScene("Home", Home);
             SceneManager.RegisterScene("Main", Run);
-            foreach (var name in new[] { "Shop", "MySkins", "ShopCoins", "ShopChests", "ShopItems", "OpenChest", "Quests", "Leaderboard", "Profile" })
-                SceneManager.RegisterScene(name, () => Other(name));
             RegisterMeta();
             RegisterShop();
         }
@@ -122,13 +120,6 @@ namespace Example
         }
 
         static AnimationCurve Curve(params float[] tv) => new AnimationCurve(Enumerable.Range(0, tv.Length / 2).Select(i => new Keyframe(tv[2 * i], tv[2 * i + 1])).ToArray());
-
-        // The other scenes, for now: the canvas the kept managers look for, with the parent of the navigation bar.
-        static void Other(string name)
-        {
-            var ui = Root(Canvas, "Inner");
-            Cameras(Root("CamerasContainer", MainCamera));
-        }
 
         // A profile picture (RankManager.ProfilePic) and the ticks of the pass tiers.
         public static string[] ProfilePic(string path) => S(path + ":Image,Button", path + "/ProfileChumbi:SpriteRenderer", path + "/Crown:SpriteRenderer -",
