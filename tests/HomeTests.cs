@@ -22,7 +22,6 @@ public class HomeTests : HostTest
         SignInAsGuest();
         Me.Inventory.Add(new Item { ItemId = "cat", ItemInstanceId = "C1", ItemClass = "skin" });
         PlayerPrefs.SetString("current-skin-name", "cat");
-        PlayerPrefs.Save();
         Relaunch();
         Until(() => UserTools.UserReady() && GameObject.FindGameObjectWithTag("Player") != null);
         Assert.Equal("cat", GameObject.FindGameObjectWithTag("Player").GetComponent<Player>().ItemID);
