@@ -42,23 +42,26 @@ public class AppStartTests : HostTest
         Assert.Equal("true", PlayerPrefs.GetString("showed-galactic-pass-last-startup"));
     }
 
+    void LaunchOnAScreen1080By(int height)
+    {
+        Restart();
+        Screen.height = height;
+        Host.Boot();
+        Run("wait 0.1");
+    }
+
     [Fact]
     public void TheScreenFitsTo16By9UnlessItIsThin()
     {
-        Screen.height = 2000;
-        Host.Boot();
-        Run("wait 0.1");
+        var thinTagPosition = new Vector2(80f, 176f);
+        LaunchOnAScreen1080By(2000);
         Assert.Equal(1920, Screen.height);
         Assert.False(OnAppStart.ThinScreen);
-        Assert.NotEqual(new Vector2(80f, 176f), Find<RectTransform>("RedTag").anchoredPosition);
-
-        Restart();
-        Screen.height = 2340;
-        Host.Boot();
-        Run("wait 0.1");
+        Assert.NotEqual(thinTagPosition, Find<RectTransform>("RedTag").anchoredPosition);
+        LaunchOnAScreen1080By(2340);
         Assert.Equal(2340, Screen.height);
         Assert.True(OnAppStart.ThinScreen);
-        Assert.Equal(new Vector2(80f, 176f), Find<RectTransform>("RedTag").anchoredPosition);
+        Assert.Equal(thinTagPosition, Find<RectTransform>("RedTag").anchoredPosition);
     }
 
     static void CheckVersion() => new GameObject("VersionChecker").AddComponent<VersionChecker>();
