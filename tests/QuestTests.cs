@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using StandIns.Web3;
+using PlayFab.StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class QuestTests : HostTest
+{
+    const string Slurp = "Slurp 5,000 liters of jelly";
+
+    static GameObject Page(string title) => UIManager.Instance.UI.GetComponentsInChildren<Text>(true).First(t => t.name == "QuestText" && t.text == title).transform.parent.parent.parent.gameObject;
+    static bool Claimable(string title) => GameTools.GetComponentByName<RectTransform>(Page(title), "InnerCompleted").gameObject.activeSelf;
+
+    void OpenQuests()
+    {
+        Run("tap QuestsButton");
+        Until(() => Scene == "Quests" && QuestsManager.Instance.Quests.Count > 0);
+        Run("wait 3");
+    }
+
+    [Fact]
+    public void ARunsStatsShowAsQuestProgress()
+    {
+        SignInAsGuest();
+        StartRun();
+        Fling(6);
+        Until(() => GameController.Instance.GameOver, 60f);
+        Run("wait 3", "tap CoinCountButton");
+        Until(() => Scene == "Home" && GameStartController.Instance != null);
+        Run("wait 2");
+        int slime = PlayerPrefs.GetInt("slime");
+        Assert.True(slime > 0);
+        OpenQuests();
+        Assert.Equal(slime.ToString("n0") + " / 5,000", GameTools.GetComponentByName<Text>(Page(Slurp), "ProgressText").text);
+        Assert.False(Claimable(Slurp));
+        NoErrors();
+    }
+
+    [Fact]
+    public void ACompletedQuestIsClaimedOnceADayAndRecordedForTheWallet()
+    {
+        SignInAsGuest();
+        Run("tap SettingsButton", "tap RateUsButton");
+        Until(() => PlayerPrefs.GetString("passport-logged-in") == "true" && UserTools.WalletCHMB > 0);
+        Run("tap CloseButton", "wait 1");
+        var account = PlayFabServer.LoggedIn;
+        PlayerPrefs.SetInt("slime", 5000);
+        OpenQuests();
+        Assert.True(Claimable(Slurp));
+        int coins = account.Currency("SC");
+        float xp = RankManager.Instance.GetXP();
+        Run("tap InnerCompleted", "wait 2");
+        Assert.True(false, $"said {string.Join(";", Said)} claimed {PlayerPrefs.GetString(Slurp + "-claimed")} same {account == PlayFabServer.LoggedIn} sc {account.Currency("SC")} coins {UserTools.Coins} xp {RankManager.Instance.GetXP()} errors {string.Join("\n", PlayerLoop.Errors)}");
+        Assert.Equal(coins + 2000, account.Currency("SC"));
+        Assert.Equal(xp + 2000, RankManager.Instance.GetXP());
+        Assert.Contains("Slurp-5~000-liters-of-jelly", account.Internal["claimedQuests"]);
+        Until(() => Web3Server.Start().Submissions.Any(s => s.Wallet == PlayerPrefs.GetString("passport-external-wallet")));
+        var sent = Web3Server.Start().Submissions.Last();
+        Assert.Equal(("Id:translate-5000liters", false, "metamask"), (sent.QuestId, sent.IsDaily, sent.WalletType));
+
+        OpenQuests();
+        Assert.False(Claimable(Slurp));
+        Assert.True(GameTools.GetComponentByName<Image>(Page(Slurp), "ClaimedTick").gameObject.activeSelf);
+        PlayerPrefs.SetString("QuestClaim_" + Slurp, DateTime.UtcNow.AddHours(-25).ToString("o"));
+        OpenQuests();
+        Assert.True(Claimable(Slurp));
+        NoErrors();
+    }
+
+    [Fact]
+    public void AClaimWithoutAWalletIsNotSentToTheQuestService()
+    {
+        SignInAsGuest();
+        PlayerPrefs.SetInt("slime", 5000);
+        OpenQuests();
+        int sent = Web3Server.Start().Submissions.Count, coins = Me.Currency("SC");
+        Run("tap InnerCompleted", "wait 2");
+        Assert.Equal(coins + 2000, Me.Currency("SC"));
+        Assert.Equal(sent, Web3Server.Start().Submissions.Count);
+    }
+}
