@@ -3,6 +3,7 @@ using System.Linq;
 using StandIns.Web3;
 using PlayFab.StandIn;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,7 +12,8 @@ public class QuestTests : HostTest
     const string Slurp = "Slurp 5,000 liters of jelly";
 
     static GameObject Page(string title) => UIManager.Instance.UI.GetComponentsInChildren<Text>(true).First(t => t.name == "QuestText" && t.text == title).transform.parent.parent.parent.gameObject;
-    static bool Claimable(string title) => GameTools.GetComponentByName<RectTransform>(Page(title), "InnerCompleted").gameObject.activeSelf;
+    static GameObject Claim(string title) => GameTools.GetComponentByName<RectTransform>(Page(title), "InnerCompleted").gameObject;
+    static bool Claimable(string title) => Claim(title).activeSelf;
 
     void OpenQuests()
     {
@@ -51,8 +53,8 @@ public class QuestTests : HostTest
         Assert.True(Claimable(Slurp));
         int coins = account.Currency("SC");
         float xp = RankManager.Instance.GetXP();
-        Run("tap InnerCompleted", "wait 2");
-        Assert.True(false, $"said {string.Join(";", Said)} claimed {PlayerPrefs.GetString(Slurp + "-claimed")} same {account == PlayFabServer.LoggedIn} sc {account.Currency("SC")} coins {UserTools.Coins} xp {RankManager.Instance.GetXP()} errors {string.Join("\n", PlayerLoop.Errors)}");
+        EventSystem.Tap(Claim(Slurp));
+        Run("wait 2");
         Assert.Equal(coins + 2000, account.Currency("SC"));
         Assert.Equal(xp + 2000, RankManager.Instance.GetXP());
         Assert.Contains("Slurp-5~000-liters-of-jelly", account.Internal["claimedQuests"]);
@@ -76,7 +78,8 @@ public class QuestTests : HostTest
         PlayerPrefs.SetInt("slime", 5000);
         OpenQuests();
         int sent = Web3Server.Start().Submissions.Count, coins = Me.Currency("SC");
-        Run("tap InnerCompleted", "wait 2");
+        EventSystem.Tap(Claim(Slurp));
+        Run("wait 2");
         Assert.Equal(coins + 2000, Me.Currency("SC"));
         Assert.Equal(sent, Web3Server.Start().Submissions.Count);
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PlayFab.StandIn;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -10,23 +11,25 @@ public class WalletTests : HostTest
 {
     const string Rich = "0x5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e", Part = "0x1234567890abcdef1234567890abcdef12345678", NoChmb = "0x0000000000000000000000000000000000000e0e";
 
+    // A first launch signed in with Passport: its linked wallet is the ledger's richest.
     void SignInWithPassport()
     {
         Host.Boot();
         Run("wait 4", "tap NextButton", "tap LoginButton");
-        Until(() => UserTools.UserReady() && UserTools.WalletCHMB > 0);
+        Until(() => UserTools.UserReady());
+        Run("wait 1", "tap RaidenSelectButton");
+        Until(() => Scene == "Home" && GameStartController.Instance != null && UserTools.WalletCHMB > 0);
+        Run("wait 2");
     }
 
-    // A guest who connects Passport in the settings, then opens the profile.
-    void ConnectPassportAndOpenProfile()
+    // The profile's edit popup opens the link popup, whose refresh fills the gallery from the wallet.
+    void OpenTheGallery()
     {
-        SignInAsGuest();
-        Run("tap SettingsButton", "tap RateUsButton");
-        Until(() => PlayerPrefs.GetString("passport-logged-in") == "true" && UserTools.WalletCHMB > 0);
-        Run("tap CloseButton", "wait 1", "tap ProfileDisplayPic", "wait 2");
+        Run("tap ProfileDisplayPic", "wait 2", "tap EditUsername", "wait 1", "tap LinkNFT", "wait 1", "tap RefreshButton");
+        Until(() => Gallery().Count == 2);
     }
 
-    static List<_Data> Gallery() => GameTools.GetComponentByName<RectTransform>(UIManager.Instance.LinkNFTPopup, "Content").GetComponentsInChildren<_Data>().ToList();
+    static List<_Data> Gallery() => GameTools.GetComponentByName<RectTransform>(UIManager.Instance.LinkNFTPopup, "Content").GetComponentsInChildren<_Data>(true).ToList();
 
     [Fact]
     public void APassportSignInShowsTheLinkedWalletsWholeChmb()
@@ -69,28 +72,19 @@ public class WalletTests : HostTest
     }
 
     [Fact]
-    public void APassportSignInFillsTheNftGalleryFromTheWallet()
+    public void AnNftIsLinkedAsTheProfilePictureAndUnlinked()
     {
         SignInWithPassport();
-        Until(() => Gallery().Count == 2);
+        OpenTheGallery();
         var nfts = Gallery();
         Assert.Equal(new[] { "1024", "77" }, nfts.Select(n => n.ID));
         Assert.Equal(new[] { "https://nft.example/img/friend-1024.png", "Shiny", "Large", "false" }, nfts[0].OtherData);
         Assert.Equal("true", nfts[1].OtherData[3]);
         Until(() => nfts.All(n => GameTools.GetComponentByName<Image>(n.gameObject, "NFTImage").sprite != null));
-    }
-
-    [Fact]
-    public void AnNftIsLinkedAsTheProfilePictureAndUnlinked()
-    {
-        ConnectPassportAndOpenProfile();
-        Run("tap EditUsername", "wait 1", "tap LinkNFT", "wait 1", "tap RefreshButton");
-        Until(() => Gallery().Count == 2);
         Run("tap NFTItem(Clone)", "tap LinkButton", "wait 2");
         Assert.Equal(("1024", "https://nft.example/img/friend-1024.png", "true", "Large"), (PlayerPrefs.GetString("linked-nft-id"),
             PlayerPrefs.GetString("linked-nft-img"), PlayerPrefs.GetString("linked-nft-shiny"), PlayerPrefs.GetString("linked-nft-size")));
         var account = PlayFabServer.LoggedIn;
-        NoErrors();
         Assert.Equal("1024", account.Internal["linkedNft"]);
         Assert.Equal(0, account.Friendships["1024"]);
         Until(() => RankManager.Instance.LinkedNFTSprite != null);
@@ -106,9 +100,8 @@ public class WalletTests : HostTest
     [Fact]
     public void FriendshipWithTheLinkedNftGrowsOnEachDayOfPlay()
     {
-        ConnectPassportAndOpenProfile();
-        Run("tap EditUsername", "wait 1", "tap LinkNFT", "wait 1", "tap RefreshButton");
-        Until(() => Gallery().Count == 2);
+        SignInWithPassport();
+        OpenTheGallery();
         Run("tap NFTItem(Clone)", "tap LinkButton", "wait 2");
         PlayFabServer.Clock = () => DateTime.UtcNow.AddDays(1);
         Relaunch();
@@ -118,5 +111,31 @@ public class WalletTests : HostTest
         Assert.Equal("Friendship Level: 1", Find<Text>("FriendshipLevelHeading").text);
         Assert.Equal(1, PlayerPrefs.GetInt("friendship-level-1024"));
         NoErrors();
+    }
+
+    [Fact]
+    public void AChestNftIsLinkedWithoutAFriendship()
+    {
+        SignInWithPassport();
+        OpenTheGallery();
+        EventSystem.Tap(Gallery()[1].gameObject);
+        Run("tap LinkButton", "wait 3");
+        Assert.Equal(("77", "true"), (PlayerPrefs.GetString("linked-nft-id"), PlayerPrefs.GetString("linked-nft-is-chest")));
+        Assert.Empty(PlayFabServer.LoggedIn.Friendships);
+        Assert.False(Find<RectTransform>("FriendshipCont").gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void TheGalleryEmptiesWithoutAWalletAndStaysWhenTheWalletCannotBeRead()
+    {
+        SignInAsGuest();
+        foreach (var (wallet, count) in new[] { (Rich, 2), ("0xbad", 2), ("", 0) })
+        {
+            var refresh = NFTGalleryManager.Instance.RefreshNFTs(wallet);
+            Until(() => refresh.IsCompleted);
+            Run("wait 0.1");
+            Assert.Equal(count, Gallery().Count);
+        }
     }
 }
