@@ -43,10 +43,12 @@ public class QuestTests : HostTest
     [Fact]
     public void ACompletedQuestIsClaimedOnceADayAndRecordedForTheWallet()
     {
-        SignInAsGuest();
-        Run("tap SettingsButton", "tap RateUsButton");
-        Until(() => PlayerPrefs.GetString("passport-logged-in") == "true" && UserTools.WalletCHMB > 0);
-        Run("tap CloseButton", "wait 1");
+        Host.Boot();
+        Run("wait 4", "tap NextButton", "tap LoginButton");
+        Until(() => UserTools.UserReady());
+        Run("wait 1", "tap RaidenSelectButton");
+        Until(() => Scene == "Home" && GameStartController.Instance != null);
+        Run("wait 2");
         var account = PlayFabServer.LoggedIn;
         PlayerPrefs.SetInt("slime", 5000);
         OpenQuests();

@@ -39,6 +39,7 @@ public class WalletTests : HostTest
         Assert.Equal(2500f, UserTools.WalletCHMB);
         Run("wait 3", "tap CHMBCountButton", "wait 1");
         Assert.Equal("Your Wallet: 2,500", Find<Text>("BalanceWhite").text);
+        NoErrors();
     }
 
     [Fact]
