@@ -1,7 +1,6 @@
 using System.Linq;
 using PlayFab.StandIn;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -62,7 +61,7 @@ public class GiftTests : HostTest
     }
 
     [Fact]
-    public void TheFirstRunEarnsAFreeChestAndTheNextOneFreeCoins()
+    public void TheFirstRunEarnsAFreeChest()
     {
         SignInAsGuest();
         RunToGameOverAndGoHome();
@@ -70,9 +69,15 @@ public class GiftTests : HostTest
         Run("tap NextButton", "wait 1", "tap FreeChestOpenButton", "wait 2");
         Assert.Equal("true", Me.Internal["receivedFreeChest"]);
         Assert.Equal("OpenChest", Scene);
+        Assert.Empty(Said);
+        NoErrors();
+    }
 
-        SceneManager.LoadScene("Home");
-        Until(() => GameStartController.Instance != null && UserTools.UserReady());
+    [Fact]
+    public void TheRunAfterTheFreeChestEarnsFreeCoins()
+    {
+        SignInAsGuest();
+        PlayerPrefs.SetString("received-free-chest", "true");
         RunToGameOverAndGoHome();
         Assert.True(Shown("FreeCoinsPopup"));
         int coins = Me.Currency("SC");
