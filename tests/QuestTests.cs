@@ -85,4 +85,22 @@ public class QuestTests : HostTest
         Assert.Equal(coins + 2000, Me.Currency("SC"));
         Assert.Equal(sent, Web3Server.Start().Submissions.Count);
     }
+
+    [Fact]
+    public void AOneRunQuestCountsOnlyTheLastRunAndStaysDoneOnceMet()
+    {
+        const string stars = "Collect 200 Lucky Stars in one run";
+        SignInAsGuest();
+        PlayerPrefs.SetInt("coins", 900);
+        PlayerPrefs.SetInt("coins-last-run", 150);
+        OpenQuests();
+        Assert.Equal("150 / 200", GameTools.GetComponentByName<Text>(Page(stars), "ProgressText").text);
+        Assert.False(Claimable(stars));
+        foreach (int lastRun in new[] { 250, 10 })
+        {
+            PlayerPrefs.SetInt("coins-last-run", lastRun);
+            OpenQuests();
+            Assert.True(Claimable(stars));
+        }
+    }
 }

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.StandIn;

@@ -66,8 +66,8 @@ public class WalletTests : HostTest
             check.CheckBalance(Rich);
             check.CheckBalance(Part);
             Until(() => logs.Count(l => l.StartsWith("CHMB Balance")) == 2);
-            Assert.Contains("CHMB Balance: 2500", logs);
-            Assert.Contains("CHMB Balance: 150.5", logs);
+            Assert.Contains(string.Format("CHMB Balance: {0}", 2500.0), logs);
+            Assert.Contains(string.Format("CHMB Balance: {0}", 150.5), logs);
         }
         finally { Application.logMessageReceived -= log; }
     }
