@@ -43,8 +43,8 @@ namespace Example
         public static GameObject Booster => Trigger(Prefab("Booster:SpriteRenderer,BoxCollider2D,BoostController"));
         public static GameObject Particles(string name) => Prefab(name + ":ParticleSystem,ParticleSystemRenderer");
 
-        // A dark square: the container (rigidbody) holds "whole" (the controller and collider) and its hidden shards.
-        static string[] Square(string path) => S(path + ":Rigidbody2D", Enumerable.Range(0, 5).Select(i => (path == "" ? "" : path + "/") +
+        // A dark square: the container (rigidbody, tagged as the player's collision reads it) holds "whole" (the controller and collider) and its hidden shards.
+        static string[] Square(string path) => S(path + ":Rigidbody2D #DarkSquare", Enumerable.Range(0, 5).Select(i => (path == "" ? "" : path + "/") +
             (i == 0 ? "whole:SpriteRenderer,BoxCollider2D,DarkSquareController #DarkSquare" : "Shard~" + i + ":SpriteRenderer,Rigidbody2D,BoxCollider2D,DarkSquareShardController #DarkSquareShard -")).ToArray());
         static GameObject Squares(GameObject p, string type, bool macro, params string[] paths)
         {
