@@ -1,6 +1,5 @@
 using System.IO;
 using Example;
-using Immutable.Passport;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

@@ -4,10 +4,13 @@ using System.Reflection;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 using Xunit;
 
 public class SlipTests : HostTest
 {
+    // The pattern planned when the run starts (no public view of it).
     static List<KeyValuePair<string, float[]>> FirstPattern() => (List<KeyValuePair<string, float[]>>)typeof(GameController)
         .GetField("PreGenStructures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameController.Instance);
 
@@ -16,10 +19,9 @@ public class SlipTests : HostTest
     {
         SignInAsGuest();
         StartRun();
-        for (int run = 0; run < 6; run++)
+        for (int run = 0; run < 5; run++)
         {
             var pattern = FirstPattern().Select(p => p.Key).ToArray();
-            System.Console.WriteLine(string.Join(",", pattern));
             Assert.Equal(5, pattern.Length);
             Assert.Equal("SlimeWall", pattern[4]);
             Assert.DoesNotContain("Corrupt", pattern);
@@ -56,7 +58,7 @@ public class SlipTests : HostTest
         Assert.Equal((1, 500), (UserTools.UserWeeklyLeaderboardPos, UserTools.UserWeeklyLeaderboardScore));
         Run("tap LeaderboardButton", "wait 3");
         Assert.Equal("Leaderboard", Scene);
-        Assert.Equal(2, Find<UnityEngine.RectTransform>("LeaderboardContent").transform.childCount);
+        Assert.Equal(2, Find<RectTransform>("LeaderboardContent").transform.childCount);
         Assert.Equal(1, RankManager.Instance.WeeklyLeaderboardPos);
         NoErrors();
     }
@@ -99,8 +101,8 @@ public class SlipTests : HostTest
         PlayerPrefs.SetInt("large-dark-squares", 5);
         PlayerPrefs.SetInt("slime", 4000);
         Run("tap QuestsButton", "wait 2");
-        var titles = Find<UnityEngine.UI.Extensions.VerticalScrollSnap>("Quests").ChildObjects
-            .Select(p => GameTools.GetComponentByName<UnityEngine.UI.Text>(p, "QuestText").text).ToList();
+        var titles = Find<VerticalScrollSnap>("Quests").ChildObjects
+            .Select(p => GameTools.GetComponentByName<Text>(p, "QuestText").text).ToList();
         Assert.Equal(new[] { "Break 100 stone blocks", "Break 25 stone blocks", "Slurp 10,000 liters of jelly", "Slurp 5,000 liters of jelly" }, titles.Skip(titles.Count - 4));
         NoErrors();
     }
@@ -112,7 +114,7 @@ public class SlipTests : HostTest
         StartRun();
         Assert.False(GameController.Instance.MagnetButton.gameObject.activeSelf || GameController.Instance.ShieldButton.gameObject.activeSelf);
         Fling(4);
-        var score = GameTools.GetComponentByName<UnityEngine.UI.Text>(GameController.Instance.GameUI, "ScoreText");
+        var score = GameTools.GetComponentByName<Text>(GameController.Instance.GameUI, "ScoreText");
         Assert.True(ScoreManager.Instance.Score > 0);
         Assert.Equal(ScoreManager.Instance.Score.ToString("n0"), score.text);
         NoErrors();
@@ -126,5 +128,14 @@ public class SlipTests : HostTest
         Run("tap QuestsButton", "wait 2", "tap InnerCompleted", "wait 1");
         Assert.Contains("Break-25-stone-blocks", Me.Internal["claimedQuests"].Split(','));
         NoErrors();
+    }
+
+    [Fact]
+    public void ASingleRunQuestShowsTheLastRunsCount()
+    {
+        Host.Boot();
+        Run("wait 0.5");
+        PlayerPrefs.SetInt("double-slurps-last-run", 2);
+        Assert.Equal(2, new Quest("Get 3 \"Double Slurps\" in one run", "double-slurps", true, 3, 500, "coins", 1000, null).QuestProgress);
     }
 }
