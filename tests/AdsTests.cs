@@ -43,7 +43,6 @@ public class AdsTests : HostTest
         Assert.Equal(1, shown);
 
         PlayerPrefs.SetString("received-free-coins", "true");
-        PlayerPrefs.Save();
         Relaunch();
         Idle(70f);
         Interstitial();
