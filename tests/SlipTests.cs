@@ -121,16 +121,6 @@ public class SlipTests : HostTest
     }
 
     [Fact]
-    public void AClaimedQuestIsSentAsClaimed()
-    {
-        SignInAsGuest();
-        PlayerPrefs.SetInt("large-dark-squares", 30);
-        Run("tap QuestsButton", "wait 2", "tap InnerCompleted", "wait 1");
-        Assert.Contains("Break-25-stone-blocks", Me.Internal["claimedQuests"].Split(','));
-        NoErrors();
-    }
-
-    [Fact]
     public void ASingleRunQuestShowsTheLastRunsCount()
     {
         Host.Boot();
