@@ -26,10 +26,14 @@ public abstract class HostTest : GameTest
         Host = new Host(seconds => PlayerLoop.Run(seconds)) { Output = Said.Add };
     }
 
-    /// <summary>Runs typed commands, as the host reads them.</summary>
+    /// <summary>Runs typed commands, as the host reads them; a tap or type that finds nothing fails the test.</summary>
     protected void Run(params string[] commands)
     {
-        foreach (var c in commands) Assert.True(Host.Run(c));
+        foreach (var c in commands)
+        {
+            Assert.True(Host.Run(c));
+            Assert.DoesNotContain(Said, line => line.StartsWith("no active"));
+        }
     }
 
     /// <summary>Runs the loop until the condition holds (web requests are answered in real time).</summary>
