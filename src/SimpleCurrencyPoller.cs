@@ -23,6 +23,10 @@ public class SimpleCurrencyPoller
 
     private IEnumerator Poll()
     {
+        // The counts to compare with come from a fresh inventory, not from a local copy that may be out of date.
+        bool answered = false;
+        UserTools.UpdateLocalInventory(() => answered = true);
+        yield return new WaitUntil(() => answered);
         int startCoins = UserTools.Coins;
         int startItems = CountItems();
         float waited = 0f;
@@ -32,7 +36,7 @@ public class SimpleCurrencyPoller
             yield return new WaitForSecondsRealtime(PollInterval);
             waited += PollInterval;
 
-            bool answered = false;
+            answered = false;
             UserTools.UpdateLocalInventory(() => answered = true);
             yield return new WaitUntil(() => answered);
 
