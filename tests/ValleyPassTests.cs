@@ -1,0 +1,89 @@
+using System;
+using PlayFab.StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+using Xunit;
+
+public class ValleyPassTests : HostTest
+{
+    // The pass bought on its outside page: credited by the test alone, then seen on the next inventory refresh.
+    void Pass()
+    {
+        PlayFabServer.CreditPaidItem(UserTools.PlayFabID, "valley-pass-noble");
+        UserTools.UpdateLocalInventory();
+        Run("wait 0.5");
+    }
+
+    int PickUpACoin()
+    {
+        var game = GameController.Instance;
+        int before = game.CoinsCollected;
+        UnityEngine.Object.Instantiate(game.Coin, game.Player.transform.position, Quaternion.identity);
+        Run("wait 0.1");
+        return game.CoinsCollected - before;
+    }
+
+    [Fact]
+    public void AnOwnerPicksUpTwiceTheCoinsAndThriceWithALinkedNft()
+    {
+        SignInAsGuest();
+        StartRun();
+        Assert.Equal(1, PickUpACoin());
+        Pass();
+        Assert.Equal(2, PickUpACoin());
+        PlayerPrefs.SetString("linked-nft-id", "7");
+        Assert.Equal(3, PickUpACoin());
+        NoErrors();
+    }
+
+    [Fact]
+    public void GoldenSkinsAreOwnedAndWornOnlyWithThePass()
+    {
+        SignInAsGuest();
+        SkinManager.Instance.SetCurrentSkin("gold-shuttle");
+        Assert.Equal("raiden", SkinManager.Instance.GetCurrentSkinName());
+        Pass();
+        Assert.True(SkinManager.Instance.OwnsSkin("gold-shuttle"));
+        Assert.Equal("gold-shuttle", SkinManager.Instance.GetCurrentSkinName());
+        Run("tap ShopButton");
+        Until(() => Scene == "Shop" && ShopManager.Instance != null);
+        Run("wait 1");
+        Assert.Equal("gold-shuttle", ShopManager.Instance.GetSelectedSkinID());
+        Assert.True(GameObject.Find("Tick") != null && GameObject.Find("GalacticPass") == null);
+        NoErrors();
+    }
+
+    [Fact]
+    public void AnOwnerOpensChestsWithoutOwningOne()
+    {
+        SignInAsGuest();
+        Pass();
+        Run("tap ChestsButton");
+        Until(() => Scene == "ShopChests" && ShopManager.Instance != null);
+        Run("wait 1");
+        Assert.Single(UnityEngine.Object.FindObjectOfType<HorizontalScrollSnap>().ChildObjects);
+        Run("tap OpenChestButton");
+        Until(() => Scene == "OpenChest");
+        Run("wait 8");
+        Assert.Equal(0, Me.ItemCount("chest"));
+        Assert.NotNull(ShopManager.Instance.GetCurrentPrize());
+        NoErrors();
+    }
+
+    [Fact]
+    public void AnOwnerGetsTheDailyRewardOnceADay()
+    {
+        SignInAsGuest();
+        int coins = Me.Currency("SC");
+        Pass();
+        Assert.Equal(coins + 2500, Me.Currency("SC"));
+        Assert.Equal(500f, RankManager.Instance.GetXP());
+        Run("wait 301");
+        Assert.Equal(coins + 2500, Me.Currency("SC"));
+        PlayFabServer.Clock = () => DateTime.UtcNow.AddDays(1);
+        Run("wait 301");
+        Assert.Equal(coins + 5000, Me.Currency("SC"));
+        NoErrors();
+    }
+}
