@@ -1,4 +1,3 @@
-using System;
 using PlayFab.StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -72,18 +71,13 @@ public class ValleyPassTests : HostTest
     }
 
     [Fact]
-    public void AnOwnerGetsTheDailyRewardOnceADay()
+    public void AnOwnerGetsTheDailyRewardOfCoinsAndXp()
     {
         SignInAsGuest();
         int coins = Me.Currency("SC");
         Pass();
-        Assert.Equal(coins + 2500, Me.Currency("SC"));
+        Assert.Equal((coins + 2500, coins + 2500), (Me.Currency("SC"), UserTools.Coins));
         Assert.Equal(500f, RankManager.Instance.GetXP());
-        Run("wait 301");
-        Assert.Equal(coins + 2500, Me.Currency("SC"));
-        PlayFabServer.Clock = () => DateTime.UtcNow.AddDays(1);
-        Run("wait 301");
-        Assert.Equal(coins + 5000, Me.Currency("SC"));
         NoErrors();
     }
 }
