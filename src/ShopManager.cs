@@ -1749,7 +1749,7 @@ public class ShopManager : MonoBehaviour
         int failout = 0;
         while (foundThe1 == false && failout < 10000)
         {
-            reward = Loot[listOfItems[Random.Range(1, totalPercent)]];
+            reward = Loot[listOfItems[Random.Range(0, totalPercent)]];
             itemName = reward.GetComponent<_Data>().ID;
 
             foundThe1 = !UserTools.HasFuelTankUpgrade(itemName) && !SkinManager.Instance.OwnsSkin(itemName);

@@ -17,10 +17,10 @@ public class ChestTests : HostTest
         Run("wait 1");
     }
 
-    // On the chest scene just loaded, before its roll: only the given loot can be won.
+    // On the chest scene just loaded, before its roll: only the given loot can be won (one unit of weight, so the pick must reach the first slot).
     static void OnlyWin(string id)
     {
-        foreach (var l in ShopManager.Instance.Loot) l.GetComponent<_Data>().Percent = l.GetComponent<_Data>().ID == id ? 3 : 0;
+        foreach (var l in ShopManager.Instance.Loot) l.GetComponent<_Data>().Percent = l.GetComponent<_Data>().ID == id ? 1 : 0;
     }
 
     static _Data Prize => ShopManager.Instance.GetCurrentPrize().GetComponent<_Data>();
