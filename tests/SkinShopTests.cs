@@ -60,7 +60,7 @@ public class SkinShopTests : HostTest
         Give(10000);
         OpenShop();
         Run("tap atsu(Clone)", "tap nami(Clone)", "tap moku(Clone)", "tap anko(Clone)", "tap PurchaseButton", "wait 3");
-        Run("tap GiveUpButton", "wait 1", "tap MySkinsButton");
+        Run("tap MySkinsButton");
         Until(() => Scene == "MySkins" && ShopManager.Instance != null);
         Run("wait 1");
         Assert.Equal(new[] { "raiden", "anko" }, Object.FindObjectsOfType<Player>().Select(p => p.ItemID).OrderBy(id => id != "raiden"));
