@@ -108,8 +108,8 @@ public class PassportTests : HostTest
         auth.LoginAsync();
         auth.LoginAsync();
         Assert.Equal(2, log.ToString().Split("[PassportAuth] Login failed").Length - 1);
-        Application.ActivateDeepLink("jellyjump://authcallback?code=1");
-        Assert.Contains("[PassportAuth] Deep link: jellyjump://authcallback?code=1", log.ToString());
+        Application.ActivateDeepLink("app://authcallback?code=1");
+        Assert.Contains("[PassportAuth] Deep link: app://authcallback?code=1", log.ToString());
         NoErrors();
     }
 }
