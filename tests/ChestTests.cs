@@ -10,8 +10,7 @@ public class ChestTests : HostTest
 {
     void Give(int coins)
     {
-        Me.Currencies["SC"] = coins;
-        UserTools.UpdateLocalInventory();
+        GiveCoins(coins);
         Run("wait 0.5", "tap ChestsButton");
         Until(() => Scene == "ShopChests" && ShopManager.Instance != null);
         Run("wait 1");

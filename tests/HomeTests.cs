@@ -9,13 +9,6 @@ public class HomeTests : HostTest
 {
     static bool Shown(string name) => Find<RectTransform>(name).gameObject.activeSelf;
 
-    void GiveCoins(int coins)
-    {
-        Me.Currencies["SC"] = coins;
-        UserTools.UpdateLocalInventory();
-        Until(() => UserTools.Coins == coins);
-    }
-
     [Fact]
     public void HomeShowsTheCurrentSkinAndMuteIsKeptAcrossLaunches()
     {

@@ -70,6 +70,14 @@ public abstract class HostTest : GameTest
         Run("wait 1.5");
     }
 
+    /// <summary>Sets the player's coins on the server and waits until the game has read them.</summary>
+    protected static void GiveCoins(int coins)
+    {
+        Me.Currencies["SC"] = coins;
+        UserTools.UpdateLocalInventory();
+        Until(() => UserTools.Coins == coins);
+    }
+
     protected void Fling(int times = 1)
     {
         for (int i = 0; i < times; i++) Run("drag 540 1200 540 700 0.2", "wait 0.9");

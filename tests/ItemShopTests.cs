@@ -7,8 +7,7 @@ public class ItemShopTests : HostTest
     public void ShieldsAndMagnetsAreBoughtWithCoinsOneAtATime()
     {
         SignInAsGuest();
-        Me.Currencies["SC"] = 5000;
-        UserTools.UpdateLocalInventory();
+        GiveCoins(5000);
         Run("wait 0.5", "tap ShopButton");
         Until(() => Scene == "Shop");
         Run("wait 1", "tap ShopItemsButton");

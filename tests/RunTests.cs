@@ -39,10 +39,9 @@ public class RunTests : HostTest
     // Coins and items put on the player's server account, loaded as the game loads its inventory.
     void Give(int coins, params string[] items)
     {
-        Me.Currencies["SC"] = coins;
         foreach (var id in items) Me.Inventory.Add(new Item { ItemId = id, ItemInstanceId = id + Me.Inventory.Count, ItemClass = "powerup", RemainingUses = 2 });
-        UserTools.UpdateLocalInventory();
-        Until(() => UserTools.Coins == coins && UserTools.Inventory.Count == Me.Inventory.Count);
+        GiveCoins(coins);
+        Until(() => UserTools.Inventory.Count == Me.Inventory.Count);
     }
 
     static void EndRun()

@@ -10,8 +10,7 @@ public class ShinyTests : HostTest
     {
         SignInAsGuest();
         PlayFabServer.ShinyChance = shinyChance;
-        Me.Currencies["SC"] = coins;
-        UserTools.UpdateLocalInventory();
+        GiveCoins(coins);
         Run("wait 0.5", "tap ShopButton");
         Until(() => Scene == "Shop" && ShopManager.Instance != null);
         Run("wait 1", "tap atsu(Clone)", "tap nami(Clone)", "tap moku(Clone)", "tap anko(Clone)", "tap PurchaseButton", "wait 2.5");

@@ -6,13 +6,6 @@ using Xunit;
 
 public class SkinShopTests : HostTest
 {
-    void Give(int coins)
-    {
-        Me.Currencies["SC"] = coins;
-        UserTools.UpdateLocalInventory();
-        Run("wait 0.5");
-    }
-
     void OpenShop()
     {
         Run("tap ShopButton");
@@ -26,7 +19,8 @@ public class SkinShopTests : HostTest
     public void ASkinBoughtWithCoinsIsOwnedAndEquippedAndItsShinyWheelOpens()
     {
         SignInAsGuest();
-        Give(12000);
+        GiveCoins(12000);
+        Run("wait 0.5");
         OpenShop();
         Run("tap atsu(Clone)", "tap nami(Clone)", "tap moku(Clone)", "tap anko(Clone)");
         Assert.Equal("10,000", Find<Text>("Price").text);
@@ -44,7 +38,8 @@ public class SkinShopTests : HostTest
     public void ShortOfCoinsTheSkinIsNotSoldAndTheGetCoinsPopupOpens()
     {
         SignInAsGuest();
-        Give(9999);
+        GiveCoins(9999);
+        Run("wait 0.5");
         OpenShop();
         Run("tap atsu(Clone)", "tap nami(Clone)", "tap moku(Clone)", "tap anko(Clone)", "tap PurchaseButton", "wait 2");
         Assert.Equal((9999, 0), (Me.Currency("SC"), Me.ItemCount("anko")));
@@ -57,7 +52,8 @@ public class SkinShopTests : HostTest
     public void MySkinsHoldsTheOwnedSkinsAndEquipsTheOneChosenThenPlaysIt()
     {
         SignInAsGuest();
-        Give(10000);
+        GiveCoins(10000);
+        Run("wait 0.5");
         OpenShop();
         Run("tap atsu(Clone)", "tap nami(Clone)", "tap moku(Clone)", "tap anko(Clone)", "tap PurchaseButton", "wait 3");
         Run("tap MySkinsButton");
