@@ -51,10 +51,15 @@ public abstract class HostTest : GameTest
     }
 
     /// <summary>A first launch: welcome and login popups passed to a guest sign-in, the starter picked, Home ready.</summary>
-    protected void SignInAsGuest()
+    protected void SignInAsGuest() => FirstSignIn("SkipButton");
+
+    /// <summary>The same first launch signed in with Passport (its stand-in user and linked wallet).</summary>
+    protected void SignInWithPassport() => FirstSignIn("LoginButton");
+
+    void FirstSignIn(string loginPopupButton)
     {
         Host.Boot();
-        Run("wait 4", "tap NextButton", "tap SkipButton");
+        Run("wait 4", "tap NextButton", "tap " + loginPopupButton);
         Until(() => UserTools.UserReady());
         Run("wait 1", "tap RaidenSelectButton");
         Until(() => PlayerPrefs.HasKey("starter") && Scene == "Home" && GameStartController.Instance != null);

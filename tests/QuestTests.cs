@@ -43,12 +43,7 @@ public class QuestTests : HostTest
     [Fact]
     public void ACompletedQuestIsClaimedOnceADayAndRecordedForTheWallet()
     {
-        Host.Boot();
-        Run("wait 4", "tap NextButton", "tap LoginButton");
-        Until(() => UserTools.UserReady());
-        Run("wait 1", "tap RaidenSelectButton");
-        Until(() => Scene == "Home" && GameStartController.Instance != null);
-        Run("wait 2");
+        SignInWithPassport();
         var account = PlayFabServer.LoggedIn;
         PlayerPrefs.SetInt("slime", 5000);
         OpenQuests();

@@ -11,15 +11,11 @@ public class WalletTests : HostTest
 {
     const string Rich = "0x5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e5e", Part = "0x1234567890abcdef1234567890abcdef12345678", NoChmb = "0x0000000000000000000000000000000000000e0e";
 
-    // A first launch signed in with Passport: its linked wallet is the ledger's richest.
-    void SignInWithPassport()
+    // A first launch signed in with Passport, once its linked wallet (the ledger's richest) has been read.
+    void SignInWithWallet()
     {
-        Host.Boot();
-        Run("wait 4", "tap NextButton", "tap LoginButton");
-        Until(() => UserTools.UserReady());
-        Run("wait 1", "tap RaidenSelectButton");
-        Until(() => Scene == "Home" && GameStartController.Instance != null && UserTools.WalletCHMB > 0);
-        Run("wait 2");
+        SignInWithPassport();
+        Until(() => UserTools.WalletCHMB > 0);
     }
 
     // The profile's edit popup opens the link popup, whose refresh fills the gallery from the wallet.
@@ -34,7 +30,7 @@ public class WalletTests : HostTest
     [Fact]
     public void APassportSignInShowsTheLinkedWalletsWholeChmb()
     {
-        SignInWithPassport();
+        SignInWithWallet();
         Assert.Equal(Rich, PlayerPrefs.GetString("passport-external-wallet"));
         Assert.Equal(2500f, UserTools.WalletCHMB);
         Run("wait 3", "tap CHMBCountButton", "wait 1");
@@ -75,7 +71,7 @@ public class WalletTests : HostTest
     [Fact]
     public void AnNftIsLinkedAsTheProfilePictureAndUnlinked()
     {
-        SignInWithPassport();
+        SignInWithWallet();
         OpenTheGallery();
         var nfts = Gallery();
         Assert.Equal(new[] { "1024", "77" }, nfts.Select(n => n.ID));
@@ -101,7 +97,7 @@ public class WalletTests : HostTest
     [Fact]
     public void FriendshipWithTheLinkedNftGrowsOnEachDayOfPlay()
     {
-        SignInWithPassport();
+        SignInWithWallet();
         OpenTheGallery();
         Run("tap NFTItem(Clone)", "tap LinkButton", "wait 2");
         PlayFabServer.Clock = () => DateTime.UtcNow.AddDays(1);
@@ -117,7 +113,7 @@ public class WalletTests : HostTest
     [Fact]
     public void AChestNftIsLinkedWithoutAFriendship()
     {
-        SignInWithPassport();
+        SignInWithWallet();
         OpenTheGallery();
         EventSystem.Tap(Gallery()[1].gameObject);
         Run("tap LinkButton", "wait 3");
