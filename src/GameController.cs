@@ -2038,12 +2038,11 @@ public class GameController : MonoBehaviour {
 
     public void ContinueForCoins() {
         continuePopupActionTaken = true;
-        // Run coins are synced to the cloud total before the balance is checked, so coins from
-        // this run count toward the cost.
-        UserTools.UpdateCloudCoinCount(CoinsCollected, CHMBCollected, true);
+        // Game over has already added the run's coins, so they count toward the cost.
         if (UserTools.Coins >= ShopTools.ContinueCost) {
             UserTools.Coins -= ShopTools.ContinueCost;
             UICoinsNumber = UserTools.Coins;
+            UserTools.ContinueForCoins();
             // Paying subtracts locally and mirrors the new balance into the HUD counter.
             Continue();
         } else {
@@ -2064,6 +2063,9 @@ public class GameController : MonoBehaviour {
         ExitSlowMotion();
         GameOver = false;
         GameOverScreen.SetActive(false);
+        GameUI.SetActive(true);
+        SlimeManager.Instance.FuelTank.SetActive(true);
+        PlayerScript.Revive();
 
         // Enable Magnet Button
         MagnetButton.interactable = true;

@@ -49,6 +49,7 @@ public static class GameTools
             {
                 fades.Clear();
                 homes.Clear();
+                faded.Clear();
                 GameObject go = new GameObject("GameTools");
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 runner = go.AddComponent<Runner>();
@@ -137,7 +138,7 @@ public static class GameTools
 
     /// <summary>
     /// Activates obj and fades its SpriteRenderers, Images and Texts (children too unless selfOnly)
-    /// to opaque. A hidden object starts from transparent, a visible one from its current alpha.
+    /// in to the alpha the game gave them. A hidden object starts from transparent, a visible one from its current alpha.
     /// </summary>
     public static Coroutine FadeIn(GameObject obj, float seconds, bool selfOnly = false, bool scaledTime = false)
         => FadeInFrom(obj, seconds, selfOnly, scaledTime, false, 0f);
@@ -169,7 +170,7 @@ public static class GameTools
         });
     }
 
-    /// <summary>Sets the alpha of obj's graphics (children too unless selfOnly) at once, ending any fade on it.</summary>
+    /// <summary>Sets the alpha of obj's graphics (children too unless selfOnly; a share of their own) at once, ending any fade on it.</summary>
     public static void SetAlpha(GameObject obj, float alpha, bool selfOnly = false)
     {
         if (obj == null) return;
@@ -299,6 +300,10 @@ public static class GameTools
         {
             if (obj == null || !fades.ContainsKey(obj)) homes.Remove(obj);
         }
+        foreach (Component graphic in new List<Component>(faded.Keys))
+        {
+            if (graphic == null) faded.Remove(graphic);
+        }
     }
 
     private static List<Component> Graphics(GameObject obj, bool selfOnly)
@@ -310,24 +315,39 @@ public static class GameTools
         return graphics;
     }
 
+    // A fade's alpha is a share of the alpha the game gives a graphic (1: as the game set it), as a canvas
+    // group's is, so the colours the game sets stay as it set them. What a fade wrote, and over which alpha:
+    private class Faded { public float Own, Alpha, Written; }
+    private static readonly Dictionary<Component, Faded> faded = new Dictionary<Component, Faded>();
+
     private static float AlphaOf(Component graphic)
     {
-        if (graphic is SpriteRenderer) return ((SpriteRenderer)graphic).color.a;
-        if (graphic is Image) return ((Image)graphic).color.a;
-        return ((Text)graphic).color.a;
+        Faded f;
+        return faded.TryGetValue(graphic, out f) && ColorOf(graphic).a == f.Written ? f.Alpha : 1f;
+    }
+
+    private static Color ColorOf(Component graphic)
+    {
+        if (graphic is SpriteRenderer) return ((SpriteRenderer)graphic).color;
+        if (graphic is Image) return ((Image)graphic).color;
+        return ((Text)graphic).color;
     }
 
     private static void SetAlphaOf(Component graphic, float alpha)
     {
         if (graphic == null) return;
+        Color color = ColorOf(graphic);
+        Faded f;
+        // A colour set since the fade last wrote is the game's new one.
+        if (!faded.TryGetValue(graphic, out f) || color.a != f.Written) faded[graphic] = f = new Faded { Own = color.a };
+        color.a = f.Written = f.Own * alpha;
+        f.Alpha = alpha;
+        if (alpha >= 1f) faded.Remove(graphic);
         SpriteRenderer sprite = graphic as SpriteRenderer;
         Image image = graphic as Image;
-        Text text = graphic as Text;
-        Color color = sprite != null ? sprite.color : image != null ? image.color : text.color;
-        color.a = alpha;
         if (sprite != null) sprite.color = color;
         else if (image != null) image.color = color;
-        else text.color = color;
+        else ((Text)graphic).color = color;
     }
 
     #endregion

@@ -746,7 +746,7 @@ public class Player : MonoBehaviour
         {
             GC.DisableShield(false, false, true);
             //Trap will get removed after the player gets out of the trap in GameController
-            if (!trap) GC.UseShield(1);
+            if (!trap) GC.UseShield(1, false);
         }
     }
 
@@ -757,7 +757,7 @@ public class Player : MonoBehaviour
 
     public void Die(bool fallenOffBottom = false)
     {
-        // canDie and the DoOnce key together make death run only once per game.
+        // canDie and the DoOnce key together make death run only once, until a continue revives the player.
         if (!canDie) return;
         if (!GameTools.DoOnce("GameOverDeath")) return;
         if (UIManager.Instance.Vibrate)
@@ -786,6 +786,16 @@ public class Player : MonoBehaviour
         canDie = false;
         // GameOver is set one second later so the death effects can play first.
         GameTools.DoAfter(delegate { GameController.Instance.GameOver = true; }, 1);
+    }
+
+    // A continue undoes Die: the player moves, wraps and can die again.
+    public void Revive()
+    {
+        canDie = true;
+        GameTools.RemoveFromDoOnce("GameOverDeath");
+        gameObject.SetActive(true);
+        GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Dynamic;
+        StartCoroutine(WorldWrap());
     }
 
     public void ActivateMagnetGlow(bool state)

@@ -1505,7 +1505,7 @@ public class RankManager : MonoBehaviour
 
 
         // The dice pseudo-skin turns the icon into a button that rolls a random name into the
-        // field; GenerateUsername(true) also stores that name under "username-login".
+        // field.
         if (skinName == "_random-dice" && sceneName == "Profile")
         {
             UIManager.Instance.OnClick(
@@ -1606,11 +1606,9 @@ public class RankManager : MonoBehaviour
         if (!returnString)
         {
             UserTools.CreateUsername(username, true);
+            PlayerPrefs.SetString("username-login", username);
         }
 
-
-        // Saved in both modes, including when only a string is requested.
-        PlayerPrefs.SetString("username-login", username);
         return username.ToUpper();
     }
 

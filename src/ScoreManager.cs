@@ -460,6 +460,7 @@ public class ScoreManager : MonoBehaviour
 		// This wipes every stored preference, including best scores and settings. The app is then
 		// asked to restart rather than reset in place.
 		PlayerPrefs.DeleteAll();
+		UserTools.CloudResetScoresAndStats();
 
 		GameObject coinsCargo = GameTools.GetComponentByName<RectTransform>(UIManager.Instance.UI, "CoinCountButton").gameObject;
 		GameObject overlay = GameTools.GetComponentByName<RectTransform>(UIManager.Instance.SettingsPopup, "Overlay").gameObject;

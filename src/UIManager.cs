@@ -1191,7 +1191,7 @@ public class UIManager : MonoBehaviour
             {
 
                 if (GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton")) {
-                    GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>().gameObject.SetActive(false);
+                    GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>(true).gameObject.SetActive(false);
                 }
                 GameTools.GetComponentByName<Image>(GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").gameObject, "Loading").gameObject.SetActive(true);
                 poller.StartPollingAfterPurchase();
@@ -1276,7 +1276,7 @@ public class UIManager : MonoBehaviour
             // ***********************************  HERO STRIPE  ***********************************
             OnClick(GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton"), () =>
             {
-                GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>().gameObject.SetActive(false);
+                GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>(true).gameObject.SetActive(false);
                 GameTools.GetComponentByName<Image>(GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").gameObject, "Loading").gameObject.SetActive(true);
                 poller.StartPollingAfterPurchase();
 
@@ -1359,7 +1359,7 @@ public class UIManager : MonoBehaviour
             // ***********************************  KING STRIPE  ***********************************
             OnClick(GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton"), () =>
             {
-                GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>().gameObject.SetActive(false);
+                GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>(true).gameObject.SetActive(false);
                 GameTools.GetComponentByName<Image>(GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").gameObject, "Loading").gameObject.SetActive(true);
                 poller.StartPollingAfterPurchase();
 
@@ -1442,7 +1442,7 @@ public class UIManager : MonoBehaviour
             // ***********************************  GOD STRIPE  ***********************************
             OnClick(GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton"), () =>
             {
-                GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>().gameObject.SetActive(false);
+                GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").GetComponentInChildren<Text>(true).gameObject.SetActive(false);
                 GameTools.GetComponentByName<Image>(GameTools.GetComponentByName<Button>(PaymentMethodPopup, "CardButton").gameObject, "Loading").gameObject.SetActive(true);
                 poller.StartPollingAfterPurchase();
 

@@ -166,7 +166,7 @@ public static class UserTools {
     }else{
       // If not setup with a username yet, random username: "Hero12Little NumbersBIGNUMBERS -Little numbers"
       if (!PlayerPrefs.HasKey("username-login")) {
-        RankManager.Instance.GenerateUsername(true);
+        PlayerPrefs.SetString("username-login", RankManager.Instance.GenerateUsername(true));
         PlayGamesID = PlayerPrefs.GetString("username-login");
         PlayFabID = PlayerPrefs.GetString("username-login");
         // username-login-hash - little numbers AFTER username

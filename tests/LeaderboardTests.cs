@@ -87,5 +87,11 @@ public class LeaderboardTests : HostTest
         Assert.Equal("#102", Text(rows[101], "PositionText"));
         Assert.True(GameTools.GetComponentByName<Image>(rows[101], "CurrentUserHighlight").gameObject.activeSelf);
         NoErrors();
+
+        // The filler rows' names leave the guest's login as it was: the next launch signs in to the same account.
+        var me = Me;
+        Relaunch();
+        Until(() => UserTools.UserReady());
+        Assert.Equal(me.PlayFabId, UserTools.PlayFabID);
     }
 }

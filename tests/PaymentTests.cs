@@ -84,6 +84,8 @@ public class PaymentTests : HostTest
         SignInAsGuest();
         Run("tap GalacticPassButton", "wait 1", "tap JoinNowButton", "wait 1", "tap NoblePaymentButton", "wait 1", "tap CardButton");
         Assert.Contains("client_reference_id=" + UserTools.PlayFabID + "_valley-pass-noble", Opened);
+        Run("wait 1", "tap CloseButton", "wait 1", "tap JoinNowButton", "wait 1", "tap GodPaymentButton", "wait 1", "tap CardButton");
+        Assert.Contains("client_reference_id=" + UserTools.PlayFabID + "_valley-pass-god", Opened);
         Run("wait 10");
         Assert.False(UserTools.HasValleyPass());
         PlayFabServer.CreditPaidItem(UserTools.PlayFabID, "valley-pass-noble");

@@ -66,6 +66,9 @@ public class RankTests : HostTest
         Assert.Equal("Explorer | Owns 1 Chumbi Skin", Find<Text>("UsernameCode").text);
         Assert.Same(Ranks.Badges[4], Find<Image>("MainBadgeCont").sprite);
         Assert.Equal("100", Find<Image>("MiniBadgeCont").GetComponentInChildren<Text>().text);
+        // After the fade-in, the badges not yet reached keep their dim colour, the reached ones are solid.
+        var badges = Find<RectTransform>("BadgesCont").GetComponentsInChildren<Image>();
+        Assert.Equal((75f / 255f, 1f), (badges[5].color.a, badges[4].color.a));
         NoErrors();
     }
 }

@@ -248,11 +248,18 @@ public class RunTests : HostTest
         int coins = UserTools.Coins;
         Run("tap PayCoins", "wait 0.5");
         Assert.False(GC.GameOver || GC.GameOverScreen.activeSelf);
-        Assert.True(GC.ShieldActive);
-        Assert.Equal(coins + GC.CoinsCollected - ShopTools.ContinueCost, UserTools.Coins);
+        Assert.True(GC.ShieldActive && GC.Player.activeSelf && GC.GameUI.activeSelf);
+        // Game over has counted the run's coins; the continue only takes its cost, here and on the server.
+        Assert.Equal(coins - ShopTools.ContinueCost, UserTools.Coins);
         Assert.Equal(UserTools.Coins, Me.Currency("SC"));
         GC.ShowContinuePopup();
         Assert.False(GC.ContinuePopup.activeSelf);
+        GC.PlayerScript.ResetGravity();
+        Run("wait 1.5");
+        var y = At.y;
+        Fling();
+        Assert.True(At.y > y + 1f);
+        EndRun();
         NoErrors();
     }
 

@@ -34,15 +34,27 @@ public class SettingsTests : HostTest
     }
 
     [Fact]
-    public void ResetScoresWipesLocalDataAndAsksForARestart()
+    public void ResetScoresWipesLocalDataAndTheServersAndAsksForARestart()
     {
-        SignInAsGuest();
+        SignInWithPassport();
         PlayerPrefs.SetInt("highscore", 500);
-        Run("tap SettingsButton", "wait 0.5", "tap ResetScoresButton", "wait 1");
+        var me = Me;
+        me.Internal["stats"] = "Best_Score|900";
+        RankManager.Instance.SubmitToLeaderboard(900);
+        Run("wait 1", "tap SettingsButton", "wait 0.5", "tap ResetScoresButton", "wait 1");
         Assert.False(PlayerPrefs.HasKey("highscore") || PlayerPrefs.HasKey("starter"));
         Assert.True(Find<RectTransform>("RestartApp").gameObject.activeInHierarchy);
         Assert.False(Find<Button>("StartButton").interactable);
         NoErrors();
+
+        // Signed in again after the restart, the scores stay reset.
+        Relaunch();
+        Run("wait 4", "tap NextButton", "tap LoginButton");
+        Until(() => UserTools.UserReady() && UserTools.StatsReady);
+        Run("wait 2");
+        Assert.Same(me, Me);
+        Assert.False(PlayerPrefs.HasKey("Best_Score"));
+        Assert.Empty(me.Statistics);
     }
 
     [Fact]

@@ -80,6 +80,9 @@ public class SlipTests : HostTest
     public void AnArrowBoostSquishesThePlayerAndBouncesItBack()
     {
         SignInAsGuest();
+        Me.Inventory.Add(new PlayFab.StandIn.Item { ItemId = "shield", ItemInstanceId = "S1", ItemClass = "powerup", RemainingUses = 2 });
+        UserTools.UpdateLocalInventory();
+        Until(() => UserTools.GetItemCount("shield") == 2);
         StartRun();
         var player = GameController.Instance.Player.transform;
         float height = player.localScale.y;
@@ -91,6 +94,8 @@ public class SlipTests : HostTest
         Assert.InRange(lowest, height * 0.85f, height * 0.97f);
         Run("wait 1.5");
         Assert.Equal(height, player.localScale.y, 3);
+        // The boost's own short shield is not one of the player's shields.
+        Assert.Equal((2, 2), (Me.ItemCount("shield"), GameController.Instance.numShields));
         NoErrors();
     }
 
