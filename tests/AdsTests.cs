@@ -9,12 +9,13 @@ public class AdsTests : HostTest
     static void Idle(float seconds) => PlayerLoop.Run(seconds, 2f);
 
     [Fact]
-    public void RemoveAdsIsKeptFromTheInventoryAndStopsAds()
+    public void RemoveAdsComesOnlyWithItsPaymentIsKeptFromTheInventoryAndStopsAds()
     {
         SignInAsGuest();
         Assert.True(AdTools.BannerShowing);
-        Run("tap RemoveAdsButton", "wait 0.5", "tap RemoveAdsPurchaseButton");
-        Until(() => Me.ItemCount("remove-ads") == 1);
+        Run("tap RemoveAdsButton", "wait 0.5", "tap RemoveAdsPurchaseButton", "wait 1");
+        Assert.Equal(0, Me.ItemCount("remove-ads"));
+        PlayFab.StandIn.PlayFabServer.CreditPaidItem(UserTools.PlayFabID, "remove-ads");
         Relaunch();
         Until(() => UserTools.UserReady());
         Run("wait 1");

@@ -21,7 +21,9 @@ public class PlayTimeTests : GameTest
     {
         Assert.True(QuestTimeUtil.MoreThanHoursSinceLastClaim("daily", 24));
         QuestTimeUtil.SaveQuestClaimTime("daily");
+        string saved = PlayerPrefs.GetString("QuestClaim_daily");
         PlayerPrefs.Reload();
+        Assert.Equal(saved, PlayerPrefs.GetString("QuestClaim_daily"));
         Assert.False(QuestTimeUtil.MoreThanHoursSinceLastClaim("daily", 24));
 
         PlayerPrefs.SetString("QuestClaim_daily", DateTime.UtcNow.AddHours(-13).ToString("o"));

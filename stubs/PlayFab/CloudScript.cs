@@ -76,6 +76,9 @@ namespace PlayFab.StandIn
             ["grantItem"] = (me, p) =>
             {
                 var item = CatalogItem(Str(p, "purchasedItemID"));
+                // Rewards give what is also sold for coins; what is sold only for real money comes only with its payment.
+                if (item.Paid && item.Prices == null) throw Fail(PlayFabErrorCode.NotAuthorized,
+                    item.ItemId + " is paid for on outside pages; the stand-in credits it only through PlayFabServer.CreditPaidItem");
                 int qty = Math.Max(1, Int(p, "itemQty"));
                 Grant(me, item, qty);
                 return new { item.ItemId, qty };

@@ -29,7 +29,8 @@ namespace UnityEngine
             dirty = false;
             var path = loadedPath = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
-            foreach (var p in JObject.Parse(File.ReadAllText(path)).Properties())
+            // Strings come back as written (no date parsing).
+            foreach (var p in JsonConvert.DeserializeObject<JObject>(File.ReadAllText(path), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }).Properties())
                 values[p.Name] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value
                     : p.Value.Type == JTokenType.Float ? (object)(float)p.Value : (string)p.Value;
         }

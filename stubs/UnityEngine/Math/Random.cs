@@ -1,12 +1,13 @@
 // Stand-in for Unity's Random (engine): the members the game uses.
-// Deterministic: a fixed seed at start and InitState(seed) to reset; a xorshift128 sequence (not Unity's own).
+// Seeded anew at each start, as Unity does; InitState(seed) resets it (the player loop's Reset seeds 0, so tests repeat);
+// a xorshift128 sequence (not Unity's own).
 // Unity-specific: Range(int, int) excludes max, Range(float, float) includes both ends.
 namespace UnityEngine
 {
     public static class Random
     {
         static uint s0, s1, s2, s3;
-        static Random() => InitState(1);
+        static Random() => InitState(System.Random.Shared.Next());
 
         public static void InitState(int seed)
         {
