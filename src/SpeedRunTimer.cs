@@ -43,13 +43,16 @@ public class SpeedRunTimer : MonoBehaviour
     double? best;
     List<double> splits = new List<double>();
     bool visible = true;
+    static SpeedRunTimer kept;
 
     void Awake()
     {
+        // A timer kept from an earlier load of this scene runs on; the scene's new one goes.
+        if (dontDestroyOnLoad && kept) { Destroy(gameObject); return; }
         // The timer survives scene loads only when this is set, otherwise it resets with each
         // scene.
         if (dontDestroyOnLoad)
-            DontDestroyOnLoad(gameObject);
+            DontDestroyOnLoad(kept = this);
 
         // The best time loads before the UI is built, so the first UpdateUI can already show the
         // PB.

@@ -64,8 +64,6 @@ public class AppStartTests : HostTest
         Assert.Equal(thinTagPosition, Find<RectTransform>("RedTag").anchoredPosition);
     }
 
-    static void CheckVersion() => new GameObject("VersionChecker").AddComponent<VersionChecker>();
-
     [Fact]
     public void ANewVersionWipesThePrefsButKeepsTheListedKeys()
     {
@@ -78,7 +76,7 @@ public class AppStartTests : HostTest
         PlayerPrefs.SetString("owned-skins-pref", "Raiden,atsu");
         PlayerPrefs.SetString("Raiden-slime-god-reached", "true");
         PlayerPrefs.SetInt("Best_Score", 900);
-        CheckVersion();
+        Host.Boot();
 
         Assert.Equal("1.15", PlayerPrefs.GetString("LastGameVersion"));
         Assert.Equal("true", PlayerPrefs.GetString("username-logged-in"));
@@ -93,9 +91,9 @@ public class AppStartTests : HostTest
     public void TheSameVersionOrAFirstLaunchKeepsEverything()
     {
         PlayerPrefs.SetInt("Best_Score", 900);
-        CheckVersion();
+        Host.Boot();
         Assert.Equal("1.15", PlayerPrefs.GetString("LastGameVersion"));
-        CheckVersion();
+        Relaunch();
         Assert.Equal(900, PlayerPrefs.GetInt("Best_Score"));
     }
 }

@@ -46,9 +46,14 @@ namespace Example
             "SlimeBurstLargePrefab", Prefabs.Particles("SlimeBurstLarge"), "SlimeWallSparkles", Prefabs.Particles("SlimeWallSparkles"), "trailSlimePrefab", Prefabs.Slime("TrailSlime"),
             "fuelSlimePrefab", Prefabs.Slime("FuelSlime"), "corruptSlimePrefab", Prefabs.Slime("CorruptSlime"), "doubleCorruptSlimePrefab", Prefabs.DoubleCorruptSlime);
 
-        // Home, the boot scene: the kept managers, the home screen and its buttons.
+        // Home, the boot scene: the version check, the kept managers, the home screen and its buttons, the Passport popup
+        // and user panel, the speedrun timer.
         static void Home()
         {
+            // First the version check (it wipes the prefs of an older version in its Awake) and the Passport bootstrap,
+            // whose Start inits the Passport that the popup and the user panel read in theirs.
+            Root("VersionChecker:VersionChecker");
+            Root("PassportBootstrap:PassportBootstrap");
             var ui = Root(Canvas, S("LogoBG:Image", "NormalLogo:Image", "LogoText:Image", "GoldLogo:Image -", "AllQuestsSparkles:ParticleSystem,ParticleSystemRenderer -",
                 "RedTag:Image", Button("Inner/StartButton", "Loading:Image -"), Button("Inner/MenuBottomIcons/ShopButton", "Loading:Image -"), "Inner/MenuBottomIcons/ShopButton:Canvas",
                 Button("Inner/MenuBottomIcons/QuestsButton", "Loading:Image -"), "Inner/MenuBottomIcons/QuestsButton:Canvas", Button("Inner/MenuBottomIcons/LeaderboardButton", "Loading:Image -"),
@@ -61,7 +66,11 @@ namespace Example
                 "RankOuter/ProfileDisplayPic/ShinySparkles(Clone):ParticleSystem,ParticleSystemRenderer -", "RankOuter/PicAndName", "RankOuter/NFTBorder:Image -",
                 "ShopTutOverlay:Image -", "ShopTutHand:Image -", "QuestsTutOverlay:Image -", "QuestsTutHand:Image -", "GoldConfetti_V2:ParticleSystem,ParticleSystemRenderer -",
                 "luckyStars:ParticleSystem,ParticleSystemRenderer -", "chmbParticles:ParticleSystem,ParticleSystemRenderer -", "LoadingScreen:Canvas",
-                Prefabs.LoadingScreen.Select(s => "LoadingScreen/" + s).ToArray()));
+                Prefabs.LoadingScreen.Select(s => "LoadingScreen/" + s).ToArray(), Button("TopButtons/PassportButton"),
+                "PassportUser:PassportUserManager", Buttons("PassportUser/UserLoginButton", "PassportUser/UserLogoutButton"), "PassportUser/UserInfo/Address:Text", "PassportUser/UserInfo/Email:Text",
+                "PassportLogin:PassportLoginPopup", "PassportLogin/Panel:Image", "PassportLogin/Panel/Status:Text", "PassportLogin/Panel/UserStatus:Text", "PassportLogin/Panel/Spinner:Image -",
+                Buttons("PassportLogin/Panel/LoginButtons/PKCELoginButton", "PassportLogin/Panel/LoginButtons/DeviceCodeLoginButton", "PassportLogin/Panel/LoggedIn/PassportLogoutButton",
+                    "PassportLogin/Panel/PassportCloseButton")));
             var cameras = Cameras(Root("CamerasContainer", MainCamera, SlimeCamera));
 
             Root("OnAppStart:OnAppStart");
@@ -74,6 +83,21 @@ namespace Example
             var start = Set(Root("GameStartController:GameStartController"), ":GameStartController", "UI", ui, "CamerasContainer", cameras,
                 "SpriteMaterial", new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" }, "Coin", Prefabs.Coin, "CHMB", Prefabs.CHMB);
             Click(ui, start, "StartButton", "StartGame", "ShopButton", "ShopButton", "QuestsButton", "QuestsButton", "LeaderboardButton", "LeaderboardButton", "ChestsButton", "ChestsButton");
+
+            var user = Set(ui, "PassportUser:PassportUserManager", "loginButton", Get(ui, "UserLoginButton"), "logoutButton", Get(ui, "UserLogoutButton"),
+                "userInfoPanel", Get(ui, "UserInfo"), "userAddressText", Get(ui, "Address"), "userEmailText", Get(ui, "Email"));
+            Click(ui, user, "UserLoginButton", "Login");
+            Get(ui, "UserLogoutButton").GetComponent<Button>().onClick.AddPersistentListener(user, "Logout", true);
+            var login = Get(ui, "PassportLogin");
+            var popup = Set(login, ":PassportLoginPopup", "popupPanel", Get(login, "Panel"), "pkceLoginButton", Get(login, "PKCELoginButton"),
+                "deviceCodeLoginButton", Get(login, "DeviceCodeLoginButton"), "closeButton", Get(login, "PassportCloseButton"), "logoutButton", Get(login, "PassportLogoutButton"),
+                "statusText", Get(login, "Status"), "userStatusText", Get(login, "UserStatus"), "loadingSpinner", Get(login, "Spinner"),
+                "loginButtonsGroup", Get(login, "LoginButtons"), "loggedInGroup", Get(login, "LoggedIn"));
+            Click(ui, popup, "PassportButton", "TogglePopup");
+
+            // The speedrun timer, kept across scenes with its own canvas (its texts would die with a scene's canvas); started by its hotkey.
+            var timer = Root("SpeedRunTimer:SpeedRunTimer", "SpeedrunCanvas:Canvas,CanvasScaler,GraphicRaycaster", "SpeedrunCanvas/SpeedrunTimerText:Text", "SpeedrunCanvas/SpeedrunSplitsText:Text");
+            Set(timer, ":SpeedRunTimer", "timerText", Get(timer, "SpeedrunTimerText"), "splitsText", Get(timer, "SpeedrunSplitsText"), "autoStart", false);
         }
 
         // Main, the run: the camera rig (cameras, fuel tank, the game's canvas with its HUD, game over screen and tutorial), the

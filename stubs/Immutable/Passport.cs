@@ -1,4 +1,4 @@
-// Stand-in for the Immutable Passport SDK (a sign-in service): one stand-in user (env PASSPORT_USER_ID, PASSPORT_WALLET); login always succeeds; answers arrive on a later frame.
+// Stand-in for the Immutable Passport SDK (a sign-in service): one stand-in user (env PASSPORT_USER_ID, PASSPORT_WALLET); login always succeeds; Instance is set as soon as Init is called; answers arrive on a later frame.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -20,7 +20,8 @@ namespace Immutable.Passport
             int engineStartupTimeoutMs = 60000, object windowsWebBrowserClient = null)
         {
             Debug.Log($"[Passport stand-in] Init {environment}");
-            return new UniTask<Passport>(Later(() => Instance ??= new Passport()));
+            var passport = Instance ??= new Passport();
+            return new UniTask<Passport>(Later(() => passport));
         }
 
         /// <summary>Stand-in only: forgets the saved credentials and the instance.</summary>

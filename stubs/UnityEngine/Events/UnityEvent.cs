@@ -10,12 +10,13 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    // An Inspector-wired call: a target Object and a method name (copied by Instantiate, target remapped).
+    // An Inspector-wired call: a target Object, a method name and the argument set in the Inspector, if any (copied by Instantiate, target remapped).
     [Serializable]
     public class PersistentCall
     {
         public Object target;
         public string methodName;
+        public object argument;
     }
 
     [Serializable]
@@ -24,9 +25,9 @@ namespace UnityEngine.Events
         [NoCopy] readonly List<Delegate> calls = new List<Delegate>();
         [SerializeField] PersistentCall[] persistentCalls = new PersistentCall[0];
 
-        /// <summary>Stand-in only: wires a call as the Inspector does (public or private method, no argument or the event's).</summary>
-        public void AddPersistentListener(Object target, string methodName) =>
-            persistentCalls = persistentCalls.Append(new PersistentCall { target = target, methodName = methodName }).ToArray();
+        /// <summary>Stand-in only: wires a call as the Inspector does (public or private method, no argument, the event's or one set in the Inspector).</summary>
+        public void AddPersistentListener(Object target, string methodName, object argument = null) =>
+            persistentCalls = persistentCalls.Append(new PersistentCall { target = target, methodName = methodName, argument = argument }).ToArray();
         public void RemoveAllListeners() => calls.Clear();
         protected void AddCall(Delegate call) { if (call != null) calls.Add(call); }
         protected void RemoveCall(Delegate call) => calls.Remove(call);
@@ -37,9 +38,10 @@ namespace UnityEngine.Events
             foreach (var p in persistentCalls.ToArray())
             {
                 if (!p.target || string.IsNullOrEmpty(p.methodName)) continue;
-                var m = FindMethod(p.target.GetType(), p.methodName, args);
+                var a = p.argument != null ? new[] { p.argument } : args;
+                var m = FindMethod(p.target.GetType(), p.methodName, a);
                 if (m == null) { Debug.LogError($"Missing method {p.methodName} on {p.target}"); continue; }
-                PlayerLoop.Guard(() => m.Invoke(p.target, m.GetParameters().Length == 0 ? null : args));
+                PlayerLoop.Guard(() => m.Invoke(p.target, m.GetParameters().Length == 0 ? null : a));
             }
             foreach (var call in calls.ToArray()) PlayerLoop.Guard(() => invoke(call));
         }
