@@ -27,9 +27,9 @@ public class ValleyPassTests : HostTest
     public void AnOwnerPicksUpTwiceTheCoinsAndThriceWithALinkedNft()
     {
         SignInAsGuest();
-        StartRun();
-        Assert.Equal(1, PickUpACoin());
         Pass();
+        StartRun();
+        Assert.Equal("Coins", Find<Text>("x2Boost(Clone)").transform.parent.name);
         Assert.Equal(2, PickUpACoin());
         PlayerPrefs.SetString("linked-nft-id", "7");
         Assert.Equal(3, PickUpACoin());

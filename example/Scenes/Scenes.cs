@@ -100,8 +100,9 @@ namespace Example
             Set(timer, ":SpeedRunTimer", "timerText", Get(timer, "SpeedrunTimerText"), "splitsText", Get(timer, "SpeedrunSplitsText"), "autoStart", false);
         }
 
-        // Main, the run: the camera rig (cameras, fuel tank, the game's canvas with its HUD, game over screen and tutorial), the
-        // game's controllers and the pickups and obstacles they spawn.
+        // Main, the run: the camera rig (cameras, fuel tank, the game's canvas with its HUD, whose coin and CHMB counts sit in the
+        // holders of the x2/x3 badges, game over screen, tutorial and the custom cursor), the game's controllers and the pickups
+        // and obstacles they spawn.
         static void Run()
         {
             // Creation order is the order of Start: the slime manager's camera effect before the game controller, which makes
@@ -113,8 +114,8 @@ namespace Example
                 "FuelTank/FuelTankTexture:MeshRenderer #FuelTankTexture", "ScoreEffects/ScoreMultSparkles:ParticleSystem,ParticleSystemRenderer -"));
             Set(rig, "FuelTank:BoxCollider2D", "isTrigger", true, "size", new Vector2(2f, 6f));
             var basics = new[] { ("BasicsWelcome", "WelcomeButton"), ("Basics1", "Basics1Next"), ("Basics2", "Basics2Next"), ("Basics3", "Basics3Next"), ("BasicsPlay", "BasicsPlayButton") };
-            var ui = Build(Add(rig, "MainCamera/" + Canvas), S("GameUI/ScoreText:Text,Shake", "GameUI/ScoreMult:Text,Shake", "GameUI/HighscoreText:Text", "GameUI/CoinText:Text",
-                "GameUI/CHMBText:Text", "GameUI/WallRadar/RadarText:Text", "GameUI/WallCount/Text:Text", "GameUI/SlimeWallText:Text", "GameUI/SlimeWallText/Suffix:Text", "GameUI/ItemTimer:Text",
+            var ui = Build(Add(rig, "MainCamera/" + Canvas), S("GameUI/ScoreText:Text,Shake", "GameUI/ScoreMult:Text,Shake", "GameUI/HighscoreText:Text", "GameUI/Coins/CoinText:Text",
+                "GameUI/CHMB/CHMBText:Text", "GameUI/WallRadar/RadarText:Text", "GameUI/WallCount/Text:Text", "GameUI/SlimeWallText:Text", "GameUI/SlimeWallText/Suffix:Text", "GameUI/ItemTimer:Text",
                 "GameUI/SingleItems -", "GameUI/SingleItems/Magnet/MagnetBG:Image", "GameUI/SingleItems/Shield/ShieldBG:Image", "GameUI/BothItems -", "GameUI/BothItems/MagnetBG:Image",
                 "GameUI/BothItems/ShieldBG:Image", "GameUI/SuperItemIcon -", "GameUI/SuperItemIcon/SuperItemBG:Image", "GameUI/VignetteImage:Image -", Button("GameUI/GameplayButtons/PauseButton"),
                 Button("GameUI/GameplayButtons/ItemButtons/MagnetButton", "CoolDownTimer:Image"), Button("GameUI/GameplayButtons/ItemButtons/ShieldButton", "CoolDownTimer:Image"),
@@ -128,9 +129,11 @@ namespace Example
                 "Tutorial/TutorialStep1 -", "Tutorial/TutorialStep1/TutHandCont:Image", "Tutorial/TutorialStep2 -", "Tutorial/TutorialStep3 -", Button("Tutorial/SkipTutorial"),
                 basics.SelectMany(b => S("Tutorial/TutorialStep3/" + b.Item1 + " -", Button("Tutorial/TutorialStep3/" + b.Item1 + "/" + b.Item2), "Tutorial/TutorialStep3/" + b.Item1 + "/SlimeGirl:Image",
                     "Tutorial/TutorialStep3/" + b.Item1 + "/SpeechBubble:Image")).ToArray(),
-                "GoldConfetti_V2:ParticleSystem,ParticleSystemRenderer -", "luckyStars:ParticleSystem,ParticleSystemRenderer -", "chmbParticles:ParticleSystem,ParticleSystemRenderer -"));
+                "GoldConfetti_V2:ParticleSystem,ParticleSystemRenderer -", "luckyStars:ParticleSystem,ParticleSystemRenderer -", "chmbParticles:ParticleSystem,ParticleSystemRenderer -",
+                "CustomCursor:CustomCursorController", "CustomCursor/Hand:Image", "CustomCursor/Arrow:Image"));
 
             Fields(slime, "FuelTank", Get(rig, "FuelTank"));
+            Set(ui, "CustomCursor:CustomCursorController", "handCursor", Get(ui, "CustomCursor/Hand"), "arrowIndicator", Get(ui, "CustomCursor/Arrow"));
             Set(game, ":GameController", "Coin", Prefabs.Coin, "CHMB", Prefabs.CHMB, "MagnetPrefab", Prefabs.Magnet,
                 "ShieldPrefab", Prefabs.Shield, "SuperItemPrefab", Prefabs.SuperItem, "BoosterPrefab", Prefabs.Booster, "ItemEffects", Sprites(8),
                 "MagnetParticles", Prefabs.Particles("MagnetParticles"), "SuperItemParticles", Prefabs.Particles("SuperItemParticles"), "darkSquares", Prefabs.DarkSquares,
