@@ -102,6 +102,8 @@ public class DarkSquareController : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
+        // The player's magnet field (its effector's collider) is not the player.
+        if (collision.usedByEffector) return;
         if (collision.gameObject.CompareTag("Player"))
         {
             if (!isSideSquare)

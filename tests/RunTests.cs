@@ -20,9 +20,9 @@ public class RunTests : HostTest
         rb.velocity = Vector2.zero;
     }
 
-    static GameObject Place(GameObject prefab)
+    static GameObject Place(GameObject prefab, float right = 0f)
     {
-        var placed = Object.Instantiate(prefab, At, Quaternion.identity);
+        var placed = Object.Instantiate(prefab, At + new Vector3(right, 0f, 0f), Quaternion.identity);
         PlayerLoop.Run(0.2f);
         return placed;
     }
@@ -137,6 +137,7 @@ public class RunTests : HostTest
         Run("tap MagnetButton", "tap ShieldButton", "wait 0.1");
         Assert.True(GC.MagnetActive && GC.ShieldActive);
         Assert.True(GC.Player.GetComponent<PointEffector2D>().enabled);
+        Assert.True(Place(GC.Coin, 2f) == null);
         Assert.Equal(1, Me.ItemCount("magnet"));
         Assert.Equal(1, Me.ItemCount("shield"));
         Assert.Equal(1, UserTools.GetItemCount("magnet"));

@@ -12,15 +12,17 @@ namespace Example
             { ("raiden", "common"), ("atsu", "common"), ("nami", "common"), ("moku", "common"), ("anko", "common"), ("kaze", "rare"), ("denki-mi", "epic"),
               ("unicorn", "legendary"), ("cat", "rare"), ("slime", "rare"), ("pumpkin", "rare"), ("gold-shuttle", "golden"), ("ghost", "chest-prize"), ("skull", "chest-prize") };
 
+        // A skin holds the body's circle and the magnet's field, a larger trigger that the PointEffector2D acts through.
         public static GameObject[] Skins => skins.Select(s =>
         {
-            var skin = Prefab(s.id + ":SpriteRenderer,Rigidbody2D,CircleCollider2D,PointEffector2D,Player #Player", "SlimeTrail:ParticleSystem,ParticleSystemRenderer",
+            var skin = Prefab(s.id + ":SpriteRenderer,Rigidbody2D,CircleCollider2D,BoxCollider2D,PointEffector2D,Player #Player", "SlimeTrail:ParticleSystem,ParticleSystemRenderer",
                 "Slush:ParticleSystem,ParticleSystemRenderer", "MagnetGlow:Light", "ShieldGlow:Light", "GodGlow:Light -", "Crown:SpriteRenderer -");
             Fields(skin.GetComponent<Player>(), "ItemID", s.id, "Rarity", s.rarity, "maxVelocity", 25f, "boostSpeed", 14f, "steerForce", 10f,
                 "SlimeTrail", Get(skin, "SlimeTrail"), "MagnetGlow", Get(skin, "MagnetGlow"), "ShieldGlow", Get(skin, "ShieldGlow"));
             Set(skin, ":Rigidbody2D", "gravityScale", 2f);
             Set(skin, ":CircleCollider2D", "radius", 2f);
-            Set(skin, ":PointEffector2D", "enabled", false, "forceMagnitude", -30f);
+            Set(skin, ":BoxCollider2D", "size", new Vector2(20f, 20f), "isTrigger", true, "usedByEffector", true);
+            Set(skin, ":PointEffector2D", "enabled", false, "forceMagnitude", -300f, "drag", 5f);
             foreach (var l in skin.GetComponentsInChildren<Light>(true)) l.enabled = false;
             return skin;
         }).ToArray();
@@ -43,7 +45,8 @@ namespace Example
         public static GameObject Booster => Trigger(Prefab("Booster:SpriteRenderer,BoxCollider2D,BoostController"));
         public static GameObject Particles(string name) => Prefab(name + ":ParticleSystem,ParticleSystemRenderer");
 
-        // A dark square: the container (rigidbody, tagged as the player's collision reads it) holds "whole" (the controller and collider) and its hidden shards.
+        // A dark square: the container (a kinematic body, spun by its controller and not pulled by the magnet; tagged as the player's
+        // collision reads it) holds "whole" (the controller and collider) and its hidden shards.
         static string[] Square(string path) => S(path + ":Rigidbody2D #DarkSquare", Enumerable.Range(0, 5).Select(i => (path == "" ? "" : path + "/") +
             (i == 0 ? "whole:SpriteRenderer,BoxCollider2D,DarkSquareController #DarkSquare" : "Shard~" + i + ":SpriteRenderer,Rigidbody2D,BoxCollider2D,DarkSquareShardController #DarkSquareShard -")).ToArray());
         static GameObject Squares(GameObject p, string type, bool macro, params string[] paths)
@@ -51,7 +54,7 @@ namespace Example
             foreach (var path in paths)
             {
                 var c = path == "" ? p : Get(p, path);
-                Set(c, ":Rigidbody2D", "gravityScale", 0f);
+                Set(c, ":Rigidbody2D", "gravityScale", 0f, "bodyType", RigidbodyType2D.Kinematic);
                 Set(c, "whole:BoxCollider2D", "isTrigger", true);
                 Set(c, "whole:DarkSquareController", "darkType", type, "isPartOfMacro", macro, "Container", c,
                     "Shards", c.GetComponentsInChildren<DarkSquareShardController>(true).Select(s => s.gameObject).ToArray());

@@ -50,12 +50,13 @@ namespace UnityEngine
     }
 
     // Pushes Dynamic bodies whose colliders overlap this object's usedByEffector colliders, away from it
-    // (forceMagnitude > 0) or towards it (< 0), with a constant force.
+    // (forceMagnitude > 0) or towards it (< 0), with a constant force, and slows them by its linear drag.
     public sealed class PointEffector2D : Behaviour
     {
         internal static readonly List<PointEffector2D> All = new List<PointEffector2D>();
         public PointEffector2D() { All.Add(this); }
         public float forceMagnitude { get; set; }
+        public float drag { get; set; }
     }
 
     public sealed class BoxCollider : Component

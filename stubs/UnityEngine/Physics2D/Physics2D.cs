@@ -1,4 +1,4 @@
-// Stand-in for Unity's Physics2D and its simulation step, plain: each fixed step point effector forces,
+// Stand-in for Unity's Physics2D and its simulation step, plain: each fixed step point effector forces and drag,
 // body integration, then overlap checks that send OnTriggerEnter2D (a trigger involved) or
 // OnCollisionEnter2D once per new contact to both sides. No collision response.
 using System.Collections.Generic;
@@ -29,7 +29,7 @@ namespace UnityEngine
                 parts.Add(new Part { c = c, rb = rb, dynamic = rb != null && rb.Moving && rb.bodyType == RigidbodyType2D.Dynamic, b = c.bounds });
             }
             foreach (var e in PointEffector2D.All.ToArray())
-                if (e.isActiveAndEnabled && e.forceMagnitude != 0f) Effect(e, parts);
+                if (e.isActiveAndEnabled && e.forceMagnitude != 0f) Effect(e, parts, dt);
 
             foreach (var body in Rigidbody2D.All.ToArray()) if (body.Moving) body.Integrate(dt);
             foreach (var p in parts) p.b = p.c.bounds;
@@ -63,7 +63,7 @@ namespace UnityEngine
             gravity = new Vector2(0f, -9.81f);
         }
 
-        static void Effect(PointEffector2D e, List<Part> parts)
+        static void Effect(PointEffector2D e, List<Part> parts, float dt)
         {
             foreach (var src in parts)
             {
@@ -71,7 +71,10 @@ namespace UnityEngine
                 var pushed = new HashSet<Rigidbody2D>();
                 foreach (var p in parts)
                     if (p.dynamic && !ReferenceEquals(p.rb, src.rb) && Overlaps(src, p) && pushed.Add(p.rb))
+                    {
                         p.rb.force += (p.rb.position - (Vector2)src.b.center).normalized * e.forceMagnitude;
+                        p.rb.velocity *= 1f / (1f + dt * e.drag); // Box2D's damping
+                    }
             }
         }
 
