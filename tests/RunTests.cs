@@ -148,6 +148,12 @@ public class RunTests : HostTest
         Assert.False(GC.MagnetActive || GC.ShieldActive);
         Assert.False(GC.Player.GetComponent<PointEffector2D>().enabled);
         Assert.False(GC.MagnetButton.interactable);
+
+        Place(GC.MagnetPrefab);
+        Assert.True(GC.MagnetActive && GC.Player.GetComponent<PointEffector2D>().enabled);
+        Place(GC.MagnetPrefab);
+        Assert.Equal(10, GC.MagnetActiveTime);
+        Assert.Equal((1, 1), (GC.numMagnets, Me.ItemCount("magnet")));
         NoErrors();
     }
 

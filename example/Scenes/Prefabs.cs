@@ -36,10 +36,10 @@ namespace Example
             Set(p, ":Collider2D", "isTrigger", true);
             if (p.GetComponent<Rigidbody2D>()) Set(p, ":Rigidbody2D", "gravityScale", 0f);
             var c = p.GetComponent<MonoBehaviour>();
-            if (c is CoinController || c is CHMBController || c is ShieldController || c is SuperItemController) Fields(c, "Sparkles", Get(p, "Sparkles"));
+            if (c is CoinController || c is CHMBController || c is ShieldController || c is MagnetController || c is SuperItemController) Fields(c, "Sparkles", Get(p, "Sparkles"));
             return p;
         }
-        public static GameObject Magnet => Prefab("Magnet", "Sprite:SpriteRenderer");
+        public static GameObject Magnet => Pickup("Magnet:BoxCollider2D,MagnetController");
         public static GameObject Shield => Pickup("Shield:BoxCollider2D,ShieldController");
         public static GameObject SuperItem => Pickup("SuperItem:BoxCollider2D,SuperItemController");
         public static GameObject Booster => Trigger(Prefab("Booster:SpriteRenderer,BoxCollider2D,BoostController"));
