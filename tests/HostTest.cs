@@ -56,11 +56,17 @@ public abstract class HostTest : GameTest
     /// <summary>The same first launch signed in with Passport (its stand-in user and linked wallet).</summary>
     protected void SignInWithPassport() => FirstSignIn("LoginButton");
 
-    void FirstSignIn(string loginPopupButton)
+    /// <summary>A launch up to a signed-in player: the welcome popup passed, then the login popup's button tapped.</summary>
+    protected void SignInAtLaunch(string loginPopupButton)
     {
         Host.Boot();
         Run("wait 4", "tap NextButton", "tap " + loginPopupButton);
         Until(() => UserTools.UserReady());
+    }
+
+    void FirstSignIn(string loginPopupButton)
+    {
+        SignInAtLaunch(loginPopupButton);
         Run("wait 1", "tap RaidenSelectButton");
         Until(() => PlayerPrefs.HasKey("starter") && Scene == "Home" && GameStartController.Instance != null);
         Run("wait 2");
@@ -81,6 +87,14 @@ public abstract class HostTest : GameTest
         Me.Currencies["SC"] = coins;
         UserTools.UpdateLocalInventory();
         Until(() => UserTools.Coins == coins);
+    }
+
+    /// <summary>Items (two uses each) put on the player's server account, loaded as the game loads its inventory.</summary>
+    protected static void GiveItems(params string[] items)
+    {
+        foreach (var id in items) Me.Inventory.Add(new Item { ItemId = id, ItemInstanceId = id + Me.Inventory.Count, ItemClass = "powerup", RemainingUses = 2 });
+        UserTools.UpdateLocalInventory();
+        Until(() => UserTools.Inventory.Count == Me.Inventory.Count);
     }
 
     protected void Fling(int times = 1)

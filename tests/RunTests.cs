@@ -36,14 +36,6 @@ public class RunTests : HostTest
         PlayerLoop.Run(0.2f);
     }
 
-    // Coins and items put on the player's server account, loaded as the game loads its inventory.
-    void Give(int coins, params string[] items)
-    {
-        foreach (var id in items) Me.Inventory.Add(new Item { ItemId = id, ItemInstanceId = id + Me.Inventory.Count, ItemClass = "powerup", RemainingUses = 2 });
-        GiveCoins(coins);
-        Until(() => UserTools.Inventory.Count == Me.Inventory.Count);
-    }
-
     static void EndRun()
     {
         GC.PlayerScript.Fuel = 0f;
@@ -130,7 +122,7 @@ public class RunTests : HostTest
     public void MagnetAndShieldFromTheInventoryAreUsedUpOnTheServerAndLastTheirTime()
     {
         SignInAsGuest();
-        Give(0, "magnet", "shield");
+        GiveItems("magnet", "shield");
         StartRun();
         Hover();
         Assert.Equal("2", GC.MagnetButton.GetComponentInChildren<Text>().text);
@@ -245,7 +237,7 @@ public class RunTests : HostTest
     public void ContinuingCostsTheContinueCostOncePerRun()
     {
         SignInAsGuest();
-        Give(1000);
+        GiveCoins(1000);
         StartRun();
         Hover();
         Place(GC.Coin);
@@ -274,7 +266,7 @@ public class RunTests : HostTest
     public void ContinuingWithTooFewCoinsSaysNotEnough()
     {
         SignInAsGuest();
-        Give(ShopTools.ContinueCost - 1);
+        GiveCoins(ShopTools.ContinueCost - 1);
         StartRun();
         EndRun();
         Run("tap ContinueButton", "tap PayCoins");
@@ -366,7 +358,7 @@ public class RunTests : HostTest
     public void GameOverSavesBestsXPAndCoinsLocallyAndOnTheServer()
     {
         SignInAsGuest();
-        Give(1000);
+        GiveCoins(1000);
         StartRun();
         Hover();
         Place(GC.Coin);

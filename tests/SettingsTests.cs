@@ -48,9 +48,9 @@ public class SettingsTests : HostTest
         NoErrors();
 
         // Signed in again after the restart, the scores stay reset.
-        Relaunch();
-        Run("wait 4", "tap NextButton", "tap LoginButton");
-        Until(() => UserTools.UserReady() && UserTools.StatsReady);
+        Restart();
+        SignInAtLaunch("LoginButton");
+        Until(() => UserTools.StatsReady);
         Run("wait 2");
         Assert.Same(me, Me);
         Assert.False(PlayerPrefs.HasKey("Best_Score"));

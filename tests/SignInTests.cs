@@ -36,9 +36,7 @@ public class SignInTests : HostTest
 
     void PassportLogin()
     {
-        Host.Boot();
-        Run("wait 4", "tap NextButton", "tap LoginButton");
-        Until(() => UserTools.UserReady());
+        SignInAtLaunch("LoginButton");
         Run("wait 1");
     }
 

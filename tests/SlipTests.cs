@@ -80,9 +80,7 @@ public class SlipTests : HostTest
     public void AnArrowBoostSquishesThePlayerAndBouncesItBack()
     {
         SignInAsGuest();
-        Me.Inventory.Add(new PlayFab.StandIn.Item { ItemId = "shield", ItemInstanceId = "S1", ItemClass = "powerup", RemainingUses = 2 });
-        UserTools.UpdateLocalInventory();
-        Until(() => UserTools.GetItemCount("shield") == 2);
+        GiveItems("shield");
         StartRun();
         var player = GameController.Instance.Player.transform;
         float height = player.localScale.y;
