@@ -354,10 +354,13 @@ public class RunTests : HostTest
 
     // ---- game over
 
-    [Fact]
-    public void GameOverSavesBestsXPAndCoinsLocallyAndOnTheServer()
+    // With a linked wallet (Passport) the game also reports the run's CHMB for the wallet: CH still counts them once.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void GameOverSavesBestsXPAndCoinsLocallyAndOnTheServer(bool passport)
     {
-        SignInAsGuest();
+        if (passport) SignInWithPassport(); else SignInAsGuest();
         GiveCoins(1000);
         StartRun();
         Hover();
@@ -377,7 +380,7 @@ public class RunTests : HostTest
 
         Run("wait 1");
         Assert.Equal(1002, Me.Currency("SC"));
-        Assert.Equal(1, Me.Currency("CH"));
+        Assert.Equal((1, 1), (Me.Currency("CH"), UserTools.CHMB));
         Assert.All(new[] { "Weekly Highscores", "Monthly Highscores", "Global Highscores" }, board => Assert.Equal(score, Me.StatisticValue(board)));
         Assert.Contains("coins-last-run|2", Me.Internal["stats"]);
         Assert.Equal(xp.ToString(), Me.Data["playerXP"]);

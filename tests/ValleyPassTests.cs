@@ -26,13 +26,20 @@ public class ValleyPassTests : HostTest
     [Fact]
     public void AnOwnerPicksUpTwiceTheCoinsAndThriceWithALinkedNft()
     {
-        SignInAsGuest();
+        SignInWithPassport();
         Pass();
         StartRun();
-        Assert.Equal("Coins", Find<Text>("x2Boost(Clone)").transform.parent.name);
+        var badge = Find<Text>("x2Boost(Clone)");
+        Assert.Equal(("Coins", "x2"), (badge.transform.parent.name, badge.text));
         Assert.Equal(2, PickUpACoin());
         PlayerPrefs.SetString("linked-nft-id", "7");
         Assert.Equal(3, PickUpACoin());
+
+        // A linked NFT is kept with a wallet (Passport); the next scene's badges read x3.
+        Relaunch();
+        Until(() => UserTools.HasValleyPass());
+        StartRun();
+        Assert.Equal("x3", Find<Text>("x2Boost(Clone)").text);
         NoErrors();
     }
 

@@ -90,7 +90,7 @@ namespace Example
 
         public static object[] UIManagerFields => new object[] {
             "Buttons", Sprites(8), "MainNavPrefab", Prefab("MainNav:RectTransform", S("Heading:Text", new[] { "HomeButton", "QuestsButton", "ShopSkinsButton", "ShopCoinsButton", "ShopChestsButton", "ShopItemsButton" }.SelectMany(b => Button(b, "Highlight:Image -")).ToArray())),
-            "x2BoostPrefab", Prefab("x2Boost:Text"),
+            "x2BoostPrefab", Set(Prefab("x2Boost:Text"), ":Text", "text", "x2").gameObject,
             "CHMBPopupPrefab", Popup("CHMBPopup", closable, Button("NextButton")),
             "CHMBBalancePopupPrefab", Popup("CHMBBalancePopup", closable, Button("WithdrawButton"), "BalanceGold:Text", "BalanceWhite:Text", "NoteWhite:Text", "ResetTimer:Text", "DaysValue:Text", "HoursValue:Text", "MinutesValue:Text"),
             "VPRequiredPopupPrefab", Popup("VPRequiredPopup", closable, Button("NextButton")),

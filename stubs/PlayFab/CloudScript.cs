@@ -65,13 +65,16 @@ namespace PlayFab.StandIn
             },
             ["grantCoins"] = (me, p) => throw Fail(PlayFabErrorCode.NotAuthorized,
                 "coin bundles are paid for on outside pages; the stand-in credits none (PlayFabServer.CreditPaidItem)"),
+            // the CHMB earned with a linked wallet, kept per wallet on the account; the run's CHMB reach CH once, through cloudGameOver
             ["AddCH"] = (me, p) =>
             {
-                string id = Str(p, "PlayerId");
+                string id = Str(p, "PlayerId"), wallet = Str(p, "Wallet") ?? "";
                 var target = string.IsNullOrEmpty(id) ? me : FindByPlayFabId(id) ?? throw Fail(PlayFabErrorCode.AccountNotFound, "User not found");
-                AddCurrency(target, "CH", NotNegative(p, "Amount"));
-                if (!string.IsNullOrEmpty(Str(p, "Wallet"))) target.Internal["wallet"] = Str(p, "Wallet");
-                return new { CH = target.Currency("CH") };
+                if (wallet != "") target.Internal["wallet"] = wallet;
+                int.TryParse(Get(target.Internal, "walletCH:" + wallet), out int earned);
+                earned += NotNegative(p, "Amount");
+                target.Internal["walletCH:" + wallet] = earned.ToString(CultureInfo.InvariantCulture);
+                return new { Wallet = wallet, CH = earned };
             },
             ["grantItem"] = (me, p) =>
             {
