@@ -71,10 +71,8 @@ namespace PlayFab.StandIn
                 string id = Str(p, "PlayerId"), wallet = Str(p, "Wallet") ?? "";
                 var target = string.IsNullOrEmpty(id) ? me : FindByPlayFabId(id) ?? throw Fail(PlayFabErrorCode.AccountNotFound, "User not found");
                 if (wallet != "") target.Internal["wallet"] = wallet;
-                int.TryParse(Get(target.Internal, "walletCH:" + wallet), out int earned);
-                earned += NotNegative(p, "Amount");
-                target.Internal["walletCH:" + wallet] = earned.ToString(CultureInfo.InvariantCulture);
-                return new { Wallet = wallet, CH = earned };
+                target.WalletCHMB[wallet] = target.WalletCHMB.GetValueOrDefault(wallet) + NotNegative(p, "Amount");
+                return new { Wallet = wallet, CH = target.WalletCHMB[wallet] };
             },
             ["grantItem"] = (me, p) =>
             {

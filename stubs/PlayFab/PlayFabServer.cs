@@ -17,6 +17,7 @@ namespace PlayFab.StandIn
         public Dictionary<string, string> Data = new Dictionary<string, string>();      // player data (getPlayerData)
         public Dictionary<string, string> Internal = new Dictionary<string, string>();  // server-only records (stats, quests, flags)
         public Dictionary<string, int> Friendships = new Dictionary<string, int>();     // NFT id -> friendship level
+        public Dictionary<string, int> WalletCHMB = new Dictionary<string, int>();      // wallet -> CHMB earned with it (AddCH)
 
         public int Currency(string code) => Currencies.TryGetValue(code, out var v) ? v : 0;
         public int ItemCount(string itemId) => Inventory.Where(i => i.ItemId == itemId).Sum(i => i.RemainingUses ?? 1);
