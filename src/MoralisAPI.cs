@@ -38,6 +38,7 @@ public class MoralisAPI:MonoBehaviour
     private const string MORALIS_BASE_URL = "https://deep-index.moralis.io/api/v2.2/";
 
     private static float chmbCache = 0;
+    private static string chmbCacheWallet;
 
     public static async Task<TokenBalance[]> GetBSCTokenBalance(string walletAddress)
     {
@@ -148,9 +149,8 @@ public class MoralisAPI:MonoBehaviour
 
     public static async Task<float> GetCHMBWalletBalance(string walletAddress)
     {
-        // The cache is static and not keyed by address, so once a positive balance is stored every
-        // later call returns it whatever wallet is passed.
-        if (chmbCache > 0)
+        // The cache holds the last wallet's balance, so it is served only for that same wallet.
+        if (chmbCache > 0 && chmbCacheWallet == walletAddress)
         {
             return chmbCache;
         }
@@ -192,6 +192,7 @@ public class MoralisAPI:MonoBehaviour
         // Truncation toward zero caches and returns whole units only, so 2.5 becomes 2. A result
         // of 0 is never served from the cache, so a zero balance triggers a new request each call.
         chmbCache = (int)chmbTokenBalance;
+        chmbCacheWallet = walletAddress;
         return (int)chmbTokenBalance;
     }
 }

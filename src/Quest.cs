@@ -196,7 +196,7 @@ public class Quest
             {
                 Completed = true;
             }
-            if (QuestTimeUtil.MoreThanHoursSinceLastClaim(theTitle, 24))
+            if (PlayerPrefs.GetString(Title + "-claimed") == "true" && QuestTimeUtil.MoreThanHoursSinceLastClaim(theTitle, 24))
             {
                 Completed = false;
             }

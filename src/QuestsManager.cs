@@ -257,9 +257,7 @@ public class QuestsManager : MonoBehaviour {
       questPercent = quest.QuestProgress / (float)quest.QuestAmount;
       if (quest.Completed == false && questPercent >= currentPercent) {
         // "Complete all Quests" is a candidate only once every quest is complete.
-        // AllQuestsCompleted rebuilds Quests on each call, which matters because the list is being
-        // enumerated here.
-        if (AllQuestsCompleted() || quest.Title != "Complete all Quests") {
+        if (allQuestsCompleted || quest.Title != "Complete all Quests") {
           currentPercent = questPercent;
           result = quest;
         }

@@ -170,9 +170,9 @@ public static class UserTools {
         PlayGamesID = PlayerPrefs.GetString("username-login");
         PlayFabID = PlayerPrefs.GetString("username-login");
         // username-login-hash - little numbers AFTER username
-        // username-login-secret - BIG NUMBERS at the end
+        // username-login-secret - random hex digits at the end
         PlayerPrefs.SetString("username-login-hash", "#" + UnityEngine.Random.Range(1000, 10000).ToString());
-        PlayerPrefs.SetString("username-login-secret", "#" + UnityEngine.Random.Range(1000, 10000).ToString());
+        PlayerPrefs.SetString("username-login-secret", "#" + Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(16)));
         // Attempt PlayFab Sign In
         PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest() {
           CustomId = PlayerPrefs.GetString("username-login") +  PlayerPrefs.GetString("username-login-hash") +  PlayerPrefs.GetString("username-login-secret"),
@@ -386,7 +386,7 @@ public static class UserTools {
     var contract = web3.Eth.GetContract(abi, contractAddress);
     var balanceFunction = contract.GetFunction("balanceOf");
 
-    float balance = await  balanceFunction.CallAsync<float>(walletAddress);
+    float balance = (float)Web3.Convert.FromWei(await balanceFunction.CallAsync<System.Numerics.BigInteger>(walletAddress));
     Debug.Log("### BALANCE: " + balance);
     return balance;
   } 

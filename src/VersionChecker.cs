@@ -65,9 +65,7 @@ public class VersionChecker : MonoBehaviour
                     string slimeGodKey = skinName + "-slime-god-reached";
                     if (PlayerPrefs.GetString(slimeGodKey) == "true")
                     {
-                        // The restored key uses the lowercased skin name, while the lookup above
-                        // used the name as stored.
-                        slimeGodReachedSkins.Add(skinName.ToLower() + "-slime-god-reached");
+                        slimeGodReachedSkins.Add(slimeGodKey);
                     }
                 }
             }

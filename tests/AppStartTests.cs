@@ -82,7 +82,7 @@ public class AppStartTests : HostTest
         Assert.Equal("true", PlayerPrefs.GetString("username-logged-in"));
         Assert.Equal("Hero12#1234#5678", PlayerPrefs.GetString("username-login") + PlayerPrefs.GetString("username-login-hash") + PlayerPrefs.GetString("username-login-secret"));
         Assert.Equal("true", PlayerPrefs.GetString("tutorial-completed"));
-        Assert.Equal("true", PlayerPrefs.GetString("raiden-slime-god-reached"));
+        Assert.Equal("true", PlayerPrefs.GetString("Raiden-slime-god-reached"));
         Assert.False(PlayerPrefs.HasKey("quests-tut-done"));
         Assert.False(PlayerPrefs.HasKey("Best_Score"));
     }

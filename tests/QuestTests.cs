@@ -82,6 +82,33 @@ public class QuestTests : HostTest
     }
 
     [Fact]
+    public void TheQuestClosestToDoneIsPickedOutsideAGameOver()
+    {
+        SignInAsGuest();
+        PlayerPrefs.SetInt("slime", 2500);
+        OpenQuests();
+        Assert.Equal(Slurp, QuestsManager.Instance.GetMostCompletedQuest().Title);
+        Assert.Equal("Travel 50K kms", QuestsManager.Instance.Quests[0].Title);
+        NoErrors();
+    }
+
+    [Fact]
+    public void TheLastQuestIsClaimedOnceEveryOtherQuestIsDone()
+    {
+        const string all = "Complete all Quests";
+        SignInAsGuest();
+        OpenQuests();
+        foreach (var quest in QuestsManager.Instance.Quests.Where(q => q.Title != all))
+            PlayerPrefs.SetString(quest.Title + "-completed", "true");
+        OpenQuests();
+        Assert.True(Claimable(all));
+        EventSystem.Tap(Claim(all));
+        Until(() => PlayerPrefs.GetString("all-quests-completed") == "true");
+        Until(() => Scene == "Home");
+        NoErrors();
+    }
+
+    [Fact]
     public void AOneRunQuestCountsOnlyTheLastRunAndStaysDoneOnceMet()
     {
         const string stars = "Collect 200 Lucky Stars in one run";

@@ -17,6 +17,7 @@ public class SignInTests : HostTest
         SignInAsGuest();
         var account = Me;
         Assert.Equal(PlayerPrefs.GetString("username-login") + PlayerPrefs.GetString("username-login-hash") + PlayerPrefs.GetString("username-login-secret"), account.CustomId);
+        Assert.Matches("^#[0-9A-F]{32}$", PlayerPrefs.GetString("username-login-secret"));
         Assert.StartsWith(PlayerPrefs.GetString("username-login"), account.DisplayName);
         Assert.Equal(PlayFabServer.Catalog.Count, UserTools.ShopCatalog.Count);
         Assert.True(UserTools.InternalDataReady && UserTools.StatsReady);

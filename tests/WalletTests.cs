@@ -42,7 +42,7 @@ public class WalletTests : HostTest
     public void BalancesAreTruncatedToWholeChmbAndZeroWithoutChmbOrAnswer()
     {
         Host.Boot();
-        foreach (var (wallet, chmb) in new[] { (NoChmb, 0f), ("0xbad", 0f), (Part, 150f) })
+        foreach (var (wallet, chmb) in new[] { (NoChmb, 0f), ("0xbad", 0f), (Rich, 2500f), (Part, 150f) })
         {
             var balance = MoralisAPI.GetCHMBWalletBalance(wallet);
             Until(() => balance.IsCompleted);
