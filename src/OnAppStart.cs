@@ -175,20 +175,20 @@ public class OnAppStart : MonoBehaviour
 
                 LoginButton.onClick.AddListener(async () =>
                 {
-                    await UserTools.SignInAsync(true, false, false);
-                    
                     var loginButton = GameTools.GetComponentByName<Button>(UIManager.Instance.LoginPopup, "LoginButton");
                     GameTools.GetComponentByName<Text>(loginButton.gameObject, "Text").gameObject.SetActive(false);
                     GameTools.GetComponentByName<Image>(loginButton.gameObject, "loading").gameObject.SetActive(true);
+                    
+                    await UserTools.SignInAsync(true, false, false);
                 });
 
                 SkipButton.onClick.AddListener(async () =>
                 {
-                    await UserTools.SignInAsync(false, false, false);
-                    
                     var loginButton = GameTools.GetComponentByName<Button>(UIManager.Instance.LoginPopup, "SkipButton");
                     GameTools.GetComponentByName<Text>(loginButton.gameObject, "Text").gameObject.SetActive(false);
                     GameTools.GetComponentByName<Image>(loginButton.gameObject, "loading").gameObject.SetActive(true);
+                    
+                    await UserTools.SignInAsync(false, false, false);
                 });
 
                 ShowWelcomePopup = false;
@@ -215,18 +215,18 @@ public class OnAppStart : MonoBehaviour
 
                         LoginButton.onClick.AddListener(async () =>
                         {
-                            await UserTools.SignInAsync(true, false, false);
-                            
                             GameTools.GetComponentByName<Text>(LoginButton.gameObject, "Text").gameObject.SetActive(false);
                             GameTools.GetComponentByName<Image>(LoginButton.gameObject, "loading").gameObject.SetActive(true);
+                            
+                            await UserTools.SignInAsync(true, false, false);
                         });
 
                         SkipButton.onClick.AddListener(async () =>
                         {
-                            await UserTools.SignInAsync(false, false, false);
-                            
                             GameTools.GetComponentByName<Text>(SkipButton.gameObject, "Text").gameObject.SetActive(false);
                             GameTools.GetComponentByName<Image>(SkipButton.gameObject, "loading").gameObject.SetActive(true);
+                            
+                            await UserTools.SignInAsync(false, false, false);
                         });
                     }
                     else

@@ -103,6 +103,7 @@ public class PassportLoginPopup : MonoBehaviour
         if (popupPanel != null)
         {
             popupPanel.SetActive(true);
+            StopAllCoroutines();
             StartCoroutine(AnimatePopupIn());
         }
     }
@@ -114,6 +115,7 @@ public class PassportLoginPopup : MonoBehaviour
     {
         if (popupPanel != null)
         {
+            StopAllCoroutines();
             StartCoroutine(AnimatePopupOut());
         }
     }

@@ -299,11 +299,10 @@ public class QuestsManager : MonoBehaviour {
     if (quest.QuestType == "daily-play" || quest.QuestType == "weekly-play" || quest.QuestType == "one-off" || quest.QuestType == "leaderboard") {
       rewardIconWidth = 140;
     }
-    // The ratio is always at most 1, whichever side is larger, e.g. a 200 px sprite with a 100 px
-    // target gives 0.5, but a 50 px sprite with a 100 px target also gives 0.5, so small sprites
-    // are shrunk too.
+    // The height is scaled by the same ratio as the width, e.g. a 200 px sprite with a 100 px
+    // target gives 0.5 and a 50 px sprite with a 100 px target gives 2, so the aspect is kept.
     float scaleFactor =
-      (rewardIconWidth < quest.RewardIcon.rect.size.x) ? (rewardIconWidth / quest.RewardIcon.rect.size.x) : (quest.RewardIcon.rect.size.x / rewardIconWidth);
+      rewardIconWidth / quest.RewardIcon.rect.size.x;
     // create main container
     GameObject questPage = Instantiate(QuestPagePrefab);
     GameObject questInner = GameTools.GetComponentByName<RectTransform>(questPage, "Inner", true).gameObject;

@@ -1497,7 +1497,7 @@ public static class UserTools {
   }
 
   public static void BuildQuestsString(string questTitle, bool completedString = true) {
-    if (completedQuestsString.Contains(EncodeQuestTitle(questTitle)) || claimedQuestsString.Contains(EncodeQuestTitle(questTitle))) {
+    if (completedQuestsString.Split(',').Contains(EncodeQuestTitle(questTitle)) || claimedQuestsString.Split(',').Contains(EncodeQuestTitle(questTitle))) {
       // Cannot add duplicates
       return;
     }
@@ -1520,14 +1520,14 @@ public static class UserTools {
     // Some quests may have been completed or claimed immediately after logged in from recording the notifications
     if (completedQuestsString != "") {
       foreach (Quest quest in QuestsManager.Instance.Quests) {
-        if (!completedQuestsString.Contains(EncodeQuestTitle(quest.Title)) && PlayerPrefs.HasKey(quest.Title + "-completed")) {
+        if (!completedQuestsString.Split(',').Contains(EncodeQuestTitle(quest.Title)) && PlayerPrefs.HasKey(quest.Title + "-completed")) {
           completedQuestsString = completedQuestsString + "," + EncodeQuestTitle(quest.Title);
         }
       }
     }
     if (claimedQuestsString != "") {
       foreach (Quest quest in QuestsManager.Instance.Quests) {
-        if (!claimedQuestsString.Contains(EncodeQuestTitle(quest.Title)) && PlayerPrefs.HasKey(quest.Title + "-claimed")) {
+        if (!claimedQuestsString.Split(',').Contains(EncodeQuestTitle(quest.Title)) && PlayerPrefs.HasKey(quest.Title + "-claimed")) {
           claimedQuestsString = claimedQuestsString + "," + EncodeQuestTitle(quest.Title);
         }
       }
