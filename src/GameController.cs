@@ -87,6 +87,7 @@ public class GameController : MonoBehaviour {
     [HideInInspector] public int CorruptSlimeSlurped = 0;
     [HideInInspector] public int HighestAltitude = 0;
     [HideInInspector] public int TotalCoinsThisRun = 0;
+    private int CoinsCredited = 0;
     [HideInInspector] public int DarkSquaresSmashed = 0;
     [HideInInspector] public int LargeDarkSquaresSmashed = 0;
     [HideInInspector] public float currentSlimeWallSpawnY;
@@ -126,6 +127,7 @@ public class GameController : MonoBehaviour {
     [HideInInspector] public int SuperItemActiveTime = 0;
     [HideInInspector] public int TotalSuperItemActiveTime = 0;
     [HideInInspector] public int numMagnets = 0;
+    private Coroutine magnetCoroutine;
     [HideInInspector] public int numShields = 0;
     public Button MagnetButton;
     public Button ShieldButton;
@@ -739,7 +741,8 @@ public class GameController : MonoBehaviour {
         Player.GetComponent<PointEffector2D>().enabled = true;
         MagnetButton.interactable = false;
         if (!superItem) { PlayerScript.ActivateMagnetGlow(true); }
-        StartCoroutine(ActivateMagnet(itemUsed, superItem));
+        if (magnetCoroutine != null) StopCoroutine(magnetCoroutine);
+        magnetCoroutine = StartCoroutine(ActivateMagnet(itemUsed, superItem));
     }
 
     private IEnumerator ActivateMagnet(bool itemUsed, bool superItem = false) {
@@ -838,9 +841,11 @@ public class GameController : MonoBehaviour {
         // Slow motion is left first, because EnterSlowMotion refuses to start while
         // SuperItemActive is set.
         ExitSlowMotion();
-        // Super item time stacks on top of any remaining time rather than replacing it.
+        // Super item time stacks on top of any remaining time rather than replacing it, and the
+        // running countdown takes it.
+        bool countdownRunning = SuperItemActive;
         SuperItemActiveTime += activeTime;
-        TotalSuperItemActiveTime = SuperItemActive ? TotalSuperItemActiveTime + SuperItemActiveTime : SuperItemActiveTime;
+        TotalSuperItemActiveTime = SuperItemActive ? TotalSuperItemActiveTime + activeTime : SuperItemActiveTime;
         SuperItemActive = true;
         PlayerScript.ActivateSuperItemGlow(true);
         AudioManager.Instance.PlaySound("superItem");
@@ -849,7 +854,7 @@ public class GameController : MonoBehaviour {
 
         InputEnabled = true;
         PlayerScript.ResetGravity();
-        StartCoroutine(ActivateSuperItem());
+        if (!countdownRunning) StartCoroutine(ActivateSuperItem());
     }
 
     private IEnumerator ActivateSuperItem() {
@@ -1704,8 +1709,8 @@ public class GameController : MonoBehaviour {
                 UIManager.Instance.CHMBBurst();
             }
 
-            // Collected CHMB are credited when the screen is built. A continued run that dies
-            // again credits the CHMB count collected so far once more.
+            // Collected CHMB are credited when the screen is built; a continue clears the count, so
+            // a continued run that dies again credits only the CHMB collected after it.
             UserTools.AddCHMB("", CHMBCollected, PlayerPrefs.GetString("passport-external-wallet"));
 
             if (UserTools.UserSignedIn) {
@@ -2059,6 +2064,9 @@ public class GameController : MonoBehaviour {
 
     public void Continue() {
         hasContinued = true;
+        // The game over before this has credited what was collected so far.
+        CoinsCredited = CoinsCollected;
+        CHMBCollected = 0;
         CloseContinuePopup();
         ExitSlowMotion();
         GameOver = false;
@@ -2210,7 +2218,7 @@ public class GameController : MonoBehaviour {
         stats += "triple-slurps-last-run|" + PlayerPrefs.GetInt("triple-slurps-last-run") + ",";
         stats += "quad-slurps-last-run|" + PlayerPrefs.GetInt("quad-slurps-last-run");
 
-        UserTools.CloudGameOver(CoinsCollected, CHMBCollected, stats);
+        UserTools.CloudGameOver(CoinsCollected - CoinsCredited, CHMBCollected, stats);
     }
 
     public void ShrinkTransform(Transform objTransform, float speed) {

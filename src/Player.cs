@@ -631,7 +631,7 @@ public class Player : MonoBehaviour
             rb2D.AddForce(GameTools.VectorFromAngle(playerAngle + 90) * (flingLength * boostStrength), ForceMode2D.Impulse);
             applyFlingBoost = false;
         }
-        else if (arrowBoost)
+        else if (arrowBoost && !singleArrowBoost)
         {
             if (slow)
                 rb2D.AddForce(GameTools.VectorFromAngle(playerAngle + 90) * (1.8f * boostStrength), ForceMode2D.Impulse);
@@ -802,9 +802,8 @@ public class Player : MonoBehaviour
     {
         if (state)
         {
-            // The MagnetBG lookup decides whether the magnet field still needs building; later
-            // calls only re-enable it.
-            if (GameTools.GetComponentByName<SpriteRenderer>(gameObject, "MagnetBG", true) == null)
+            // The field is built once; later calls only re-enable it.
+            if (MagnetField == null)
             {
                 float scale = 1f;
 
@@ -883,7 +882,7 @@ public class Player : MonoBehaviour
                 auraObj.transform.parent = gameObject.transform;
                 auraObj.transform.localScale = new Vector3(auraDefaultSize, auraDefaultSize, auraDefaultSize);
                 auraObj.transform.localPosition = new Vector3(0f, 2, 0f);
-                auraObj.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+                auraObj.transform.localRotation = Quaternion.identity;
                 SpriteRenderer auraRenderer = auraObj.AddComponent<SpriteRenderer>();
                 auraRenderer.sprite = GC.ItemEffects[4];
                 auraRenderer.color = new Color(auraRenderer.color.r, auraRenderer.color.g, auraRenderer.color.b, 0.8f);
@@ -949,7 +948,7 @@ public class Player : MonoBehaviour
                 auraObj.transform.parent = gameObject.transform;
                 auraObj.transform.localScale = new Vector3(auraDefaultSize, auraDefaultSize, auraDefaultSize);
                 auraObj.transform.localPosition = Vector3.zero;
-                auraObj.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+                auraObj.transform.localRotation = Quaternion.identity;
                 SpriteRenderer auraRenderer = auraObj.AddComponent<SpriteRenderer>();
                 auraRenderer.sprite = GC.ItemEffects[1];
                 auraRenderer.color = new Color(auraRenderer.color.r, auraRenderer.color.g, auraRenderer.color.b, 0.4f);

@@ -149,6 +149,40 @@ public class RunTests : HostTest
         NoErrors();
     }
 
+    // A corrupt hit ends the magnet at once; one picked up right after runs its own full time with the one field.
+    [Fact]
+    public void AMagnetPickedUpRightAfterACorruptHitLastsItsTimeWithOneField()
+    {
+        SignInAsGuest();
+        StartRun();
+        Hover();
+        Place(GC.MagnetPrefab);
+        var corrupt = SlimeManager.Instance.SpawnCorruptSlimeBlob();
+        GC.slimeBlobs.Add(corrupt.GetBlobID(), corrupt);
+        corrupt.SetPosition(At);
+        Until(() => !GC.MagnetActive);
+        Place(GC.MagnetPrefab);
+        Run("wait 4");
+        Assert.True(GC.MagnetActive);
+        Until(() => !GC.MagnetActive);
+        Assert.DoesNotContain(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name == "MagnetField");
+        NoErrors();
+    }
+
+    [Fact]
+    public void ASingleArrowGivesTheBiggerPush()
+    {
+        SignInAsGuest();
+        StartRun();
+        Hover();
+        var rb = GC.Player.GetComponent<Rigidbody2D>();
+        var arrow = Object.Instantiate(GC.BoosterPrefab, At, Quaternion.identity).GetComponent<BoostController>();
+        arrow.Single = arrow.End = true;
+        Until(() => rb.velocity.y > 1f);
+        Assert.True(rb.velocity.y > 100f, rb.velocity.y.ToString());
+        NoErrors();
+    }
+
     [Fact]
     public void ASuperItemGivesEveryPowerForItsTimeWithoutUsingTheInventory()
     {
@@ -384,6 +418,29 @@ public class RunTests : HostTest
         Assert.All(new[] { "Weekly Highscores", "Monthly Highscores", "Global Highscores" }, board => Assert.Equal(score, Me.StatisticValue(board)));
         Assert.Contains("coins-last-run|2", Me.Internal["stats"]);
         Assert.Equal(xp.ToString(), Me.Data["playerXP"]);
+        NoErrors();
+    }
+
+    // Continuing after game over and ending again credits only what came after the continue.
+    [Fact]
+    public void AContinuedRunCreditsItsCoinsAndCHMBOnce()
+    {
+        SignInWithPassport();
+        GiveCoins(1000);
+        StartRun();
+        Hover();
+        Place(GC.Coin);
+        Place(GC.CHMB);
+        EndRun();
+        Run("tap ContinueButton", "tap PayCoins", "wait 0.5");
+        Hover();
+        Place(GC.Coin);
+        EndRun();
+        Run("wait 1");
+        Assert.Equal(1000 + 2 - ShopTools.ContinueCost, Me.Currency("SC"));
+        Assert.Equal(Me.Currency("SC"), UserTools.Coins);
+        Assert.Equal(1, Me.Currency("CH"));
+        Assert.Equal(1, Assert.Single(Me.WalletCHMB).Value);
         NoErrors();
     }
 
