@@ -85,9 +85,7 @@ public class SlimeBlob : Object
             {
                 slimeParticles[i].transform.localPosition = randomPos;
             }else{
-                // Non-corrupt parts take the offset as a world position, not one relative to the
-                // container, so they cluster around the origin instead of spawnPos.
-                slimeParticles[i].transform.position = randomPos;
+                slimeParticles[i].transform.localPosition = randomPos;
             }
             SlimeParticleController _partScript = slimeParticles[i].GetComponent<SlimeParticleController>(); 
             _partScript.blobID = blobID; 
@@ -128,8 +126,7 @@ public class SlimeBlob : Object
     }
     
     /// <summary>
-    /// Moves the container and rerolls every part's scatter. As in the constructor, non-corrupt
-    /// parts get world positions.
+    /// Moves the container and rerolls every part's scatter around it.
     /// </summary>
     public void SetPosition(Vector3 passedInPos)
     {
@@ -144,7 +141,7 @@ public class SlimeBlob : Object
             if(type == "corrupt"){
                 slimeParticles[i].transform.localPosition = randomPos; 
             }else{
-                slimeParticles[i].transform.position = randomPos; 
+                slimeParticles[i].transform.localPosition = randomPos; 
             }
             slimeParticles[i].GetComponent<SlimeParticleController>().originalPos = randomPos; 
         }

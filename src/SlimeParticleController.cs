@@ -48,7 +48,7 @@ public class SlimeParticleController : MonoBehaviour
         // Random.Range with ints excludes the max, so this yields 1 or 2: 1 orbits one way, 2 the
         // other.
         _direction = UnityEngine.Random.Range(1, 3);
-        _centre = transform.position;
+        _centre = transform.localPosition;
 
         // The OpenChest scene works at a larger scale, so the orbit is widened ninety times and
         // recentred at x = 190.
@@ -98,8 +98,7 @@ public class SlimeParticleController : MonoBehaviour
                 }
 
                 var offset = new Vector2(Mathf.Sin(_angle), Mathf.Cos(_angle)) * Radius;
-                // Sets localPosition, so _centre is relative to the parent blob even though it was
-                // read from world position in Start.
+                // _centre and the offset are both relative to the parent blob.
                 transform.localPosition = _centre + offset;
 
                 yield return null;

@@ -13,6 +13,7 @@ public class RankTests : HostTest
         SignInAsGuest();
         StartRun();
         Fling(6);
+        ScoreManager.Instance.ScoreEvent("StoneBreak");
         Until(() => GameController.Instance.GameOver, 60f);
         Run("wait 3");
         int xp = (int)Ranks.GetXP(), level = (int)Ranks.GetLevel();

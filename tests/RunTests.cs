@@ -102,6 +102,23 @@ public class RunTests : HostTest
     }
 
     [Fact]
+    public void AFuelBlobPlacedAwayFromTheOriginKeepsItsPartsAroundIt()
+    {
+        SignInAsGuest();
+        StartRun();
+        Hover();
+        var spot = new Vector3(5f, At.y + 12f, 0f);
+        var blob = SlimeManager.Instance.SpawnFuelSlimeBlob();
+        GC.slimeBlobs.Add(blob.GetBlobID(), blob);
+        blob.SetPosition(spot);
+        void AroundSpot() => Assert.All(blob.slimeParticles, p => Assert.True(Vector3.Distance(p.transform.position, spot) < 1.5f, p.transform.position.ToString()));
+        AroundSpot();
+        Run("wait 0.5");
+        AroundSpot();
+        NoErrors();
+    }
+
+    [Fact]
     public void WithAnEmptyTankFlingsDoNothingAndTheRunEnds()
     {
         SignInAsGuest();
