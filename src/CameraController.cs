@@ -26,6 +26,7 @@ public class CameraController : MonoBehaviour
     float shakeDuration;
     float shakeAmount;
     float originalX;
+    Vector3 shakeOffset;
 
     /// <summary>
     /// World y the player must pass before the camera starts following at all.
@@ -46,6 +47,7 @@ public class CameraController : MonoBehaviour
 
         originalX = transform.position.x;
         shakeDuration = ogShakeDuration;
+        shakeAmount = ogShakeAmount;
         player = GameObject.FindGameObjectWithTag("Player");
         maxAltitude = player.transform.position.y;
     }
@@ -114,22 +116,25 @@ public class CameraController : MonoBehaviour
         float cameraShakeIntensity = 1f;
         float cameraShakeSpeed = 0.6f;
 
-        Vector3 pos = transform.localPosition;
+        Vector3 pos = transform.localPosition - shakeOffset;
         if (shakeDuration > 0)
         {
-            // Jitter is added on top of the current position each frame, so the offsets build on
-            // one another instead of circling a fixed point.
-            transform.localPosition = pos + UnityEngine.Random.insideUnitSphere * shakeAmount;
+            // Each frame's jitter replaces the last one, so the camera shakes around its own
+            // position instead of drifting.
+            shakeOffset = UnityEngine.Random.insideUnitSphere * shakeAmount;
+            transform.localPosition = pos + shakeOffset;
             // Unscaled time lets the shake finish even while time scale is slowed or zero.
             shakeDuration -= Time.unscaledDeltaTime * cameraShakeIntensity;
-            shakeAmount -= Time.unscaledDeltaTime * cameraShakeSpeed;
+            // The jitter fades out and stays still once it reaches zero.
+            shakeAmount = Mathf.Max(0f, shakeAmount - Time.unscaledDeltaTime * cameraShakeSpeed);
         }
         else
         {
-            // Both values are reset for the next shake, and x snaps back to its starting value; y
-            // is left wherever the jitter put it.
+            // Both values are reset for the next shake, the last jitter is taken off and x snaps
+            // back to its starting value.
             shakeDuration = ogShakeDuration;
             shakeAmount = ogShakeAmount;
+            shakeOffset = Vector3.zero;
             pos.x = originalX;
             transform.localPosition = pos;
             shakeCamera = false;

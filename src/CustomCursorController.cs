@@ -41,7 +41,7 @@ public class CustomCursorController : MonoBehaviour
         {
             // The system cursor stays visible while any tutorial runs.
             Cursor.visible = true;//Needed for testing in editor on macOS
-            handCursor.gameObject.SetActive(false);
+            if (handCursor != null) handCursor.gameObject.SetActive(false);
             arrowIndicator.gameObject.SetActive(false);
             return;
         }
@@ -94,7 +94,7 @@ public class CustomCursorController : MonoBehaviour
         if (GameController.Instance.Tut1Running || GameController.Instance.Tut2Running || GameController.Instance.Tut3Running || handCursor == null || canvas == null)
         {
             Cursor.visible = true;//Needed for testing in editor on macOS
-            handCursor.gameObject.SetActive(false);
+            if (handCursor != null) handCursor.gameObject.SetActive(false);
             arrowIndicator.gameObject.SetActive(false);
             return;
         }

@@ -317,9 +317,8 @@ public class SlimeManager : MonoBehaviour
         bool rotate = GameTools.CoinFlip(.5f);
         // Crossing only happens when the slime does not rotate.
         bool doubleCross = rotate ? false : GameTools.CoinFlip(.5f); //Both cross and rotate shouldn't be possible
-        // Thicc is only rolled when crossing is off. This check does not look at rotate, so a
-        // rotating slime can still come out thicc.
-        bool thicc = doubleCross ? false : GameTools.CoinFlip(.5f); //Thicc shouldn't be possible with rotate or cross
+        // Thicc is only rolled when neither rotating nor crossing.
+        bool thicc = rotate || doubleCross ? false : GameTools.CoinFlip(.5f); //Thicc shouldn't be possible with rotate or cross
 
         // Each tower always gets the two middle blobs. Thicc adds the outer pair on each side, for
         // six blobs in total.

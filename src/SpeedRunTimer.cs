@@ -152,12 +152,14 @@ public class SpeedRunTimer : MonoBehaviour
     void EnsureUI()
     {
         // Create a Canvas if none exists
-        Canvas canvas = FindObjectOfType<Canvas>();
-        // Any existing Canvas in the scene is reused; a new overlay scaled to 1920x1080 is made
-        // only when none is found.
+        Canvas canvas = dontDestroyOnLoad ? GetComponentInChildren<Canvas>() : FindObjectOfType<Canvas>();
+        // A kept timer uses a Canvas of its own, as a scene's Canvas goes with its scene; otherwise
+        // any existing Canvas in the scene is reused. A new overlay scaled to 1920x1080 is made
+        // only when none is found, under a kept timer so it is kept too.
         if (!canvas)
         {
             var go = new GameObject("SpeedrunCanvas", typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
+            if (dontDestroyOnLoad) go.transform.SetParent(transform, false);
             canvas = go.GetComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             var scaler = go.GetComponent<CanvasScaler>();
