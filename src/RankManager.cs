@@ -605,6 +605,7 @@ public class RankManager : MonoBehaviour
         if (!UIManager.Instance.UI)
         {
             GameTools.DoAfter(() => LinkedNFTUpdateAsync(), 0.5f);
+            return;
         }
         // NFT is not yet loaded, try load it
         if (!LinkedNFTSprite)
@@ -717,7 +718,7 @@ public class RankManager : MonoBehaviour
                 // loaded sprites by key.
                 foreach (SpriteRenderer rt in FindObjectsOfType<SpriteRenderer>().Where(rt => rt.name == "ProfileChumbi").ToArray())
                 {
-                    if (entry.Key == rt.GetComponent<_Data>().ID)
+                    if (rt.GetComponent<_Data>() != null && entry.Key == rt.GetComponent<_Data>().ID)
                     {
                         rt.sprite = entry.Value;
                     }
@@ -955,8 +956,11 @@ public class RankManager : MonoBehaviour
         int pos = 0;
         int score = 0;
 
-        // Append two rows: a blank separator and the current user
+        // Append two rows: a blank separator and the current user; the players heading keeps the
+        // board's count
+        string playersCount = GameTools.GetComponentByName<Text>(UIManager.Instance.UI, "PlayersHeading").text;
         RandomFillLeaderboard(leaderboard, 2);
+        GameTools.GetComponentByName<Text>(UIManager.Instance.UI, "PlayersHeading").text = playersCount;
 
         if (leaderboard == WEEKLY_LEADERBOARD)
         {
@@ -1347,7 +1351,7 @@ public class RankManager : MonoBehaviour
 
                 string chmb = GetField(entryData, LEADERBOARD_CHMB_INDEX, "0");
                 string chmbFormatted = FormatWithSeparators(chmb);
-                chmbFormatted = UserTools.AbbreviateNumber(decimal.Parse(chmbFormatted));
+                chmbFormatted = UserTools.AbbreviateNumber(decimal.Parse(chmbFormatted, CultureInfo.InvariantCulture));
                 var chmbText = GameTools.GetComponentByName<Text>(entryTemplate, "CHMBCountLeaderboard");
                 if (chmbText != null) chmbText.text = chmbFormatted;
 

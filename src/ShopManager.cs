@@ -404,7 +404,7 @@ public class ShopManager : MonoBehaviour
         // Slime God Crown
         foreach (GameObject skin in Skins)
         {
-            if (selectedSkin != null && skin.GetComponentInChildren<Player>().ItemID != selectedSkin.ItemID)
+            if (selectedSkin != null && skin.GetComponentInChildren<Player>() != null && skin.GetComponentInChildren<Player>().ItemID != selectedSkin.ItemID)
             {
                 SkinManager.Instance.SlimeGodCrown(false, skin);
             }
@@ -463,7 +463,7 @@ public class ShopManager : MonoBehaviour
             }
         }
 
-        if (Skins.Length > 1 && previousSkinIndex != -1)
+        if (Skins.Length > 1 && previousSkinIndex != -1 && skinBefore != null)
         {
             ParticleSystem.EmissionModule emission;
             foreach (ParticleSystem ps in skinBefore.gameObject.GetComponentsInChildren<ParticleSystem>())
@@ -480,7 +480,7 @@ public class ShopManager : MonoBehaviour
             {
                 selectedSkin.gameObject.GetComponentInChildren<SkinBlink>().canAnimate = true;
             }
-            if (Skins.Length > 1 && skinBefore.gameObject.GetComponentInChildren<SkinBlink>())
+            if (Skins.Length > 1 && skinBefore != null && skinBefore.gameObject.GetComponentInChildren<SkinBlink>())
             {
                 skinBefore.gameObject.GetComponentInChildren<SkinBlink>().canAnimate = false;
             }
@@ -813,6 +813,7 @@ public class ShopManager : MonoBehaviour
         }
 
         GameObject test = new GameObject("null");
+        Destroy(test);
         return test;
     }
 
@@ -880,7 +881,7 @@ public class ShopManager : MonoBehaviour
         int index = 0;
         foreach (GameObject skin in Skins)
         {
-            if (skin.GetComponentInChildren<Player>() == null) continue;
+            if (skin.GetComponentInChildren<Player>() == null) { index += 1; continue; }
 
             Player playerComponent = skin.GetComponentInChildren<Player>();
             GameObject player = skin.GetComponentInChildren<Player>().gameObject;

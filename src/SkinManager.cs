@@ -66,8 +66,7 @@ public class SkinManager : MonoBehaviour
 
     /// <summary>
     /// Empty, null/default and duplicate names are ignored. The comma-joined PlayerPrefs copy is
-    /// checked with a substring test, so a name contained in an already-stored name is not appended
-    /// again.
+    /// checked entry by entry, so a name already stored is not appended again.
     /// </summary>
     public void AddOwnedSkin(string name)
     {
@@ -77,7 +76,7 @@ public class SkinManager : MonoBehaviour
 
         // Alternate ownership string stored in playerprefs
         string ownedSkinsAlt = PlayerPrefs.HasKey("owned-skins-pref") ? PlayerPrefs.GetString("owned-skins-pref") : "";
-        if (!ownedSkinsAlt.Contains(name))
+        if (!ownedSkinsAlt.Split(',').Contains(name))
         {
             // The comma is added only once the key exists, so the first entry has no leading
             // separator, e.g. "cat" then "cat,slime".
@@ -103,7 +102,7 @@ public class SkinManager : MonoBehaviour
         MonoBehaviour monoToRunCoroutine = GameController.Instance != null ? (MonoBehaviour)GameController.Instance : UIManager.Instance;
         // An existing sparkle child is reused, so repeated calls on the same skin do not stack
         // sparkle instances.
-        GameObject godSparkles = GameTools.GetComponentByName<Transform>(playerSkin, "GodSparkles(Clone)") != null ? GameTools.GetComponentByName<Transform>(playerSkin, "GodSparkles(Clone)").gameObject : Instantiate(GodSparklesPrefab, new Vector3(0, 0, 0), Quaternion.identity);
+        GameObject godSparkles = GameTools.GetComponentByName<Transform>(playerSkin, "GodSparkles(Clone)") != null ? GameTools.GetComponentByName<Transform>(playerSkin, "GodSparkles(Clone)").gameObject : Instantiate(GodSparklesPrefab, playerSkin.transform);
 
         if (SceneManager.GetActiveScene().name == "Shop" || SceneManager.GetActiveScene().name == "MySkins"){
             crownSprite.sortingLayerName = "Pickups";
@@ -310,8 +309,7 @@ public class SkinManager : MonoBehaviour
         Button charmButton = GameTools.GetComponentByName<Button>(buttonCont, "CharmButton");
         Button giveUpButton = GameTools.GetComponentByName<Button>(buttonCont, "GiveUpButton");
         Transform arrow = GameTools.GetComponentByName<RectTransform>(_ShinyPopup, "Arrow").transform;
-        // CloseBtn gets another listener each time this runs against the same popup instance.
-        GameTools.GetComponentByName<Button>(_ShinyPopup, "CloseBtn").onClick.AddListener(() =>
+        UIManager.Instance.OnClick(GameTools.GetComponentByName<Button>(_ShinyPopup, "CloseBtn"), () =>
         {
             GameTools.FadeOut(_ShinyPopup, 0.4f, false);
         });
@@ -322,7 +320,7 @@ public class SkinManager : MonoBehaviour
         
         if ((spinning && wheelCont.activeSelf) || retryOnly)
         {
-            Vector3 targetPos1 = new Vector3(wheelCont.transform.position.x, wheelCont.transform.position.y - 360, wheelCont.transform.position.z);
+            Vector3 targetPos1 = new Vector3(wheelCont.transform.localPosition.x, wheelCont.transform.localPosition.y - 360, wheelCont.transform.localPosition.z);
             GameTools.LerpTransUsingTime(wheelCont.transform, wheelCont.transform.localPosition, targetPos1, 1f, 1, 0f, true, true);
             StartCoroutine(GameTools.ZoomObject(wheelCont, 1f, 1f, 1.2f, true));
         }
@@ -559,8 +557,8 @@ public class SkinManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Empty id means the starter skin. A miss creates and returns a new scene object named "null"
-    /// on every call.
+    /// Empty id means the starter skin. A miss returns a new scene object named "null", destroyed
+    /// at the end of the frame.
     /// </summary>
     public GameObject GetSkin(string id)
     {
@@ -576,7 +574,9 @@ public class SkinManager : MonoBehaviour
             }
         }
         
-        return new GameObject("null");
+        GameObject missing = new GameObject("null");
+        Destroy(missing);
+        return missing;
     }
 
     /// <summary>

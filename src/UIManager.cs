@@ -661,7 +661,7 @@ public class UIManager : MonoBehaviour
             AudioManager.Instance.PlayMusic("music-menu");
         }
 
-        if (GameTools.IsAndroid() && Input.GetKey(KeyCode.Escape))
+        if (GameTools.IsAndroid() && Input.GetKeyDown(KeyCode.Escape))
         {
             BackButton();
         }
@@ -881,6 +881,7 @@ public class UIManager : MonoBehaviour
         while (timer != null)
         {
             var timeRemaining = reset - System.DateTime.Now;
+            if (timeRemaining < TimeSpan.Zero) timeRemaining = TimeSpan.Zero;
             daysText.text = (timeRemaining.Days < 10 ? "0" : "") + timeRemaining.Days.ToString();
             hoursText.text = (timeRemaining.Hours < 10 ? "0" : "") + timeRemaining.Hours.ToString();
             minsText.text = (timeRemaining.Minutes < 10 ? "0" : "") + timeRemaining.Minutes.ToString();

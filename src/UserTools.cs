@@ -1084,7 +1084,7 @@ public static class UserTools {
       decimal wallet = Convert.ToDecimal(CHMBWhite);
       decimal game = Convert.ToDecimal(CHMBGold);
       decimal total = wallet + game;
-      string total2Decimal = total.ToString();
+      string total2Decimal = total.ToString(CultureInfo.InvariantCulture);
 
       // Build combined string
       string combined = string.Join("|", new string[] {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -12,11 +13,11 @@ public class LeaderboardTests : HostTest
     static readonly string[] Boards = { RankManager.WEEKLY_LEADERBOARD, RankManager.MONTHLY_LEADERBOARD, RankManager.GLOBAL_LEADERBOARD };
 
     // Another player on the server, as the game leaves one: name, profile values and the same score on the three boards.
-    static void OtherPlayer(string name, int score)
+    static void OtherPlayer(string name, int score, string chmb = "0")
     {
         PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = name, CreateAccount = true }, null, null);
         PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = name + "#1234" }, null, null);
-        PlayFabClientAPI.UpdateAvatarUrl(new UpdateAvatarUrlRequest { ImageUrl = "atsu|12|false|false|false|2500|0|false|false" }, null, null);
+        PlayFabClientAPI.UpdateAvatarUrl(new UpdateAvatarUrlRequest { ImageUrl = "atsu|12|false|false|false|2500|" + chmb + "|false|false" }, null, null);
         PlayFabClientAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest
         { Statistics = Boards.Select(b => new StatisticUpdate { StatisticName = b, Value = score }).ToList() }, null, null);
     }
@@ -76,6 +77,23 @@ public class LeaderboardTests : HostTest
     }
 
     [Fact]
+    public void OnADeviceWithACommaDecimalTheCHMBCountKeepsItsThousands()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            OtherPlayer("ALPHA", 200, "12345");
+            OpenLeaderboardWithScore(150);
+            Until(() => Rows().Count == 2);
+            Run("wait 3");
+            Assert.Equal("12.3K", Text(Rows()[0], "CHMBCountLeaderboard"));
+            NoErrors();
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Fact]
     public void APlayerBelowTheTopHundredFollowsASeparatorRow()
     {
         for (int i = 0; i < 101; i++) OtherPlayer("P" + i, 1000 + i);
@@ -86,6 +104,7 @@ public class LeaderboardTests : HostTest
         Assert.True(GameTools.GetComponentByName<RectTransform>(rows[100], "DotsCont").gameObject.activeSelf);
         Assert.Equal("#102", Text(rows[101], "PositionText"));
         Assert.True(GameTools.GetComponentByName<Image>(rows[101], "CurrentUserHighlight").gameObject.activeSelf);
+        Assert.Equal("100", Find<Text>("PlayersHeading").text);
         NoErrors();
 
         // The filler rows' names leave the guest's login as it was: the next launch signs in to the same account.

@@ -1,7 +1,9 @@
 using System.Linq;
 using PlayFab.StandIn;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 using Xunit;
 
 public class SkinShopTests : HostTest
@@ -82,6 +84,24 @@ public class SkinShopTests : HostTest
             Assert.True(Shown(way), skin);
         }
         Assert.Equal("0/" + AdTools.NumSkinVideoWatchesNeeded, GameTools.GetComponentByName<Text>(Find<Button>("VideoSkinButton").gameObject, "Price").text);
+        NoErrors();
+    }
+
+    [Fact]
+    public void OpenedBeforeAStarterIsPickedTheShopPagesPastItsEmptyPages()
+    {
+        SignInAtLaunch("SkipButton");
+        Run("wait 1");
+        OpenShop();
+        var pages = Object.FindObjectOfType<HorizontalScrollSnap>().ChildObjects;
+        Assert.Null(pages[0].GetComponentInChildren<Player>());
+        for (int page = 1; page <= 4; page++)
+        {
+            EventSystem.Tap(pages[page]);
+            Run("wait 0.5");
+        }
+        Assert.Equal("anko", ShopManager.Instance.GetSelectedSkinID());
+        Assert.DoesNotContain(Object.FindObjectsOfType<GameObject>(), g => g.name == "null");
         NoErrors();
     }
 
