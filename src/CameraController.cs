@@ -78,9 +78,8 @@ public class CameraController : MonoBehaviour
                     offset = transform.position - player.transform.position;
                 }
 
-                // Only y tracks the player; x stays put and z uses zPos, which is never assigned
-                // and so stays at zero.
-                Vector3 targetPos = new Vector3(transform.position.x, player.transform.position.y + offset.y, zPos);
+                // Only y tracks the player; x and z stay put.
+                Vector3 targetPos = new Vector3(transform.position.x, player.transform.position.y + offset.y, transform.position.z);
 
                 // A Lerp factor of 7 times deltaTime closes about 12% of the gap per frame at 60
                 // fps.

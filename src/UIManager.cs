@@ -2372,8 +2372,11 @@ public class UIManager : MonoBehaviour
                 GameTools.GetComponentByName<RectTransform>(OpenChestButton.gameObject, "standardText").gameObject.SetActive(UserTools.HasValleyPass() || chestCount != 0);
                 GameTools.GetComponentByName<RectTransform>(OpenChestButton.gameObject, "videoCont").gameObject.SetActive(!UserTools.HasValleyPass() && chestCount == 0);
             }
-            GameTools.GetComponentByName<RectTransform>(OpenChestButton.gameObject, "standardText").gameObject.SetActive(true);
-            GameTools.GetComponentByName<RectTransform>(OpenChestButton.gameObject, "videoCont").gameObject.SetActive(false);
+            else
+            {
+                GameTools.GetComponentByName<RectTransform>(OpenChestButton.gameObject, "standardText").gameObject.SetActive(true);
+                GameTools.GetComponentByName<RectTransform>(OpenChestButton.gameObject, "videoCont").gameObject.SetActive(false);
+            }
 
             if (!UserTools.HasValleyPass() && chestCount < 1)
             {
