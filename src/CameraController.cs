@@ -46,6 +46,7 @@ public class CameraController : MonoBehaviour
         GetComponent<BoxCollider>().size = new Vector2(ScreenSize.x * 2, ScreenSize.y * 2);
 
         originalX = transform.position.x;
+        zPos = transform.position.z;
         shakeDuration = ogShakeDuration;
         shakeAmount = ogShakeAmount;
         player = GameObject.FindGameObjectWithTag("Player");
@@ -78,8 +79,8 @@ public class CameraController : MonoBehaviour
                     offset = transform.position - player.transform.position;
                 }
 
-                // Only y tracks the player; x and z stay put.
-                Vector3 targetPos = new Vector3(transform.position.x, player.transform.position.y + offset.y, transform.position.z);
+                // Only y tracks the player; x stays put and z keeps the depth it had at start.
+                Vector3 targetPos = new Vector3(transform.position.x, player.transform.position.y + offset.y, zPos);
 
                 // A Lerp factor of 7 times deltaTime closes about 12% of the gap per frame at 60
                 // fps.
