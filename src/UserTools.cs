@@ -33,7 +33,7 @@ public static class UserTools {
   private static bool userSignedIn = false;
   private static bool inventoryReady = false;
   private static bool statsReady = false;
-  private static bool catelogReady = false;
+  private static bool catalogReady = false;
 
   private static int coins = 0;
   private static bool isUpdatingCoinCount = false;
@@ -2039,8 +2039,8 @@ public static class UserTools {
   }
 
   public static bool CatalogReady {
-      get { return catelogReady; }
-      set { catelogReady = value; }
+      get { return catalogReady; }
+      set { catalogReady = value; }
   }
 
   public static bool ShowAccountUpgradePopup {
