@@ -543,11 +543,11 @@ public static class UserTools {
       JObject fullObject = JObject.Parse(r.FunctionResult.ToString());
       JObject friendships = (JObject)fullObject["friendships"];
       JObject target = (JObject)friendships[id];
-      int fritendshipLevel = (target != null) ? (int)target["friendshipLevel"] : 0;
+      int friendshipLevel = (target != null) ? (int)target["friendshipLevel"] : 0;
 
-      PlayerPrefs.SetInt("friendship-level-" + id, fritendshipLevel);
-      GameTools.GetComponentByName<Text>(UIManager.Instance.UI, "FriendshipLevelHeading", true).text = "Friendship Level: " + fritendshipLevel.ToString();
-      UIManager.Instance.StartCoroutine(RankManager.Instance.AnimateFriendshipProgressBar(fritendshipLevel));
+      PlayerPrefs.SetInt("friendship-level-" + id, friendshipLevel);
+      GameTools.GetComponentByName<Text>(UIManager.Instance.UI, "FriendshipLevelHeading", true).text = "Friendship Level: " + friendshipLevel.ToString();
+      UIManager.Instance.StartCoroutine(RankManager.Instance.AnimateFriendshipProgressBar(friendshipLevel));
     };
 
     var request = new ExecuteCloudScriptRequest()
