@@ -867,10 +867,10 @@ public static class UserTools {
           PlayerProfileModel profile = entry != null ? entry.Profile : null;
           string displayName = profile?.DisplayName;
           string avatarUrl = profile?.AvatarUrl;
-          row[4] = string.IsNullOrEmpty(displayName) ? "???" : displayName;
+          row[RankManager.LEADERBOARD_NAME_INDEX] = string.IsNullOrEmpty(displayName) ? "???" : displayName;
           if (entry != null) {
-            row[2] = entry.Position.ToString();
-            row[3] = entry.StatValue.ToString();
+            row[RankManager.LEADERBOARD_POS_INDEX] = entry.Position.ToString();
+            row[RankManager.LEADERBOARD_SCORE_INDEX] = entry.StatValue.ToString();
           }
 
           // Avatar URL holds the profile values joined by "|"
@@ -886,29 +886,29 @@ public static class UserTools {
           if (parts != null && parts.Length > 1 && !string.IsNullOrEmpty(parts[1])) {
             level = parts[1];
           }
-          row[0] = skin;
-          row[1] = level;
+          row[RankManager.LEADERBOARD_SKIN_INDEX] = skin;
+          row[RankManager.LEADERBOARD_LEVEL_INDEX] = level;
           if (parts != null) {
             if (parts.Length > 2 && !string.IsNullOrEmpty(parts[2])) {
-              row[6] = parts[2];
+              row[RankManager.LEADERBOARD_SHINY_INDEX] = parts[2];
             }
             if (parts.Length > 3 && !string.IsNullOrEmpty(parts[3])) {
-              row[7] = parts[3];
+              row[RankManager.LEADERBOARD_HEADPIECE_INDEX] = parts[3];
             }
             if (parts.Length > 4 && !string.IsNullOrEmpty(parts[4])) {
-              row[5] = parts[4];
+              row[RankManager.LEADERBOARD_TICK_INDEX] = parts[4];
             }
             if (parts.Length > 5 && !string.IsNullOrEmpty(parts[5])) {
-              row[8] = parts[5];
+              row[RankManager.LEADERBOARD_STARS_INDEX] = parts[5];
             }
             if (parts.Length > 6 && !string.IsNullOrEmpty(parts[6])) {
-              row[9] = parts[6];
+              row[RankManager.LEADERBOARD_CHMB_INDEX] = parts[6];
             }
             if (parts.Length > 7 && !string.IsNullOrEmpty(parts[7])) {
-              row[10] = parts[7];
+              row[RankManager.LEADERBOARD_LINKED_NFT_INDEX] = parts[7];
             }
             if (parts.Length > 8 && !string.IsNullOrEmpty(parts[8])) {
-              row[11] = parts[8];
+              row[RankManager.LEADERBOARD_LINKED_NFT_ID_INDEX] = parts[8];
             }
           }
           rows.Add(row);
