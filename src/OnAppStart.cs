@@ -96,25 +96,25 @@ public class OnAppStart : MonoBehaviour
 
             // Each element is moved only if found, since GameObject.Find skips inactive objects
             // and returns null when nothing matches.
-            Vector3 vector = new Vector3(80f, 176f, 0f);
+            Vector3 redTagPosition = new Vector3(80f, 176f, 0f);
             if (GameObject.Find("RedTag"))
-                GameObject.Find("RedTag").GetComponent<RectTransform>().anchoredPosition = vector;
+                GameObject.Find("RedTag").GetComponent<RectTransform>().anchoredPosition = redTagPosition;
 
-            Vector3 vector2 = new Vector3(0f, -1470f, 0f);
+            Vector3 loadingScreenChestPosition = new Vector3(0f, -1470f, 0f);
             if (GameObject.Find("LoadingScreenChest"))
-                GameObject.Find("LoadingScreenChest").GetComponent<RectTransform>().anchoredPosition = vector2;
+                GameObject.Find("LoadingScreenChest").GetComponent<RectTransform>().anchoredPosition = loadingScreenChestPosition;
 
-            Vector3 vector3 = new Vector3(523f, -1206f, 0f);
+            Vector3 menuBottomIconsPosition = new Vector3(523f, -1206f, 0f);
             if (GameObject.Find("MenuBottomIcons"))
-                GameObject.Find("MenuBottomIcons").GetComponent<RectTransform>().anchoredPosition = vector3;
+                GameObject.Find("MenuBottomIcons").GetComponent<RectTransform>().anchoredPosition = menuBottomIconsPosition;
 
-            Vector3 vector4 = new Vector3(2f, -160f, 0f);
+            Vector3 coinsContPosition = new Vector3(2f, -160f, 0f);
             if (GameObject.Find("CoinsCont"))
-                GameObject.Find("CoinsCont").GetComponent<RectTransform>().anchoredPosition = vector4;
+                GameObject.Find("CoinsCont").GetComponent<RectTransform>().anchoredPosition = coinsContPosition;
 
-            Vector3 vector5 = new Vector3(110f, -135f, 0f);
+            Vector3 topButtonsPosition = new Vector3(110f, -135f, 0f);
             if (GameObject.Find("TopButtons"))
-                GameObject.Find("TopButtons").GetComponent<RectTransform>().anchoredPosition = vector5;
+                GameObject.Find("TopButtons").GetComponent<RectTransform>().anchoredPosition = topButtonsPosition;
         }
 
         Application.targetFrameRate = 60;
