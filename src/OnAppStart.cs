@@ -184,9 +184,9 @@ public class OnAppStart : MonoBehaviour
 
                 SkipButton.onClick.AddListener(async () =>
                 {
-                    var loginButton = GameTools.GetComponentByName<Button>(UIManager.Instance.LoginPopup, "SkipButton");
-                    GameTools.GetComponentByName<Text>(loginButton.gameObject, "Text").gameObject.SetActive(false);
-                    GameTools.GetComponentByName<Image>(loginButton.gameObject, "loading").gameObject.SetActive(true);
+                    var skipButton = GameTools.GetComponentByName<Button>(UIManager.Instance.LoginPopup, "SkipButton");
+                    GameTools.GetComponentByName<Text>(skipButton.gameObject, "Text").gameObject.SetActive(false);
+                    GameTools.GetComponentByName<Image>(skipButton.gameObject, "loading").gameObject.SetActive(true);
                     
                     await UserTools.SignInAsync(false, false, false);
                 });
