@@ -52,7 +52,7 @@ public class VersionChecker : MonoBehaviour
 	        string defaultNamePopupShown = PlayerPrefs.GetString("default-name-popup-shown") == "true" ? "true" : "";
 
             // Get owned skins and check if they have slime god reached status
-            System.Collections.Generic.List<string> slimeGodReachedSkins = new System.Collections.Generic.List<string>();
+            System.Collections.Generic.List<string> slimeGodReachedKeys = new System.Collections.Generic.List<string>();
             if (PlayerPrefs.HasKey("owned-skins-pref"))
             {
                 string ownedSkins = PlayerPrefs.GetString("owned-skins-pref");
@@ -65,7 +65,7 @@ public class VersionChecker : MonoBehaviour
                     string slimeGodKey = skinName + "-slime-god-reached";
                     if (PlayerPrefs.GetString(slimeGodKey) == "true")
                     {
-                        slimeGodReachedSkins.Add(slimeGodKey);
+                        slimeGodReachedKeys.Add(slimeGodKey);
                     }
                 }
             }
@@ -85,9 +85,9 @@ public class VersionChecker : MonoBehaviour
 	        }
 
             // Restore slime god reached status
-            foreach (string skinName in slimeGodReachedSkins)
+            foreach (string slimeGodKey in slimeGodReachedKeys)
             {
-                PlayerPrefs.SetString(skinName, "true");
+                PlayerPrefs.SetString(slimeGodKey, "true");
             }
 
             // Restore tutorial flags
