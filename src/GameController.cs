@@ -143,9 +143,9 @@ public class GameController : MonoBehaviour {
     public bool NonBoosterShieldActive = false;
 
     private List<string> StructuresAndObstaclesPattern = new List<string>();
-    private int NumStructuresAndObstables = 4;
+    private int NumStructuresAndObstacles = 4;
     private int StructuresAndObstaclesIndex = 0;
-    private int StructuresAndObstablesSpawnCount = 0;
+    private int StructuresAndObstaclesSpawnCount = 0;
     private float SpawnDistFromPlayer = 45f;
     private int SpawnsSinceCorrupt = 0;
     bool SpawnCHMB = false;
@@ -169,7 +169,7 @@ public class GameController : MonoBehaviour {
 
     private float LastBoosterSectionPosY = 1000000f;
 
-    private bool SideSqareLeft;
+    private bool SideSquareLeft;
     private float ObstaclePosY;
     private int LastObstacleSectionIndex;
     private int BoosterSectionIndex;
@@ -1297,15 +1297,15 @@ public class GameController : MonoBehaviour {
 
                 // Halfway through the pattern after at least one wall is reached, a booster or
                 // obstacle section takes the place of the rotating kind. With
-                // NumStructuresAndObstables at 4 this is slot 2, and with 5 it is also slot 2,
+                // NumStructuresAndObstacles at 4 this is slot 2, and with 5 it is also slot 2,
                 // since integer division floors.
                 if (SlimeWallsReached >= 1 &&
-                    StructuresAndObstablesSpawnCount == Mathf.Floor(NumStructuresAndObstables / 2)) {
+                    StructuresAndObstaclesSpawnCount == Mathf.Floor(NumStructuresAndObstacles / 2)) {
                     // Spawn Booster Section instead
                     SpawnStructureByName(GameTools.CoinFlip() ? "BoosterSection" : "ObstacleSection", 0, 0, pregenerating);
-                } else if (StructuresAndObstablesSpawnCount != NumStructuresAndObstables) {
+                } else if (StructuresAndObstaclesSpawnCount != NumStructuresAndObstacles) {
                     SpawnStructureByName(preGenStructureByName, 0, 0, pregenerating);
-                } else if (StructuresAndObstablesSpawnCount == NumStructuresAndObstables) {
+                } else if (StructuresAndObstaclesSpawnCount == NumStructuresAndObstacles) {
                     // The slot after the last structure closes the pattern with a slime wall
                     // placed above the previous structure.
                     if (pregenerating) {
@@ -1340,13 +1340,13 @@ public class GameController : MonoBehaviour {
                     // Each finished pattern is one structure longer than the last: 4, then 5, then
                     // 6.
                     reSetupStructures = true;
-                    StructuresAndObstablesSpawnCount = 0;
-                    NumStructuresAndObstables += 1;
+                    StructuresAndObstaclesSpawnCount = 0;
+                    NumStructuresAndObstacles += 1;
                 }
                 // The corrupt counter resets on a Corrupt pick or when a pattern closes. Any other
                 // structure adds one.
                 SpawnsSinceCorrupt = !reSetupStructures && preGenStructureByName != "Corrupt" ? SpawnsSinceCorrupt + 1 : 0;
-                StructuresAndObstablesSpawnCount++;
+                StructuresAndObstaclesSpawnCount++;
             }
         }
     }
@@ -1386,8 +1386,8 @@ public class GameController : MonoBehaviour {
                     GameObject newSideDarkSquare = Instantiate(darkSquares[index], spawnPosition, Quaternion.identity);
                     // The side is taken from the previous flip, and a new side is rolled for the
                     // next side square.
-                    newSideDarkSquare.GetComponentInChildren<DarkSquareController>().InitAsSideSquare(SideSqareLeft);
-                    SideSqareLeft = GameTools.CoinFlip();
+                    newSideDarkSquare.GetComponentInChildren<DarkSquareController>().InitAsSideSquare(SideSquareLeft);
+                    SideSquareLeft = GameTools.CoinFlip();
                 }
 
                 break;
