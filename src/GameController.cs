@@ -973,23 +973,23 @@ public class GameController : MonoBehaviour {
                 // removes positions produced twice where rows overlap.
                 while (radius >= x) {
                     for (float newX = centerX - radius; newX <= centerX + radius; newX++) {
-                        var vec1 = new Vector2(newX, centerY + x);
-                        var vec2 = new Vector2(newX, centerY - x);
-                        if (spawnedPositions.Add(vec1))
-                            Instantiate(coinObj, vec1, Quaternion.identity);
-                        if (spawnedPositions.Add(vec2))
-                            Instantiate(coinObj, vec2, Quaternion.identity);
+                        var innerAbove = new Vector2(newX, centerY + x);
+                        var innerBelow = new Vector2(newX, centerY - x);
+                        if (spawnedPositions.Add(innerAbove))
+                            Instantiate(coinObj, innerAbove, Quaternion.identity);
+                        if (spawnedPositions.Add(innerBelow))
+                            Instantiate(coinObj, innerBelow, Quaternion.identity);
                     }
 
                     if (radius != x) {
                         for (float newX = centerX - x; newX <= centerX + x; newX++) {
-                            var vec3 = new Vector2(newX, centerY + radius);
-                            var vec4 = new Vector2(newX, centerY - radius);
+                            var outerAbove = new Vector2(newX, centerY + radius);
+                            var outerBelow = new Vector2(newX, centerY - radius);
 
-                            if (spawnedPositions.Add(vec3))
-                                Instantiate(coinObj, vec3, Quaternion.identity);
-                            if (spawnedPositions.Add(vec4))
-                                Instantiate(coinObj, vec4, Quaternion.identity);
+                            if (spawnedPositions.Add(outerAbove))
+                                Instantiate(coinObj, outerAbove, Quaternion.identity);
+                            if (spawnedPositions.Add(outerBelow))
+                                Instantiate(coinObj, outerBelow, Quaternion.identity);
                         }
                     }
 
