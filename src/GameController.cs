@@ -343,7 +343,7 @@ public class GameController : MonoBehaviour {
         }
 
         // The shop scale is a percentage taken to two thirds. For example, 150 gives about 0.999.
-        float playerScale = ((float)PlayerScript.ShopZoomedInScale * 0.666f) / 100f;
+        float playerScale = (PlayerScript.ShopZoomedInScale * 0.666f) / 100f;
         Player.transform.localScale =
             new Vector3(playerScale, playerScale, 1);
         SkinManager.Instance.EnableShiny(Player);
@@ -859,7 +859,7 @@ public class GameController : MonoBehaviour {
 
     private IEnumerator ActivateSuperItem() {
         PlayerScript.SuperSlimeTrailOn();
-        float ogForceMag = (float)Player.GetComponent<PointEffector2D>().forceMagnitude;
+        float ogForceMag = Player.GetComponent<PointEffector2D>().forceMagnitude;
         // The player's point effector is switched to a strong negative force for the duration. The
         // earlier value is saved and restored when the super item ends.
         Player.GetComponent<PointEffector2D>().forceMagnitude = -1000;

@@ -619,7 +619,7 @@ public class ScoreManager : MonoBehaviour
 		scoreText.horizontalOverflow = HorizontalWrapMode.Overflow;
 		scoreText.verticalOverflow = VerticalWrapMode.Overflow;
 
-		Shadow textOutline = scoreText.gameObject.AddComponent<Outline>() as Shadow;
+		Shadow textOutline = scoreText.gameObject.AddComponent<Outline>();
 		textOutline.effectDistance = new Vector2(3.5f, -3.5f);
 		textOutline.effectColor = GameTools.CreateColor("#1C0933");
 
