@@ -594,7 +594,7 @@ public class SlimeManager : MonoBehaviour
 
                     // Only the last particle carries the flag, so the blob is destroyed once, and
                     // only after that particle's animation ends.
-                    StartCoroutine(FuelSlimeConsumtionMovement(particleController.blobID, thisBlob.slimeParticles[i].transform, ogTime, i == thisBlob.slimeParticles.Length - 1));
+                    StartCoroutine(FuelSlimeConsumptionMovement(particleController.blobID, thisBlob.slimeParticles[i].transform, ogTime, i == thisBlob.slimeParticles.Length - 1));
                 }
             }
             else if (particleController.particleType == "wall" || particleController.particleType == "wall-edge")
@@ -603,12 +603,12 @@ public class SlimeManager : MonoBehaviour
                 // it is flying toward the player.
                 Destroy(slime.GetComponent<CircleCollider2D>());
 
-                StartCoroutine(FuelSlimeConsumtionMovement(particleController.blobID, slime.transform, ogTime, true));
+                StartCoroutine(FuelSlimeConsumptionMovement(particleController.blobID, slime.transform, ogTime, true));
             }
         }
     }
 
-    public IEnumerator FuelSlimeConsumtionMovement(System.Guid blobID, Transform slimeTransform, float timeToMove, bool isLastParticle)
+    public IEnumerator FuelSlimeConsumptionMovement(System.Guid blobID, Transform slimeTransform, float timeToMove, bool isLastParticle)
     {
         float elapsedTime = 0f;
         float scaleRate = .14f;
