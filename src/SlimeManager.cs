@@ -276,37 +276,37 @@ public class SlimeManager : MonoBehaviour
         Transform right2 = GameTools.GetComponentByName<Transform>(_double, "Right2");
         Transform right3 = GameTools.GetComponentByName<Transform>(_double, "Right3");
 
-        var left2ID = new SlimeBlob("corrupt", true, true);
-        left2ID.SetParent(left2);
-        left2ID.SetPosition(new Vector3());
-        GameController.Instance.slimeBlobs.Add(left2ID.GetBlobID(), left2ID);
+        var left2Blob = new SlimeBlob("corrupt", true, true);
+        left2Blob.SetParent(left2);
+        left2Blob.SetPosition(new Vector3());
+        GameController.Instance.slimeBlobs.Add(left2Blob.GetBlobID(), left2Blob);
 
-        var right2ID = new SlimeBlob("corrupt", true, true);
-        right2ID.SetParent(right2);
-        right2ID.SetPosition(new Vector3());
-        GameController.Instance.slimeBlobs.Add(right2ID.GetBlobID(), right2ID);
+        var right2Blob = new SlimeBlob("corrupt", true, true);
+        right2Blob.SetParent(right2);
+        right2Blob.SetPosition(new Vector3());
+        GameController.Instance.slimeBlobs.Add(right2Blob.GetBlobID(), right2Blob);
 
         if (thicc)
         {
-            var leftID = new SlimeBlob("corrupt", true, true);
-            leftID.SetParent(left);
-            leftID.SetPosition(new Vector3());
-            GameController.Instance.slimeBlobs.Add(leftID.GetBlobID(), leftID);
+            var leftBlob = new SlimeBlob("corrupt", true, true);
+            leftBlob.SetParent(left);
+            leftBlob.SetPosition(new Vector3());
+            GameController.Instance.slimeBlobs.Add(leftBlob.GetBlobID(), leftBlob);
 
-            var left3ID = new SlimeBlob("corrupt", true, true);
-            left3ID.SetParent(left3);
-            left3ID.SetPosition(new Vector3());
-            GameController.Instance.slimeBlobs.Add(left3ID.GetBlobID(), left3ID);
+            var left3Blob = new SlimeBlob("corrupt", true, true);
+            left3Blob.SetParent(left3);
+            left3Blob.SetPosition(new Vector3());
+            GameController.Instance.slimeBlobs.Add(left3Blob.GetBlobID(), left3Blob);
 
-            var rightID = new SlimeBlob("corrupt", true, true);
-            rightID.SetParent(right);
-            rightID.SetPosition(new Vector3());
-            GameController.Instance.slimeBlobs.Add(rightID.GetBlobID(), rightID);
+            var rightBlob = new SlimeBlob("corrupt", true, true);
+            rightBlob.SetParent(right);
+            rightBlob.SetPosition(new Vector3());
+            GameController.Instance.slimeBlobs.Add(rightBlob.GetBlobID(), rightBlob);
 
-            var right3ID = new SlimeBlob("corrupt", true, true);
-            right3ID.SetParent(right3);
-            right3ID.SetPosition(new Vector3());
-            GameController.Instance.slimeBlobs.Add(right3ID.GetBlobID(), right3ID);
+            var right3Blob = new SlimeBlob("corrupt", true, true);
+            right3Blob.SetParent(right3);
+            right3Blob.SetPosition(new Vector3());
+            GameController.Instance.slimeBlobs.Add(right3Blob.GetBlobID(), right3Blob);
         }
 
         return _double;
