@@ -32,7 +32,7 @@ public class SlimeParticleController : MonoBehaviour
     public bool dontMove;
     [HideInInspector]
     public bool wallEdge;
-    float playerDifferencY;
+    float playerDifferenceY;
 
 
     // Start is called before the first frame update
