@@ -323,7 +323,7 @@ public class ScoreManager : MonoBehaviour
 		// Bonuses scale with the current multiplier. At 4X, a double slurp gives 20, a triple
 		// gives 40 and a quad gives 60.
 		int doubleSlurpScore = 5 * scoreMultiplier;
-		int trippleSlurpScore = 10 * scoreMultiplier;
+		int tripleSlurpScore = 10 * scoreMultiplier;
 		int quadSlurpScore = 15 * scoreMultiplier;
 
 		if (MultiSlurpStreak == 2 && scoreMultiplier >= 2)
@@ -343,8 +343,8 @@ public class ScoreManager : MonoBehaviour
 			AudioManager.Instance.PlaySound("trippleSlurp", 0, 1.0f, 1.0f, true);
 			AudioManager.Instance.NorlerexVoice();
 			SpawnScoreText("TRIPLE SLURP!", 250, GameTools.CreateColor("#ff6c00"), true, false, "fun");
-			SpawnScoreText("+" + trippleSlurpScore.ToString("n0"), 100, GameTools.CreateColor(236, 152, 43), false, false);
-			Score += trippleSlurpScore;
+			SpawnScoreText("+" + tripleSlurpScore.ToString("n0"), 100, GameTools.CreateColor(236, 152, 43), false, false);
+			Score += tripleSlurpScore;
 			NumTripleSlurps++;
 		}
 
@@ -370,8 +370,8 @@ public class ScoreManager : MonoBehaviour
 		if (GC.SuperItemActive || GC.MagnetActive) { return; }
 
 		int reboundScore = 10 * scoreMultiplier;
-		int doubleReboundscore = 20 * scoreMultiplier;
-		int trippleReboundScore = 30 * scoreMultiplier;
+		int doubleReboundScore = 20 * scoreMultiplier;
+		int tripleReboundScore = 30 * scoreMultiplier;
 
 		if (ReboundStreak == 1 && scoreMultiplier > 0)
 		{
@@ -390,8 +390,8 @@ public class ScoreManager : MonoBehaviour
 			AudioManager.Instance.PlaySound("rebound2", 0, 1.0f, 1.0f, true);
 			AudioManager.Instance.NorlerexVoice();
 			SpawnScoreText("DOUBLE REBOUND!!", 220, GameTools.CreateColor(0, 210, 255), true, false, "fun");
-			SpawnScoreText("+" + doubleReboundscore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
-			Score += doubleReboundscore;
+			SpawnScoreText("+" + doubleReboundScore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
+			Score += doubleReboundScore;
 			NumDoubleRebounds++;
 		}
 
@@ -401,8 +401,8 @@ public class ScoreManager : MonoBehaviour
 			AudioManager.Instance.PlaySound("rebound3", 0, 1.0f, 1.0f, true);
 			AudioManager.Instance.NorlerexVoice();
 			SpawnScoreText("TRIPLE REBOUND!!!", 220, GameTools.CreateColor(0, 210, 255), true, false, "fun");
-			SpawnScoreText("+" + trippleReboundScore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
-			Score += trippleReboundScore;
+			SpawnScoreText("+" + tripleReboundScore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
+			Score += tripleReboundScore;
 			NumTripleRebounds++;
 			// A triple rebound resets the rebound chain, so the next rebound scores as a single
 			// again.
