@@ -202,12 +202,6 @@ public class ScoreManager : MonoBehaviour
 
 	public void UpdateScoreStreak(bool continueStreak)
 	{
-		int _slimetac = slimetacular;
-		int _slurpaic = slurpalicious;
-		int _slimeg = slimeGuzzler;
-		int _slurph = slurpaholic;
-		int _slimegod = slimeGod;
-
 		ParticleSystem ps = ScoreMultSparkles.GetComponent<ParticleSystem>();
 		var main = ps.main;
 
@@ -219,19 +213,19 @@ public class ScoreManager : MonoBehaviour
 			// A text clear is suppressed when this increment lands on a milestone (20, 40, 60 or
 			// 80) or at 100 and beyond. This stops the multi-slurp and rebound checks below from
 			// wiping the milestone banner that follows them in this call.
-			bool clearTexts = scoreMultiplier != _slimetac && scoreMultiplier != _slurpaic && scoreMultiplier != _slimeg && scoreMultiplier != _slurph && scoreMultiplier < _slimegod;
+			bool clearTexts = scoreMultiplier != slimetacular && scoreMultiplier != slurpalicious && scoreMultiplier != slimeGuzzler && scoreMultiplier != slurpaholic && scoreMultiplier < slimeGod;
 			// These must run before the milestone branches because they may clear texts, and they
 			// read the already-incremented multiplier.
 			MultiSlurpCheck(clearTexts);
 			ReboundCheck(clearTexts);
 
-			if (scoreMultiplier == _slimetac)
+			if (scoreMultiplier == slimetacular)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("JELLY-TACULAR!", 300, slimetacularColor, true, false, "fun");
 				main.startColor = slimetacularColor;
 
-				int score = _slimetac;
+				int score = slimetacular;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
@@ -239,53 +233,53 @@ public class ScoreManager : MonoBehaviour
 				AudioManager.Instance.PlaySound("xp", 0, 1.0f, 1.0f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slurpaic)
+			else if (scoreMultiplier == slurpalicious)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("SLURP-ALICOUS!", 300, slurpaliciousColor, true, false, "fun");
 				main.startColor = slurpaliciousColor;
 
-				int score = _slurpaic;
+				int score = slurpalicious;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
 				AudioManager.Instance.PlaySound("xp", 0, 1f, 1f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slimeg)
+			else if (scoreMultiplier == slimeGuzzler)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("JELLY-GUZZLER!", 300, slimeGuzzlerColor, true, false, "fun");
 				main.startColor = slimeGuzzlerColor;
 
-				int score = _slimeg;
+				int score = slimeGuzzler;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
 				AudioManager.Instance.PlaySound("xp", 0, 1f, 1f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slurph)
+			else if (scoreMultiplier == slurpaholic)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("SLURP-A-HOLIC!", 300, slurpaholicColor, true, false, "fun");
 				main.startColor = slurpaholicColor;
 
-				int score = _slurph;
+				int score = slurpaholic;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
 				AudioManager.Instance.PlaySound("xp", 0, 1f, 1f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slimegod)
+			else if (scoreMultiplier == slimeGod)
 			{
 				// Texts are not cleared here, unlike the lower milestones. The bonus is shown, but
 				// it is not added to Score.
 				SpawnScoreText("JELLY GOD", 300, slimeGodColor, true, false, "fun");
 				main.startColor = slimeGodColor;
 
-				int score = _slimegod;
+				int score = slimeGod;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				SkinManager.Instance.SlimeGodCrown(true, null);
 
