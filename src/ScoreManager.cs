@@ -533,9 +533,8 @@ public class ScoreManager : MonoBehaviour
 			// The label shows the stored distance scaled by altitudeMultiplyer, not the raw world
 			// units.
 			scoreText.text = "Best Distance: " + (bestDistance * GC.altitudeMultiplyer).ToString("n0") + " kms";
-			Font TempFont = FunFont;
-			scoreText.font = TempFont;
-			scoreText.material = TempFont.material;
+			scoreText.font = FunFont;
+			scoreText.material = FunFont.material;
 			scoreText.fontSize = 48;
 			scoreText.color = new Color(1f, 1f, 1f, 1f);
 			scoreText.fontStyle = FontStyle.Bold;
