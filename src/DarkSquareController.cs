@@ -214,22 +214,21 @@ public class DarkSquareController : MonoBehaviour
         if (!isPartOfMacro)
         {            
             //Add a wide edge collider at the side boundary of screen
-            float height = 5f;
-            float width = 22f;
+            float width = 5f;
+            float height = 22f;
 
             Vector3 edgePosition = Container.transform.position;
 
-            // Despite the names, the scale's x (5) sets width and its y (22) sets height, and the
-            // box is placed half its width beyond the screen edge.
+            // The box is placed half its width beyond the screen edge.
             if (!leftSide)
             {
                 //Place just outside the right side of screen
-                edgePosition.x = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, 0, 0)).x + height / 2f;
+                edgePosition.x = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, 0, 0)).x + width / 2f;
             }
             else
             {
                 //Place just outside the left side of screen
-                edgePosition.x = Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)).x - height / 2f;
+                edgePosition.x = Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)).x - width / 2f;
             }            
 
             PreventScreenWrapEdge = new GameObject("PreventScreenWrapEdge");
@@ -242,7 +241,7 @@ public class DarkSquareController : MonoBehaviour
                 edgeBox.isTrigger = true;
             }
 
-            PreventScreenWrapEdge.transform.localScale = new Vector3(height, width, PreventScreenWrapEdge.transform.localScale.z);
+            PreventScreenWrapEdge.transform.localScale = new Vector3(width, height, PreventScreenWrapEdge.transform.localScale.z);
             PreventScreenWrapEdge.transform.position = edgePosition;
         }
       
