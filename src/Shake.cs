@@ -18,10 +18,10 @@ public class Shake : MonoBehaviour
         if (shake) {
             // Jitters around the stored rest position, not the current one, so offsets never
             // accumulate; only x moves.
-            Vector3 NewInsideUnitSphere = originalPos + UnityEngine.Random.insideUnitSphere * Intensity;
-            NewInsideUnitSphere.y = transform.localPosition.y;
-            NewInsideUnitSphere.z = transform.localPosition.z;
-            transform.localPosition = (NewInsideUnitSphere);
+            Vector3 newPos = originalPos + UnityEngine.Random.insideUnitSphere * Intensity;
+            newPos.y = transform.localPosition.y;
+            newPos.z = transform.localPosition.z;
+            transform.localPosition = (newPos);
         }
     }
 
