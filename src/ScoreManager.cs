@@ -202,12 +202,6 @@ public class ScoreManager : MonoBehaviour
 
 	public void UpdateScoreStreak(bool continueStreak)
 	{
-		int _slimetac = slimetacular;
-		int _slurpaic = slurpalicious;
-		int _slimeg = slimeGuzzler;
-		int _slurph = slurpaholic;
-		int _slimegod = slimeGod;
-
 		ParticleSystem ps = ScoreMultSparkles.GetComponent<ParticleSystem>();
 		var main = ps.main;
 
@@ -219,19 +213,19 @@ public class ScoreManager : MonoBehaviour
 			// A text clear is suppressed when this increment lands on a milestone (20, 40, 60 or
 			// 80) or at 100 and beyond. This stops the multi-slurp and rebound checks below from
 			// wiping the milestone banner that follows them in this call.
-			bool clearTexts = scoreMultiplier != _slimetac && scoreMultiplier != _slurpaic && scoreMultiplier != _slimeg && scoreMultiplier != _slurph && scoreMultiplier < _slimegod;
+			bool clearTexts = scoreMultiplier != slimetacular && scoreMultiplier != slurpalicious && scoreMultiplier != slimeGuzzler && scoreMultiplier != slurpaholic && scoreMultiplier < slimeGod;
 			// These must run before the milestone branches because they may clear texts, and they
 			// read the already-incremented multiplier.
 			MultiSlurpCheck(clearTexts);
 			ReboundCheck(clearTexts);
 
-			if (scoreMultiplier == _slimetac)
+			if (scoreMultiplier == slimetacular)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("JELLY-TACULAR!", 300, slimetacularColor, true, false, "fun");
 				main.startColor = slimetacularColor;
 
-				int score = _slimetac;
+				int score = slimetacular;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
@@ -239,53 +233,53 @@ public class ScoreManager : MonoBehaviour
 				AudioManager.Instance.PlaySound("xp", 0, 1.0f, 1.0f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slurpaic)
+			else if (scoreMultiplier == slurpalicious)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("SLURP-ALICOUS!", 300, slurpaliciousColor, true, false, "fun");
 				main.startColor = slurpaliciousColor;
 
-				int score = _slurpaic;
+				int score = slurpalicious;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
 				AudioManager.Instance.PlaySound("xp", 0, 1f, 1f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slimeg)
+			else if (scoreMultiplier == slimeGuzzler)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("JELLY-GUZZLER!", 300, slimeGuzzlerColor, true, false, "fun");
 				main.startColor = slimeGuzzlerColor;
 
-				int score = _slimeg;
+				int score = slimeGuzzler;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
 				AudioManager.Instance.PlaySound("xp", 0, 1f, 1f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slurph)
+			else if (scoreMultiplier == slurpaholic)
 			{
 				ClearScoreTexts();
 				SpawnScoreText("SLURP-A-HOLIC!", 300, slurpaholicColor, true, false, "fun");
 				main.startColor = slurpaholicColor;
 
-				int score = _slurph;
+				int score = slurpaholic;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				Score += score;
 
 				AudioManager.Instance.PlaySound("xp", 0, 1f, 1f, true);
 				AudioManager.Instance.NorlerexVoice();
 			}
-			else if (scoreMultiplier == _slimegod)
+			else if (scoreMultiplier == slimeGod)
 			{
 				// Texts are not cleared here, unlike the lower milestones. The bonus is shown, but
 				// it is not added to Score.
 				SpawnScoreText("JELLY GOD", 300, slimeGodColor, true, false, "fun");
 				main.startColor = slimeGodColor;
 
-				int score = _slimegod;
+				int score = slimeGod;
 				SpawnScoreText("+" + score.ToString("n0"), 100, GameTools.CreateColor(89, 187, 60, 255), false, false, "serious");
 				SkinManager.Instance.SlimeGodCrown(true, null);
 
@@ -323,7 +317,7 @@ public class ScoreManager : MonoBehaviour
 		// Bonuses scale with the current multiplier. At 4X, a double slurp gives 20, a triple
 		// gives 40 and a quad gives 60.
 		int doubleSlurpScore = 5 * scoreMultiplier;
-		int trippleSlurpScore = 10 * scoreMultiplier;
+		int tripleSlurpScore = 10 * scoreMultiplier;
 		int quadSlurpScore = 15 * scoreMultiplier;
 
 		if (MultiSlurpStreak == 2 && scoreMultiplier >= 2)
@@ -343,8 +337,8 @@ public class ScoreManager : MonoBehaviour
 			AudioManager.Instance.PlaySound("trippleSlurp", 0, 1.0f, 1.0f, true);
 			AudioManager.Instance.NorlerexVoice();
 			SpawnScoreText("TRIPLE SLURP!", 250, GameTools.CreateColor("#ff6c00"), true, false, "fun");
-			SpawnScoreText("+" + trippleSlurpScore.ToString("n0"), 100, GameTools.CreateColor(236, 152, 43), false, false);
-			Score += trippleSlurpScore;
+			SpawnScoreText("+" + tripleSlurpScore.ToString("n0"), 100, GameTools.CreateColor(236, 152, 43), false, false);
+			Score += tripleSlurpScore;
 			NumTripleSlurps++;
 		}
 
@@ -370,8 +364,8 @@ public class ScoreManager : MonoBehaviour
 		if (GC.SuperItemActive || GC.MagnetActive) { return; }
 
 		int reboundScore = 10 * scoreMultiplier;
-		int doubleReboundscore = 20 * scoreMultiplier;
-		int trippleReboundScore = 30 * scoreMultiplier;
+		int doubleReboundScore = 20 * scoreMultiplier;
+		int tripleReboundScore = 30 * scoreMultiplier;
 
 		if (ReboundStreak == 1 && scoreMultiplier > 0)
 		{
@@ -390,8 +384,8 @@ public class ScoreManager : MonoBehaviour
 			AudioManager.Instance.PlaySound("rebound2", 0, 1.0f, 1.0f, true);
 			AudioManager.Instance.NorlerexVoice();
 			SpawnScoreText("DOUBLE REBOUND!!", 220, GameTools.CreateColor(0, 210, 255), true, false, "fun");
-			SpawnScoreText("+" + doubleReboundscore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
-			Score += doubleReboundscore;
+			SpawnScoreText("+" + doubleReboundScore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
+			Score += doubleReboundScore;
 			NumDoubleRebounds++;
 		}
 
@@ -401,8 +395,8 @@ public class ScoreManager : MonoBehaviour
 			AudioManager.Instance.PlaySound("rebound3", 0, 1.0f, 1.0f, true);
 			AudioManager.Instance.NorlerexVoice();
 			SpawnScoreText("TRIPLE REBOUND!!!", 220, GameTools.CreateColor(0, 210, 255), true, false, "fun");
-			SpawnScoreText("+" + trippleReboundScore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
-			Score += trippleReboundScore;
+			SpawnScoreText("+" + tripleReboundScore.ToString("n0"), 100, GameTools.CreateColor(0, 210, 255), false, false, "serious");
+			Score += tripleReboundScore;
 			NumTripleRebounds++;
 			// A triple rebound resets the rebound chain, so the next rebound scores as a single
 			// again.
@@ -539,9 +533,8 @@ public class ScoreManager : MonoBehaviour
 			// The label shows the stored distance scaled by altitudeMultiplyer, not the raw world
 			// units.
 			scoreText.text = "Best Distance: " + (bestDistance * GC.altitudeMultiplyer).ToString("n0") + " kms";
-			Font TempFont = FunFont;
-			scoreText.font = TempFont;
-			scoreText.material = TempFont.material;
+			scoreText.font = FunFont;
+			scoreText.material = FunFont.material;
 			scoreText.fontSize = 48;
 			scoreText.color = new Color(1f, 1f, 1f, 1f);
 			scoreText.fontStyle = FontStyle.Bold;
@@ -619,7 +612,7 @@ public class ScoreManager : MonoBehaviour
 		scoreText.horizontalOverflow = HorizontalWrapMode.Overflow;
 		scoreText.verticalOverflow = VerticalWrapMode.Overflow;
 
-		Shadow textOutline = scoreText.gameObject.AddComponent<Outline>() as Shadow;
+		Shadow textOutline = scoreText.gameObject.AddComponent<Outline>();
 		textOutline.effectDistance = new Vector2(3.5f, -3.5f);
 		textOutline.effectColor = GameTools.CreateColor("#1C0933");
 
