@@ -20,7 +20,7 @@ public class ShopManager : MonoBehaviour
     private int DisplayNameIndex = 0;
     private int RarityIndex = 1;
     private int previousSkinIndex = -1;
-    private int ttniPrevIndex = -1;
+    private int tapToNextPrevIndex = -1;
     private GameObject MainUI;
     private HorizontalScrollSnap SkinScroller;
     private GameObject[] Skins;
@@ -32,7 +32,7 @@ public class ShopManager : MonoBehaviour
     private Vector3 initialPlayerPosition;
     private float currentTime;
     private float previousTime;
-    private bool canTtnClick = false;
+    private bool canTapToNextClick = false;
 
     // Chests Stuff
     private bool chestsGalacticPassChecked = false;
@@ -498,14 +498,14 @@ public class ShopManager : MonoBehaviour
     {
         // Do not excute when deceasing skins (previousSkinIndex = currentSkinIndex)
         // Do not execute when counting down on open chest animation
-        if (ttniPrevIndex == SkinScroller.CurrentPage || SceneManager.GetActiveScene().name == "OpenChest") { return; }
-        ttniPrevIndex = SkinScroller.CurrentPage;
+        if (tapToNextPrevIndex == SkinScroller.CurrentPage || SceneManager.GetActiveScene().name == "OpenChest") { return; }
+        tapToNextPrevIndex = SkinScroller.CurrentPage;
 
-        if (canTtnClick)
+        if (canTapToNextClick)
         {
             AudioManager.Instance.PlaySound("click");
         }
-        canTtnClick = true;
+        canTapToNextClick = true;
 
         foreach (GameObject skin in Skins)
         {
