@@ -375,12 +375,12 @@ public class ShopManager : MonoBehaviour
         {
             if (selectedSkin && selectedSkin.Heading != null)
             {
-                GameObject[] SkinHeadings = FindObjectsOfType<GameObject>();
-                foreach (GameObject gO in SkinHeadings)
+                GameObject[] allObjects = FindObjectsOfType<GameObject>();
+                foreach (GameObject obj in allObjects)
                 {
-                    if (gO.name == "SkinHeading")
+                    if (obj.name == "SkinHeading")
                     {
-                        Destroy(gO);
+                        Destroy(obj);
                     }
                 }
                 GameObject heading = Instantiate(selectedSkin.Heading, GameTools.GetComponentByName<RectTransform>(MainUI, "SkinDetails", true).transform);
@@ -1808,8 +1808,8 @@ public class ShopManager : MonoBehaviour
                 GameObject item = Instantiate(itemPrev);
                 item.GetComponent<_Data>().Qty = CoinPrizeAmount(item.GetComponent<_Data>().ID);
 
-                ParticleSystem[] psss = item.GetComponentsInChildren<ParticleSystem>();
-                foreach (ParticleSystem ps in psss)
+                ParticleSystem[] pss = item.GetComponentsInChildren<ParticleSystem>();
+                foreach (ParticleSystem ps in pss)
                 {
                     ParticleSystem.EmissionModule emission = ps.emission;
                     emission.rateOverTime = new ParticleSystem.MinMaxCurve(0f);
@@ -1905,9 +1905,9 @@ public class ShopManager : MonoBehaviour
         // Fade out white screen right away
         if (GameTools.DoOnce("OpenChestFadeOut"))
         {
-            GameObject fO = GameTools.GetComponentByName<Image>(MainUI, "WhiteFadeOut", true).gameObject;
-            fO.SetActive(true);
-            GameTools.FadeOut(fO, 0.4f);
+            GameObject whiteFadeOut = GameTools.GetComponentByName<Image>(MainUI, "WhiteFadeOut", true).gameObject;
+            whiteFadeOut.SetActive(true);
+            GameTools.FadeOut(whiteFadeOut, 0.4f);
         }
 
         float chestItemWidth = SkinScroller.ChildObjects[0].GetComponent<RectTransform>() != null ? SkinScroller.ChildObjects[0].GetComponent<RectTransform>().sizeDelta.x : 0f;
@@ -1916,9 +1916,9 @@ public class ShopManager : MonoBehaviour
         foreach (GameObject child in SkinScroller.ChildObjects)
         {
             Image[] images = child.GetComponentsInChildren<Image>();
-            foreach (Image m_img in images)
+            foreach (Image image in images)
             {
-                m_img.raycastTarget = false;
+                image.raycastTarget = false;
             }
         }
 
