@@ -812,9 +812,9 @@ public class ShopManager : MonoBehaviour
             }
         }
 
-        GameObject test = new GameObject("null");
-        Destroy(test);
-        return test;
+        GameObject missing = new GameObject("null");
+        Destroy(missing);
+        return missing;
     }
 
     public void EnableEquipButton(bool enable = true)
@@ -1726,7 +1726,7 @@ public class ShopManager : MonoBehaviour
         GameObject reward = null;
         GameObject newLoot = null;
         string itemName;
-        bool foundThe1 = false;
+        bool prizeFound = false;
         int totalItems = 28;
         int randomPrevIndex = Random.Range(0, Loot.Length);
         GameObject itemPrev = null;
@@ -1748,15 +1748,15 @@ public class ShopManager : MonoBehaviour
 
         // FINAL PRIZE
         int failout = 0;
-        while (foundThe1 == false && failout < 10000)
+        while (prizeFound == false && failout < 10000)
         {
             reward = Loot[listOfItems[Random.Range(0, totalPercent)]];
             itemName = reward.GetComponent<_Data>().ID;
 
-            foundThe1 = !UserTools.HasFuelTankUpgrade(itemName) && !SkinManager.Instance.OwnsSkin(itemName);
+            prizeFound = !UserTools.HasFuelTankUpgrade(itemName) && !SkinManager.Instance.OwnsSkin(itemName);
             if (itemName == "golden-ticket" && UserTools.HasValleyPass())
             {
-                foundThe1 = false;
+                prizeFound = false;
             }
 
             failout++;
@@ -2001,14 +2001,14 @@ public class ShopManager : MonoBehaviour
     {
         int rarityIndex = 0;
         Color color = new Color();
-        string itemString = item.GetComponent<_Data>().OtherData[RarityIndex];
+        string itemRarity = item.GetComponent<_Data>().OtherData[RarityIndex];
         string itemID = item.GetComponent<_Data>().ID;
         ongoingSounds = "";
 
         // Count chest open
         GameTools.CountChestOpen();
 
-        switch (itemString)
+        switch (itemRarity)
         {
             case "common":
                 rarityIndex = 0;
@@ -2036,20 +2036,20 @@ public class ShopManager : MonoBehaviour
                 break;
         }
 
-        if (itemString == "epic" || itemString == "legendary" || itemString == "chest-prize")
+        if (itemRarity == "epic" || itemRarity == "legendary" || itemRarity == "chest-prize")
         {
             AudioManager.Instance.PlaySound("cheering");
         }
 
         SkinScroller.transitionSpeed = 2f;
         // Burst prize confetti
-        if (itemString != "bad")
+        if (itemRarity != "bad")
         {
             SpawnChestPrizeConfetti(rarityIndex);
         }
 
         // Zoom in skin
-        float zoomScale = itemID.Contains("tank")  || itemString == "chest-prize" ? 1.8f : 2f;
+        float zoomScale = itemID.Contains("tank")  || itemRarity == "chest-prize" ? 1.8f : 2f;
         GameObject prizeSkin = GameTools.GetComponentByName<RectTransform>(item, "SkinContainer", true).gameObject;
         StartCoroutine(GameTools.ZoomObject(prizeSkin, 0.8f, prizeSkin.transform.localScale.x, zoomScale));
 
@@ -2074,11 +2074,11 @@ public class ShopManager : MonoBehaviour
         }
 
         // Tint Radial Sunburst and fade Chest Glow behind the prize
-        Image radialSuburst = GameTools.GetComponentByName<Image>(MainUI, "RadialSunburst", true);
-        radialSuburst.color = new Color(color.r, color.g, color.b, radialSuburst.color.a);
-        if (itemString != "bad")
+        Image radialSunburst = GameTools.GetComponentByName<Image>(MainUI, "RadialSunburst", true);
+        radialSunburst.color = new Color(color.r, color.g, color.b, radialSunburst.color.a);
+        if (itemRarity != "bad")
         {
-            GameTools.FadeIn(radialSuburst.gameObject, 0.8f, true);
+            GameTools.FadeIn(radialSunburst.gameObject, 0.8f, true);
         }
 
         GameTools.FadeOut(GameTools.GetComponentByName<Transform>(MainUI, "ChestGlow", true).gameObject, 0.5f, false, true);
@@ -2103,7 +2103,7 @@ public class ShopManager : MonoBehaviour
 
         // Fade backgrounds and make prize skin white
         GameTools.FadeOut(GameTools.GetComponentByName<Transform>(MainUI, "Backgrounds", true).gameObject, 0.025f);
-        if (itemString == "chest-prize")
+        if (itemRarity == "chest-prize")
         {
             // Make prize skin appear
             GameTools.LerpColorUsingTime(item.GetComponentInChildren<Player>().gameObject.GetComponent<SpriteRenderer>(), GameTools.CreateColor(0, 0, 0, 255), GameTools.CreateColor(255, 255, 255, 255), 1.5f, 1, 0f);
@@ -2133,7 +2133,7 @@ public class ShopManager : MonoBehaviour
         {
             Button claim = GameTools.GetComponentByName<Button>(MainUI, "ClaimButton", true);
             Button bToChestsButton = GameTools.GetComponentByName<Button>(MainUI, "BackToChestsButton", true);
-            if (itemString != "bad")
+            if (itemRarity != "bad")
             {
                 claim.gameObject.SetActive(true);
                 claim.onClick.AddListener(() => {
@@ -2155,7 +2155,7 @@ public class ShopManager : MonoBehaviour
         }
 
         GameTools.FadeOut(GameTools.GetComponentByName<Image>(MainUI, "ChestImage", true).gameObject, 0.7f, false, true);
-        if (itemString != "bad")
+        if (itemRarity != "bad")
         {
             AudioManager.Instance.PlaySound("xp");
         }
