@@ -1588,7 +1588,7 @@ public class ShopManager : MonoBehaviour
         float yValue = 30f;
         float speed = 3f;
 
-        float zoomSpeed = sceneName == "ShopCoins" ? 3f : 1f;
+        float maxScale = sceneName == "ShopCoins" ? 3f : 1f;
         float minScale = sceneName == "ShopCoins" ? 2f : 0.5f;
 
         int index = 0;
@@ -1597,7 +1597,7 @@ public class ShopManager : MonoBehaviour
         if (sceneName == "ShopCoins") { zoomSpeedValue = 7f; }
         if (sceneName == "ShopItems") { zoomSpeedValue = 1.5f; }
         if (sceneName == "ShopChests") { zoomSpeedValue = 1.8f; }
-        if (sceneName == "ShopChests") { zoomSpeed *= 1.4f; }
+        if (sceneName == "ShopChests") { maxScale *= 1.4f; }
 
         foreach (GameObject item in Skins)
         {
@@ -1607,7 +1607,7 @@ public class ShopManager : MonoBehaviour
             if (index == SkinScroller.CurrentPage)
             {
                 // Zooming
-                if (itemImage.transform.localScale.x < zoomSpeed)
+                if (itemImage.transform.localScale.x < maxScale)
                 {
                     itemImage.transform.localScale = new Vector3(itemImage.transform.localScale.x + zoomSpeedValue * Time.deltaTime, itemImage.transform.localScale.y + zoomSpeedValue * Time.deltaTime, 1f);
                 }
