@@ -272,7 +272,7 @@ public class RankManager : MonoBehaviour
 
         Image[] Badges = BadgesCont.GetComponentsInChildren<Image>();
         // Badges with an index above this value are dimmed below.
-        float CurrentTier = TierImageIndex((int)Level);
+        float CurrentTier = TierImageIndex(Level);
 
         EditUsernameCont = GameTools.GetComponentByName<RectTransform>(UI, "EditUsernameCont").gameObject;
 
@@ -287,11 +287,11 @@ public class RankManager : MonoBehaviour
 
 
         // Update badges
-        MiniBadgeCont.GetComponent<Image>().sprite = BadgeImage((int)Level);
-        MiniBadgeCont.GetComponentInChildren<Text>().text = ((int)Level).ToString();
+        MiniBadgeCont.GetComponent<Image>().sprite = BadgeImage(Level);
+        MiniBadgeCont.GetComponentInChildren<Text>().text = Level.ToString();
 
-        MainBadgeCont.GetComponent<Image>().sprite = BadgeImage((int)Level);
-        MainBadgeCont.GetComponentInChildren<Text>().text = ((int)Level).ToString();
+        MainBadgeCont.GetComponent<Image>().sprite = BadgeImage(Level);
+        MainBadgeCont.GetComponentInChildren<Text>().text = Level.ToString();
 
 
         UIManager.Instance.OnClick(GameTools.GetComponentByName<Button>(UI, "LeaderboardButton"),
@@ -309,7 +309,7 @@ public class RankManager : MonoBehaviour
         // Passes the cost of the current level as the starting XP with 0 levels gained, so the bar
         // animates from empty to the player's progress within the level.
         ProgressBarRoutine = StartCoroutine(
-            AnimateProgressBar(bar, progressText, CalcLevelCost((int)Level), 0, true)
+            AnimateProgressBar(bar, progressText, CalcLevelCost(Level), 0, true)
         );
 
 
@@ -1877,7 +1877,7 @@ public class RankManager : MonoBehaviour
         Text homeRankLevelText = GameTools.GetComponentByName<Text>(UIManager.Instance.UI, "HomeRankLevelText");
         Sprite skinImage = SkinManager.Instance.GetSkinImage(false, SkinManager.Instance.GetCurrentSkinName());
         // The mini badge copies whatever sprite RankCont was just given.
-        miniBadgeCont.overrideSprite = (Sprite)homeRankCont.sprite;
+        miniBadgeCont.overrideSprite = homeRankCont.sprite;
         homeLevelText.text = homeRankLevelText.text;
         homeProfileChumbi.sprite = SkinManager.Instance.GetSkinImage(true, SkinManager.Instance.GetCurrentSkinName());
 
