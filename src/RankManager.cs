@@ -2229,8 +2229,8 @@ public class RankManager : MonoBehaviour
         // into the displayed level.
         float endBarXP = levelsGained > 0 ? 1f : (((float)XP - (float)CalcLevelCost(displayedLevel)) / ((float)levelToNextLevelXP - (float)CalcLevelCost(displayedLevel)));
 
-        Vector3 xpValues1 = new Vector3(startBarXP, 0f, 0f);
-        Vector3 xpValues2 = new Vector3(endBarXP, 0f, 0f);
+        Vector3 startValue = new Vector3(startBarXP, 0f, 0f);
+        Vector3 endValue = new Vector3(endBarXP, 0f, 0f);
 
         int startXP = firstCall ? initialXP : CalcLevelCost(displayedLevel);
         int endXP = levelsGained > 0 ? levelToNextLevelXP : XP;
@@ -2247,7 +2247,7 @@ public class RankManager : MonoBehaviour
             // Unscaled time keeps the bar moving while the game is paused or time-scaled.
             t += Time.unscaledDeltaTime / (duration * 2f);
             var lerp = GameTools.Hermite(GameTools.Hermite(t));
-            float xpLerp = Vector3.Lerp(xpValues1, xpValues2, lerp).x;
+            float xpLerp = Vector3.Lerp(startValue, endValue, lerp).x;
             // The number counts up linearly in t while the bar follows the double Hermite ease, so
             // the text and the fill are not in step mid-animation.
             int xpLerpNum = (int)((endXP - startXP) * t);
