@@ -868,10 +868,10 @@ public class UIManager : MonoBehaviour
         {
             StopCoroutine(airdropCoroutine);
         }
-        airdropCoroutine = StartCoroutine(LBRCRoutine(reset));
+        airdropCoroutine = StartCoroutine(AirdropClockRoutine(reset));
     }
 
-    private IEnumerator LBRCRoutine(DateTime reset)
+    private IEnumerator AirdropClockRoutine(DateTime reset)
     {
         Text timer = GameTools.GetComponentByName<Text>(UI, "ResetTimer");
         Text daysText = GameTools.GetComponentByName<Text>(UI, "DaysValue");
