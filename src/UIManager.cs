@@ -689,49 +689,49 @@ public class UIManager : MonoBehaviour
     {
         if ("MySkins Quests Shop ShopChests ShopItems ShopCoins Main Profile".Contains(ActiveScene))
         {
-            var mainNavPrefab = Instantiate(MainNavPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+            var mainNav = Instantiate(MainNavPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
             if (ActiveScene != "Main")
             {
-                mainNavPrefab.transform.parent = GameTools.GetComponentByName<RectTransform>(UI, "Inner").transform;
+                mainNav.transform.parent = GameTools.GetComponentByName<RectTransform>(UI, "Inner").transform;
             }
             else
             {
-                mainNavPrefab.transform.parent = GameTools.GetComponentByName<RectTransform>(GameController.Instance.GameOverScreen, "InnerContainer").transform;
+                mainNav.transform.parent = GameTools.GetComponentByName<RectTransform>(GameController.Instance.GameOverScreen, "InnerContainer").transform;
             }
-            mainNavPrefab.transform.localScale = new Vector3(1f, 1f, 1f);
-            mainNavPrefab.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, 71, 0);
+            mainNav.transform.localScale = new Vector3(1f, 1f, 1f);
+            mainNav.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, 71, 0);
 
-            var homeButton = GameTools.GetComponentByName<Button>(mainNavPrefab, "HomeButton");
+            var homeButton = GameTools.GetComponentByName<Button>(mainNav, "HomeButton");
             OnClick(homeButton, () =>
             {
                 AsyncLoad(homeButton.name, "Home");
             });
 
-            var questsButton = GameTools.GetComponentByName<Button>(mainNavPrefab, "QuestsButton");
+            var questsButton = GameTools.GetComponentByName<Button>(mainNav, "QuestsButton");
             OnClick(questsButton, () =>
             {
                 AsyncLoad(questsButton.name, "Quests");
             });
 
-            var shopSkinsButton = GameTools.GetComponentByName<Button>(mainNavPrefab, "ShopSkinsButton");
+            var shopSkinsButton = GameTools.GetComponentByName<Button>(mainNav, "ShopSkinsButton");
             OnClick(shopSkinsButton, () =>
             {
                 AsyncLoad(shopSkinsButton.name, "Shop");
             });
 
-            var shopCoinsButton = GameTools.GetComponentByName<Button>(mainNavPrefab, "ShopCoinsButton");
+            var shopCoinsButton = GameTools.GetComponentByName<Button>(mainNav, "ShopCoinsButton");
             OnClick(shopCoinsButton, () =>
             {
                 AsyncLoad(shopCoinsButton.name, "ShopCoins");
             });
 
-            var shopChestsButton = GameTools.GetComponentByName<Button>(mainNavPrefab, "ShopChestsButton");
+            var shopChestsButton = GameTools.GetComponentByName<Button>(mainNav, "ShopChestsButton");
             OnClick(shopChestsButton, () =>
             {
                 AsyncLoad(shopChestsButton.name, "ShopChests");
             });
 
-            var shopItemsButton = GameTools.GetComponentByName<Button>(mainNavPrefab, "ShopItemsButton");
+            var shopItemsButton = GameTools.GetComponentByName<Button>(mainNav, "ShopItemsButton");
             OnClick(shopItemsButton, () =>
             {
                 AsyncLoad(shopItemsButton.name, "ShopItems");
@@ -740,44 +740,44 @@ public class UIManager : MonoBehaviour
             switch (ActiveScene)
             {
                 case "Main":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "GAME OVER";
-                    mainNavPrefab.transform.localScale = new Vector3(1.25f, 1.25f, 1.25f);
-                    mainNavPrefab.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, 1328, 0);
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "GAME OVER";
+                    mainNav.transform.localScale = new Vector3(1.25f, 1.25f, 1.25f);
+                    mainNav.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, 1328, 0);
                     break;
                 case "Quests":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "QUESTS";
-                    mainNavPrefab.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, 46, 0);
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "QUESTS";
+                    mainNav.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, 46, 0);
                     GameTools.GetComponentByName<Image>(questsButton.gameObject, "Highlight").gameObject.SetActive(true);
                     questsButton.GetComponentInChildren<Text>().color = GameTools.CreateColor(16, 170, 67, 255);
                     break;
                 case "Shop":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "NORLEREX SHOP";
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "NORLEREX SHOP";
                     GameTools.GetComponentByName<Image>(shopSkinsButton.gameObject, "Highlight").gameObject.SetActive(true);
                     shopSkinsButton.GetComponentInChildren<Text>().color = GameTools.CreateColor(16, 170, 67, 255);
                     break;
                 case "MySkins":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "MY NORLEREX";
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "MY NORLEREX";
                     break;
                 case "ShopChests":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "CHESTS";
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "CHESTS";
                     GameTools.GetComponentByName<Image>(shopChestsButton.gameObject, "Highlight").gameObject.SetActive(true);
                     shopChestsButton.GetComponentInChildren<Text>().color = GameTools.CreateColor(16, 170, 67, 255);
                     break;
                 case "ShopItems":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "ITEMS";
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "ITEMS";
                     GameTools.GetComponentByName<Image>(shopItemsButton.gameObject, "Highlight").gameObject.SetActive(true);
                     shopItemsButton.GetComponentInChildren<Text>().color = GameTools.CreateColor(16, 170, 67, 255);
                     break;
                 case "ShopCoins":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "LUCKY STARS";
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "LUCKY STARS";
                     GameTools.GetComponentByName<Image>(shopCoinsButton.gameObject, "Highlight").gameObject.SetActive(true);
                     shopCoinsButton.GetComponentInChildren<Text>().color = GameTools.CreateColor(16, 170, 67, 255);
                     break;
                 case "Profile":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "PROFILE";
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "PROFILE";
                     break;
                 case "Leaderboard":
-                    GameTools.GetComponentByName<Text>(mainNavPrefab, "Heading").text = "LEADERBOARD";
+                    GameTools.GetComponentByName<Text>(mainNav, "Heading").text = "LEADERBOARD";
                     break;
             }
         }
