@@ -357,8 +357,8 @@ public class UIManager : MonoBehaviour
             {
                 ScoreManager.ResetScoresAndStatsAsync();
             });
-            Button removeAdsButton2 = GameTools.GetComponentByName<Button>(UI, "RemoveAdsButtonSettings");
-            OnClick(removeAdsButton2, () =>
+            Button removeAdsSettingsButton = GameTools.GetComponentByName<Button>(UI, "RemoveAdsButtonSettings");
+            OnClick(removeAdsSettingsButton, () =>
             {
                 ShowPopup(SettingsPopup, false);
                 ShowPopup(RemoveAdsPopup, true);
@@ -824,13 +824,13 @@ public class UIManager : MonoBehaviour
                 {
                     if (!GameTools.GetComponentByName<RectTransform>(entry, "x2Boost(Clone)"))
                     {
-                        bool tickChecker = false;
-                        if (GameTools.GetComponentByName<RectTransform>(entry, "GreenTick").gameObject.activeSelf) tickChecker = true;
-                        else if (GameTools.GetComponentByName<RectTransform>(entry, "BlueTick").gameObject.activeSelf) tickChecker = true;
-                        else if (GameTools.GetComponentByName<RectTransform>(entry, "GoldTick").gameObject.activeSelf) tickChecker = true;
-                        else if (GameTools.GetComponentByName<RectTransform>(entry, "RedTick").gameObject.activeSelf) tickChecker = true;
+                        bool hasTick = false;
+                        if (GameTools.GetComponentByName<RectTransform>(entry, "GreenTick").gameObject.activeSelf) hasTick = true;
+                        else if (GameTools.GetComponentByName<RectTransform>(entry, "BlueTick").gameObject.activeSelf) hasTick = true;
+                        else if (GameTools.GetComponentByName<RectTransform>(entry, "GoldTick").gameObject.activeSelf) hasTick = true;
+                        else if (GameTools.GetComponentByName<RectTransform>(entry, "RedTick").gameObject.activeSelf) hasTick = true;
 
-                        if (GameTools.GetComponentByName<RectTransform>(entry, "NFTBorder").gameObject.activeSelf && tickChecker)
+                        if (GameTools.GetComponentByName<RectTransform>(entry, "NFTBorder").gameObject.activeSelf && hasTick)
                         {
                             GameObject tripleCoinsText = Instantiate(x2BoostPrefab, GameTools.GetComponentByName<RectTransform>(entry, "CoinsLeaderboard").gameObject.transform);
                             tripleCoinsText.GetComponent<Text>().text = "x3";
@@ -848,7 +848,7 @@ public class UIManager : MonoBehaviour
                             GameObject doubleCHMBText = Instantiate(x2BoostPrefab, GameTools.GetComponentByName<RectTransform>(entry, "CHMBLeaderboard").gameObject.transform);
                             PulseObject(doubleCHMBText, 0.25f, 1.22f, 9999);
                         }
-                        else if (tickChecker)
+                        else if (hasTick)
                         {
                             GameObject doubleCoinsText = Instantiate(x2BoostPrefab, GameTools.GetComponentByName<RectTransform>(entry, "CoinsLeaderboard").gameObject.transform);
                             PulseObject(doubleCoinsText, 0.25f, 1.22f, 9999);
