@@ -320,8 +320,8 @@ public class SkinManager : MonoBehaviour
         
         if ((spinning && wheelCont.activeSelf) || retryOnly)
         {
-            Vector3 targetPos1 = new Vector3(wheelCont.transform.localPosition.x, wheelCont.transform.localPosition.y - 360, wheelCont.transform.localPosition.z);
-            GameTools.LerpTransUsingTime(wheelCont.transform, wheelCont.transform.localPosition, targetPos1, 1f, 1, 0f, true, true);
+            Vector3 targetPos = new Vector3(wheelCont.transform.localPosition.x, wheelCont.transform.localPosition.y - 360, wheelCont.transform.localPosition.z);
+            GameTools.LerpTransUsingTime(wheelCont.transform, wheelCont.transform.localPosition, targetPos, 1f, 1, 0f, true, true);
             StartCoroutine(GameTools.ZoomObject(wheelCont, 1f, 1f, 1.2f, true));
         }
         else if (spinning && buttonCont.activeSelf)
@@ -479,9 +479,9 @@ public class SkinManager : MonoBehaviour
             PlayerPrefs.SetString(skinID + "-shiny-enabled", enable ? "true" : "false");
         }
         skin.GetComponent<SpriteRenderer>().material = enable ? ShinyMaterial : DefaultSkinMaterial;
-        Animator anime = skin.GetComponent<Animator>() ? skin.GetComponent<Animator>() : skin.AddComponent(typeof(Animator)) as Animator;
-        anime.runtimeAnimatorController = ShinyAnimator;
-        anime.enabled = enable;
+        Animator animator = skin.GetComponent<Animator>() ? skin.GetComponent<Animator>() : skin.AddComponent(typeof(Animator)) as Animator;
+        animator.runtimeAnimatorController = ShinyAnimator;
+        animator.enabled = enable;
 
         GameObject shinySparkles;
         // A missing sparkle child shows up as a NullReferenceException on .gameObject, which
